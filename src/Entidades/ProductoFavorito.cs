@@ -1,0 +1,11 @@
+namespace Garrino.Mobile.Entidades
+{
+    public class ProductoFavorito
+    {
+        
+        public long Id { get; set; }
+
+        public bool Favorito { get; set; }
+
+    }
+}

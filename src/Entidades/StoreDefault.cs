@@ -1,0 +1,9 @@
+namespace Garrino.Mobile.Entidades
+{
+    public class StoreDefault
+    {
+
+        public string Name { get; set; }
+        
+    }
+}
