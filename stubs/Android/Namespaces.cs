@@ -7,7 +7,7 @@ namespace Android.Runtime { public static class ResourceIdManager { public stati
 namespace AndroidX.SwipeRefreshLayout.Widget { public class Placeholder { } }
 namespace Java.Lang { public class Placeholder { } }
 namespace Java.Util { public class Placeholder { } }
-namespace Android.App { public class Placeholder { } }
-namespace Android.Print { public class Placeholder { } }
+namespace Android.App { public class Notification { } }
+namespace Android.Print { public class PrintAttributes { } }
 namespace AndroidX.ViewPager2.Adapter { public class Placeholder { } }
 namespace AndroidX.ViewPager2.Widget { public class Placeholder { } }
