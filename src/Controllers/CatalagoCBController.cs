@@ -91,7 +91,7 @@ namespace Garrino.Mobile.Controllers
             databaseManager = new DatabaseManager(nombreDB);
             return Task.Run(async () =>
             {
-                await databaseManager.StartReplicationAsync(new[] { DatabaseManager.User }, ReplicatorType.PullAndPush, false);
+                await databaseManager.StartReplicationAsync(new[] { DatabaseManager.User }, ReplicatorType.PushAndPull, false);
             });
         }
         public static void InicializarSinSincronizar()

@@ -180,7 +180,7 @@ namespace Garrino.Mobile.Controllers
             var query = QueryBuilder.Select(SelectResult.All())
                     .From(DataSource.Database(database))
                     .Where(Expression.Property("productId")
-                    .EqualTo(Expression.String(productoId.ToString())));
+                    .EqualTo(Expression.Long(productoId)));
             var results = query.Execute().AllResults();
             string categoriasProducto = string.Empty;
             var listaCategorias = new List<CategoryController>();
@@ -194,7 +194,7 @@ namespace Garrino.Mobile.Controllers
                     // empty value.
                     if (producto != null && producto.GetString("categoryId") != "null")
                     {
-                        string categoriaId = producto.GetString("categoryId");
+                        string categoriaId = producto.GetLong("categoryId").ToString();
                         if (!string.IsNullOrEmpty(categoriaId))
                         {
                             // long.Parse throws on a non-numeric categoryId, and nothing here

@@ -7,6 +7,7 @@ using Couchbase.Lite.Sync;
 using Couchbase.Lite.Query;
 using Garrino.Mobile.CouchBase;
 using Garrino.Mobile.Models;
+using Garrino.Mobile.Data;
 using System.IO;
 using Android.OS;
 using Environment = System.Environment;
@@ -78,7 +79,7 @@ namespace Garrino.Mobile.Controllers
             databaseManager = new DatabaseManager(nombreDB);
             return Task.Run(async () =>
             {
-                await databaseManager.StartReplicationAsync(new[] { DatabaseManager.User }, ReplicatorType.PullAndPush, false);
+                await databaseManager.StartReplicationAsync(new[] { DatabaseManager.User }, ReplicatorType.PushAndPull, false);
             });
         }
         public static void InicializarSinSincronizar()

@@ -1195,6 +1195,7 @@ namespace Garrino.Mobile.Controllers
                 DescripcionLarga = dictionary.GetString("DescripcionLarga"),
                 Suela = dictionary.GetString("Suela"),
                 Acabado = dictionary.GetString("Acabado"),
+                Calce = dictionary.GetString("Calce"),
                 Pagina = 0,
                 Marca = dictionary.GetString("Marca"),
                 Visitas = (Int16)dictionary.GetInt("Visitas"),

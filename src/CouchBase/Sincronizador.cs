@@ -956,14 +956,14 @@ namespace Garrino.Mobile.CouchBase
                     document.SetString("latitude", item.Latitude);
                     document.SetString("neighbourhood", item.Neighbourhood);
                     document.SetString("phoneNumber", item.PhoneNumber);
-                    document.SetBoolean("pickUp", item.PickUp??false);
+                    document.SetBoolean("pickup", item.PickUp??false);
                     document.SetInt("postalCode", item.PostalCode??0);
                     document.SetString("relatedArticles", item.RelatedArticles);
                     document.SetString("relatedMediaContent", item.RelatedMediaContent);
                     document.SetString("siteGroups", item.SiteGroups);
                     document.SetString("sites", item.Sites);
                     document.SetString("startDate", item.StartDate);
-                    document.SetString("stateAdress", item.StateAdress);
+                    document.SetString("stateAddress", item.StateAdress);
                     document.SetString("type", item.Type);
                     document.SetString("version", item.Version);
                     document.SetBoolean("active",item.Active ?? false);

@@ -1,0 +1,6 @@
+using Garrino.Mobile.Data;
+
+namespace Garrino.Mobile.CouchBase
+{
+    public delegate void CallbackRegistros(RequestStatusEnum requestStatus, string mensaje);
+}

@@ -1,0 +1,6 @@
+namespace Garrino.Mobile.Models
+{
+    public class CommunityStore
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Garrino.Mobile.Models
+{
+    public class Gateway
+    {
+        public string Usuario { get; set; }
+        public string Clave { get; set; }
+    }
+}

@@ -1,0 +1,3 @@
+// Namespaces that files import without using anything from them.
+namespace Garrino.Utils { }
+namespace Garrino.Mobile.Activities { }
