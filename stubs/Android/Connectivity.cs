@@ -1,5 +1,5 @@
 // Stand-in for Plugin.Connectivity (the device's network state): reports whether this machine
-// has a network interface up besides loopback.
+// has a network interface up (loopback counts: the app's servers run on this machine).
 using System.Linq;
 using System.Net.NetworkInformation;
 

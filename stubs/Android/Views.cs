@@ -324,6 +324,7 @@ namespace Android.Views
     {
         const string Tools = "http://schemas.android.com/tools";
         static Dictionary<string, Type> types;
+        static Assembly typesApp;
         readonly Context context;
 
         LayoutInflater(Context context) { this.context = context; }
@@ -396,7 +397,7 @@ namespace Android.Views
         // the app's own views answer to their simple names.
         static Type TypeOf(string tag, bool hasChildren)
         {
-            if (types == null)
+            if (typesApp != ResourceTable.App)
             {
                 var found = new Dictionary<string, Type>();
                 foreach (var t in typeof(View).Assembly.GetTypes().Concat(ResourceTable.App.GetTypes()))
@@ -404,6 +405,7 @@ namespace Android.Views
                         if (typeof(View).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(new[] { typeof(Context) }) != null)
                             found[t.Name] = t;
                 types = found;
+                typesApp = ResourceTable.App;
             }
             return types.TryGetValue(tag.Substring(tag.LastIndexOf('.') + 1), out var type) ? type
                 : hasChildren ? typeof(FrameLayout) : typeof(View);
