@@ -1,0 +1,59 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+using Garrino.Mobile.Controllers;
+using Garrino.Mobile.CouchBase;
+using Garrino.Mobile.Data;
+using Garrino.Mobile.Server;
+using Xunit;
+
+namespace Garrino.Mobile.Tests
+{
+    // The server in-process on a free port and the app's settings pointed at it (AppEnvironment gives the data folder).
+    public class ServidorFixture : IDisposable
+    {
+        public Servidor Servidor { get; }
+
+        public ServidorFixture()
+        {
+            Servidor = Servidor.Start(0);
+            Environment.SetEnvironmentVariable("BITVISE_KEY", Convert.ToBase64String(Encoding.UTF8.GetBytes(Servidor.Firewall)));
+            Environment.SetEnvironmentVariable("BITVISE_KEY4", Convert.ToBase64String(Encoding.UTF8.GetBytes(Servidor.Sincronizador)));
+            BucketController.InicializarBucket();
+            BucketRegistroController.InicializarBucket();
+        }
+
+        public void Dispose()
+        {
+            Servidor.Stop();
+        }
+
+        // Waits for an app call that reports (status, message) through its callback.
+        public static async Task<(RequestStatusEnum Estado, string Mensaje)> Llamar(Action<Action<RequestStatusEnum, string>> llamada)
+        {
+            var respuesta = new TaskCompletionSource<(RequestStatusEnum, string)>(TaskCreationOptions.RunContinuationsAsynchronously);
+            llamada((estado, mensaje) => respuesta.TrySetResult((estado, mensaje)));
+            return await respuesta.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        }
+
+        // Runs a controller's Sincronizar and waits until the Sincronizador reports its bucket done.
+        public static async Task Sincronizar(int bucketId, Action sincronizar)
+        {
+            var listo = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            EventHandler terminado = (sender, e) => { if ((int)sender == bucketId) listo.TrySetResult(); };
+            Sincronizador.BucketSincronizado += terminado;
+            try
+            {
+                sincronizar();
+                await listo.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            }
+            finally
+            {
+                Sincronizador.BucketSincronizado -= terminado;
+            }
+        }
+    }
+
+    [CollectionDefinition("Servidor")]
+    public class ServidorCollection : ICollectionFixture<ServidorFixture> { }
+}
