@@ -27,6 +27,9 @@ namespace Garrino.Mobile.Server
             { "logout", CerrarSesion },
         };
 
+        // Each area's file adds its services to Rutas and its own addresses here, from a [ModuleInitializer].
+        public static readonly List<Action<WebApplication, Datos>> Areas = new List<Action<WebApplication, Datos>>();
+
         public static void Mapear(WebApplication app, Datos datos)
         {
             app.MapPost("/gw/gateway", (HttpRequest peticion) => Sobre.Atender(async () =>
@@ -51,6 +54,7 @@ namespace Garrino.Mobile.Server
             });
 
             Mapear(app, datos, "/gw/gateway/deleteAccount", EliminarCuenta);
+            Areas.ForEach(area => area(app, datos));
         }
 
         // A gateway address of its own (GW + "..."): single envelope unless doble, session required.
