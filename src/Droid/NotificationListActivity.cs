@@ -1,0 +1,10 @@
+using Android.App;
+using AndroidX.AppCompat.App;
+
+namespace Garrino.Mobile.Droid
+{
+    [Activity]
+    public class NotificationListActivity : AppCompatActivity
+    {
+    }
+}
