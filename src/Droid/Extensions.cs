@@ -83,6 +83,14 @@ namespace Garrino.Mobile.Droid
             return recyclerView.GetChildAdapterPosition(itemInView);
         }
 
+        public static T GetAncester<T>(this View value) where T : View
+        {
+            var parent = value.Parent;
+            while (parent != null && !(parent is T))
+                parent = parent.Parent;
+            return parent as T;
+        }
+
         public static void SetGone(this View value, bool isGone)
         {
             value.Visibility = isGone ? ViewStates.Gone : ViewStates.Visible;
