@@ -239,11 +239,11 @@ namespace Garrino.Mobile.Controllers
                                 {
                                     if (requestStatusAgregar == RequestStatusEnum.Error)
                                     {
-                                        callback?.Invoke(requestStatus, message);
+                                        callback?.Invoke(requestStatus, "Algunos productos no se pudieron agregar al carrito.");
                                         return;
                                     }
 
-                                    callback?.Invoke(requestStatus, "Algunos productos no se pudieron agregar al carrito.");
+                                    callback?.Invoke(requestStatus, message);
                                 });
                             }
                             else
@@ -861,7 +861,7 @@ namespace Garrino.Mobile.Controllers
             CartController cart = GetLocalData();
 
             //Borrar los productos excepto los de primera compra
-            List<CartProductController> carrito = cart.Productos;
+            List<CartProductController> carrito = cart?.Productos ?? new List<CartProductController>();
             List<ProductoPrimeraCompra> productosPrimeraCompra = GetProductosPrimeraCompra();
             // Removing from this list also changes the loaded Productos of the local cart object,
             // but that object is not saved here.

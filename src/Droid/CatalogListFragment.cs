@@ -166,7 +166,7 @@ namespace Garrino.Mobile.Droid
         private void RegisterFuncionality(int funcionalityId)
         {
             FuncionalityRegistryController.GetFuncionalityRegistry(funcionalityId, (RequestStatusEnum requestStatus, string message) => {
-                if (requestStatus == RequestStatusEnum.OK)
+                if (requestStatus == RequestStatusEnum.Success)
                 {
                     Console.WriteLine("Register FuncionalityId: {0}. Success message: {1} ", funcionalityId, message);
                 }

@@ -264,7 +264,7 @@ namespace Garrino.Mobile.Droid {
 				return;
 			}
 
-			adapter = new SimpleRecyclerViewAdapter<OrderProductController>(Resource.Layout.row_order_product, Resource.Layout.row_order_product_summary) {
+			adapter = new SimpleRecyclerViewAdapter<OrderProductController>(Resource.Layout.row_order_product_summary, Resource.Layout.row_order_product) {
 				GetItemViewTypeFor = (OrderProductController item, int position) => {
 					// View type 0 (summary layout) only for position 0; all other positions use
 					// the product row layout.

@@ -391,8 +391,8 @@ namespace Garrino.Mobile.Droid
 					var ordenesCargadas = OrderController.GetOrdenesCargadas();
 					// Paging trigger: binding a row past the count already loaded asks for the
 					// next page, unless a load is running or nothing has loaded yet. Example: with
-					// 20 orders loaded, binding position 21 fetches more.
-					if (ordenesCargadas != 0 && position > ordenesCargadas && !caragandoOrdenes)
+					// 20 orders loaded, binding position 20 fetches more.
+					if (ordenesCargadas != 0 && position >= ordenesCargadas && !caragandoOrdenes)
 						GetRemoteData(false);
 				}
 			};

@@ -198,7 +198,7 @@ namespace Garrino.Mobile.Droid
         {
             FuncionalityRegistryController.GetFuncionalityRegistry(funcionalityId, (RequestStatusEnum requestStatus, string message) =>
             {
-                if (requestStatus == RequestStatusEnum.OK)
+                if (requestStatus == RequestStatusEnum.Success)
                 {
                     System.Console.WriteLine("Register FuncionalityId: {0}. Success message: {1} ", funcionalityId, message);
                 }
@@ -263,7 +263,7 @@ namespace Garrino.Mobile.Droid
                 {
                     // Changing store with items in the cart needs confirmation, because the change
                     // may empty the cart.
-                    if (cart.TotalProducts > 0)
+                    if (cart?.TotalProducts > 0)
                     {
                         var mensaje = ParametroController.GetParametroValor("MensajeVaciarCarrito");
                         var config = new DialogoConfirmarConfiguracion
@@ -308,7 +308,7 @@ namespace Garrino.Mobile.Droid
 
         /// <summary>
         /// Changes the store on the server first. The profile session is only updated if that call
-        /// returns OK.
+        /// succeeds.
         /// </summary>
         private void CambiarTienda(int indice)
         {
@@ -318,7 +318,7 @@ namespace Garrino.Mobile.Droid
 
             CartController.CambiarTienda(sucursalseleccionada, (RequestStatusEnum estatus, string mensaje) =>
             {
-                if (estatus == RequestStatusEnum.OK)
+                if (estatus == RequestStatusEnum.Success)
                 {
                     CambiarTiendaPerfil(indice);
                 }
@@ -490,14 +490,14 @@ namespace Garrino.Mobile.Droid
 
                     SessionController.DeleteAccountRemote(user.Usuario, user.Password, SistemaOperativoEnum.Android, token, user.MembershipNumber, async (RequestStatusEnum requestStatus, string message) =>
                     {
-                        if (requestStatus == RequestStatusEnum.OK)
+                        if (requestStatus == RequestStatusEnum.Success)
                         {
                             // Local sign-out happens only after the server confirms. The
-                            // LogoutInceptio result is not used.
+                            // LogoutBrareria result is not used.
                             if (this.Activity is NavigationActivity mainActivity)
                             {
                                 mainActivity.SignOut();
-                                UserSessionController.LogoutInceptio(user.A, (RequestStatusEnum logoutStatus, string logoutMessage) =>
+                                UserSessionController.LogoutBrareria(user.A, (RequestStatusEnum logoutStatus, string logoutMessage) =>
                                 {
                                 });
                             }
@@ -541,12 +541,12 @@ namespace Garrino.Mobile.Droid
                     // Same flow as DeleteAccount, but the server only needs the user name.
                     SessionController.SignOutRemote(user.Usuario, async (RequestStatusEnum requestStatus, string message) =>
                     {
-                        if (requestStatus == RequestStatusEnum.OK)
+                        if (requestStatus == RequestStatusEnum.Success)
                         {
                             if (this.Activity is NavigationActivity mainActivity)
                             {
                                 mainActivity.SignOut();
-                                UserSessionController.LogoutInceptio(user.A, (RequestStatusEnum logoutStatus, string logoutMessage) =>
+                                UserSessionController.LogoutBrareria(user.A, (RequestStatusEnum logoutStatus, string logoutMessage) =>
                                 {
                                 });
                             }
@@ -570,7 +570,7 @@ namespace Garrino.Mobile.Droid
         {
             SaldoFavorController.GetRemoteDataForUser((RequestStatusEnum requestStatus, string message) =>
             {
-                if (requestStatus == RequestStatusEnum.OK)
+                if (requestStatus == RequestStatusEnum.Success)
                 {
                     // "C" formats with the current culture's currency symbol and decimals.
                     creditBalanceTextView.Text = SaldoFavorController.SaldoTotal.ToString("C");
@@ -588,7 +588,7 @@ namespace Garrino.Mobile.Droid
         {
             SaldoFavorController.GetVentasSocio((RequestStatusEnum requestStatus, string message) =>
             {
-                if (requestStatus == RequestStatusEnum.OK)
+                if (requestStatus == RequestStatusEnum.Success)
                 {
                     // Replaces the percentage set in SetView with the text NivelController works
                     // out from the sales just loaded.
@@ -610,7 +610,7 @@ namespace Garrino.Mobile.Droid
             //Obtiene las direcciones del socio y las guarda en BD
             AddressController.GetRemoteDataForUser(userSession?.ProfileId ?? 0, (RequestStatusEnum requestStatus, string message) =>
             {
-                if (requestStatus == RequestStatusEnum.OK)
+                if (requestStatus == RequestStatusEnum.Success)
                 {
                     SetAddresses();
                 }
@@ -628,7 +628,7 @@ namespace Garrino.Mobile.Droid
             //Obtiene los RFC del socio y los guarda en BD
             RegistryKeyController.GetRemoteDataForUser(userSession?.ProfileId ?? 0, (RequestStatusEnum requestStatus, string message) =>
             {
-                if (requestStatus == RequestStatusEnum.OK)
+                if (requestStatus == RequestStatusEnum.Success)
                 {
                     SetRegistryKeys();
                 }
@@ -889,6 +889,7 @@ namespace Garrino.Mobile.Droid
 
             };
             defaultRegistryKeyAutoComplete.Adapter = RfcAdapter;
+            defaultRegistryKeyAutoComplete.SetSelection(rfcs.FindIndex(r => r.RfcCode == userSession?.DefaultRegistryKeyId));
 
         }
 
@@ -1028,6 +1029,7 @@ namespace Garrino.Mobile.Droid
             cartLinearLayout.Click += CartButton_Click;
             defaultAddressAutoComplete.ItemClick += DefaultAddressAutoComplete_ItemClick;
             defaultStoreAutoComplete.ItemClick += DefaultStoreAutoComplete_ItemClick;
+            defaultRegistryKeyAutoComplete.ItemSelected += DefaultRegistryKeyAutoComplete_ItemClick;
             notificacionButton.Click += NotificationsButton_Click;
             registryKeyAddButton.Click += RegistryKeyAddButton_Click;
             registryKeyEditButton.Click += RegistryKeyEditButton_Click;

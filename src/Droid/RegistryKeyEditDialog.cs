@@ -65,8 +65,7 @@ namespace Garrino.Mobile.Droid
         string codigoPostalAnterior;
 
         /// <summary>
-        /// True when the record has no nickname. This choice between create and update ignores
-        /// RfcCode, which only picks the title.
+        /// True when the record has no RFC, its key: the same test that picks the title.
         /// </summary>
         bool agregar;
 
@@ -120,10 +119,8 @@ namespace Garrino.Mobile.Droid
 
             titleTextView.SetText(!string.IsNullOrEmpty(this.registryKey.RfcCode) ? Resource.String.edit_registry_key : Resource.String.add_registry_key);
 
-            // Add mode is decided by the nickname, while the title above is decided by the RFC. A
-            // record with an RFC but no nickname shows the edit title and is still sent as a new
-            // record.
-            agregar = string.IsNullOrEmpty(this.registryKey.AddressNickName);
+            // Add mode, like the title above, is decided by the RFC, which keys the record.
+            agregar = string.IsNullOrEmpty(this.registryKey.RfcCode);
 
             CancelButton.Click += CancelButton_Click;
             saveButton.Click += SaveButton_Click;

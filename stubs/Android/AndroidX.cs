@@ -210,9 +210,8 @@ namespace AndroidX.Fragment.App
         public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.StartActivity(RequireActivity(), intent, requestCode, this);
 
-        // The device grants what the app asks for.
         public void RequestPermissions(string[] permissions, int requestCode) =>
-            ActivityThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Permission.Granted).ToArray()));
+            ActivityThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(ActivityThread.Answer).ToArray()));
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -514,8 +513,7 @@ namespace AndroidX.Core.Content
     public static class ContextCompat
     {
         public static int GetColor(Context context, int id) => ResourceTable.Color(id);
-        // The device grants every permission the app declares and asks for.
-        public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
+        public static Permission CheckSelfPermission(Context context, string permission) => ActivityThread.Answer(permission);
     }
 }
 

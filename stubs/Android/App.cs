@@ -140,6 +140,11 @@ namespace Android.App
 
         public static IReadOnlyList<(string Kind, string Text)> Events { get { lock (gate) return events.ToList(); } }
 
+        // The person's answer when the app asks for a permission: granted unless listed here (tests deny through it).
+        public static readonly HashSet<string> DeniedPermissions = new HashSet<string>();
+
+        internal static Permission Answer(string permission) { lock (gate) return DeniedPermissions.Contains(permission) ? Permission.Denied : Permission.Granted; }
+
         public static void Record(string kind, string text)
         {
             lock (gate) events.Add((kind, text));
@@ -364,9 +369,8 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.StartActivity(this, intent, requestCode, null);
         public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 
-        // The device grants what the app asks for.
         public void RequestPermissions(string[] permissions, int requestCode) =>
-            ActivityThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Permission.Granted).ToArray()));
+            ActivityThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(ActivityThread.Answer).ToArray()));
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
