@@ -13,7 +13,7 @@ namespace Garrino.Mobile.Server
     // "pedidos" table (the members' orders, by ProfileId), so they list with the data's and read the same.
     // Estatus, MetodoPago and MetodoEnvio hold the names of the app's OrderStatusEnum, PaymentMethodEnum, ShippingMethodEnum;
     // Precio of a line is its unit price; Paqueteria is the courier's name; cash and in-store payments carry
-    // FechaLimitePago and ReferenciaPago.
+    // FechaLimitePago and ReferenciaPago; Factura (an invoice was asked for) is the one field the data's records lack.
     public class Pedido
     {
         public long Id { get; set; }
@@ -90,8 +90,6 @@ namespace Garrino.Mobile.Server
             rutas["applypayment"] = Pagar;
         }
 
-        static readonly CultureInfo mx = CultureInfo.GetCultureInfo("es-MX");
-
         static object Agregar(Llamada l)
         {
             long productId = (long?)l.Entrada["productId"] ?? 0;
@@ -145,7 +143,7 @@ namespace Garrino.Mobile.Server
                 if (carrito.Cupones.Contains(codigo))
                     throw new Falla($"El cupón {codigo} ya está aplicado.");
                 if (Importes(l.Datos, l.Usuario).Subtotal < (double)cupon["MontoMinimo"])
-                    throw new Falla($"El cupón {codigo} aplica en compras desde {((double)cupon["MontoMinimo"]).ToString("C0", mx)}.");
+                    throw new Falla($"El cupón {codigo} aplica en compras desde ${((double)cupon["MontoMinimo"]).ToString("#,0", CultureInfo.InvariantCulture)}.");
                 carrito.Cupones.Add(codigo);
             }
             return Carritos.Resumen(l.Datos, l.Usuario);
