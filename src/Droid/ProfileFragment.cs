@@ -1029,7 +1029,7 @@ namespace Garrino.Mobile.Droid
             cartLinearLayout.Click += CartButton_Click;
             defaultAddressAutoComplete.ItemClick += DefaultAddressAutoComplete_ItemClick;
             defaultStoreAutoComplete.ItemClick += DefaultStoreAutoComplete_ItemClick;
-            defaultRegistryKeyAutoComplete.ItemSelected += DefaultRegistryKeyAutoComplete_ItemClick;
+            defaultRegistryKeyAutoComplete.ItemSelected += (s, e) => DefaultRegistryKeyAutoComplete_ItemClick(s, new ItemClickEventArgs(e.Parent, e.View, e.Position, e.Id));
             notificacionButton.Click += NotificationsButton_Click;
             registryKeyAddButton.Click += RegistryKeyAddButton_Click;
             registryKeyEditButton.Click += RegistryKeyEditButton_Click;

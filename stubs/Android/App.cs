@@ -2,6 +2,7 @@
 // queue, the activity stack and lifecycle, dialogs, the download manager, and what the device
 // recorded for the person (toasts, links, downloads, clipboard, crashes).
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -37,6 +38,8 @@ namespace Android.App
         // Loads the app's resources and starts the main thread (once per process).
         public static void Start(Assembly app)
         {
+            // The phone's locale: a device in Mexico.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("es-MX");
             ResourceTable.Load(app);
             lock (gate)
             {

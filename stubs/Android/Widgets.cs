@@ -448,9 +448,13 @@ namespace Android.Widget
             public long Id { get; }
         }
 
-        public class ItemSelectedEventArgs : ItemClickEventArgs
+        public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
         }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;

@@ -38,14 +38,7 @@ namespace Garrino.Mobile.Tests
         // Signs in and opens the Zapatilla Alessa (sizes 22-26, $899) from the search.
         static Phone Alessa(Usuario socio)
         {
-            SessionController.SignOut();
-            var phone = new Phone(typeof(LauncherActivity).Assembly);
-            phone.Boot();
-            Assert.True(phone.Wait());
-            phone.Type("accountEditText", socio.Email);
-            phone.Type("passwordEditText", "Carrito#1");
-            phone.Click("signInButton");
-            Assert.True(phone.Wait());
+            var phone = ServidorFixture.Entrar(socio.Email, "Carrito#1");
             phone.Type("searchEditText", "alessa");
             Assert.True(phone.Wait());
             phone.Click("productoRecyclerView", 1);

@@ -42,20 +42,7 @@ namespace Garrino.Mobile.Tests
         }
 
         // Signs in on the launcher and opens the catalogues tab.
-        static Phone Catalogos(Usuario socio)
-        {
-            SessionController.SignOut();
-            var phone = new Phone(typeof(LauncherActivity).Assembly);
-            phone.Boot();
-            Assert.True(phone.Wait());
-            phone.Type("accountEditText", socio.Email);
-            phone.Type("passwordEditText", socio.Password);
-            phone.Click("signInButton");
-            Assert.True(phone.Wait());
-            phone.Click("catalogsTab");
-            Assert.True(phone.Wait());
-            return phone;
-        }
+        static Phone Catalogos(Usuario socio) => ServidorFixture.Entrar(socio.Email, socio.Password, "catalogsTab");
 
         static Phone Avisos(Phone phone)
         {

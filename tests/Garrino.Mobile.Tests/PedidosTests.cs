@@ -40,20 +40,7 @@ namespace Garrino.Mobile.Tests
             });
 
         // Signs in on the launcher and opens the orders tab.
-        static Phone Pedidos(string cuenta, string clave)
-        {
-            SessionController.SignOut();
-            var phone = new Phone(typeof(LauncherActivity).Assembly);
-            phone.Boot();
-            Assert.True(phone.Wait());
-            phone.Type("accountEditText", cuenta);
-            phone.Type("passwordEditText", clave);
-            phone.Click("signInButton");
-            Assert.True(phone.Wait());
-            phone.Click("ordersTab");
-            Assert.True(phone.Wait());
-            return phone;
-        }
+        static Phone Pedidos(string cuenta, string clave) => Entrar(cuenta, clave, "ordersTab");
 
         static Phone Abrir(Phone phone, long pedido)
         {

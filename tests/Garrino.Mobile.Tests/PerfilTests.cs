@@ -41,17 +41,7 @@ namespace Garrino.Mobile.Tests
         }
 
         // Signs in on the launcher and opens the profile tab.
-        static Phone Perfil(string cuenta, string clave = "Perfil#1")
-        {
-            SessionController.SignOut();
-            var phone = new Phone(typeof(LauncherActivity).Assembly);
-            phone.Boot();
-            Assert.True(phone.Wait());
-            Llenar(phone, "accountEditText", cuenta, "passwordEditText", clave);
-            Pulsar(phone, "signInButton");
-            Pulsar(phone, "profileTab");
-            return phone;
-        }
+        static Phone Perfil(string cuenta, string clave = "Perfil#1") => Entrar(cuenta, clave, "profileTab");
 
         static void Llenar(Phone phone, params string[] campos)
         {

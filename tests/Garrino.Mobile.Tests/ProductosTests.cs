@@ -29,11 +29,7 @@ namespace Garrino.Mobile.Tests
 
         static Phone Entrar(Usuario socio)
         {
-            SessionController.SignOut();
-            var phone = new Phone(typeof(ProductListFragment).Assembly);
-            phone.Boot();
-            Assert.True(phone.Wait());
-            Hacer(phone, "type accountEditText " + socio.Email, "type passwordEditText Productos#1", "click signInButton");
+            var phone = ServidorFixture.Entrar(socio.Email, "Productos#1");
             Assert.IsType<NavigationActivity>(phone.Activity);
             return phone;
         }

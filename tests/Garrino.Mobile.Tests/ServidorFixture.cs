@@ -1,9 +1,11 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
+using Device;
 using Garrino.Mobile.Controllers;
 using Garrino.Mobile.CouchBase;
 using Garrino.Mobile.Data;
+using Garrino.Mobile.Droid;
 using Garrino.Mobile.Server;
 using Xunit;
 
@@ -26,6 +28,25 @@ namespace Garrino.Mobile.Tests
         public void Dispose()
         {
             Servidor.Stop();
+        }
+
+        // Signs in on the launcher as a person does and, given a tab, opens it.
+        public static Phone Entrar(string cuenta, string clave, string pestana = null)
+        {
+            SessionController.SignOut();
+            var phone = new Phone(typeof(LauncherActivity).Assembly);
+            phone.Boot();
+            Assert.True(phone.Wait());
+            phone.Type("accountEditText", cuenta);
+            phone.Type("passwordEditText", clave);
+            phone.Click("signInButton");
+            Assert.True(phone.Wait());
+            if (pestana != null)
+            {
+                phone.Click(pestana);
+                Assert.True(phone.Wait());
+            }
+            return phone;
         }
 
         // Waits for an app call that reports (status, message) through its callback.
