@@ -116,16 +116,6 @@ namespace Garrino.Mobile.Server
             return Carritos.Resumen(l.Datos, l.Usuario);
         }
 
-        static (double Subtotal, double Descuento) Importes(Datos datos, Usuario usuario)
-        {
-            lock (datos.Candado)
-            {
-                var carrito = Carritos.De(datos, usuario);
-                double subtotal = carrito.Lineas.Sum(x => Carritos.Precio(datos, usuario, x.ProductId) * x.Quantity);
-                return (subtotal, Math.Min(subtotal, Carritos.Descuento(datos, carrito, subtotal)));
-            }
-        }
-
         static string Codigo(Llamada l) => ((string)l.Entrada["couponClaimCode"] ?? "").Trim().ToUpperInvariant();
 
         static object ReclamarCupon(Llamada l)
@@ -142,7 +132,7 @@ namespace Garrino.Mobile.Server
                 var carrito = Carritos.De(l.Datos, l.Usuario);
                 if (carrito.Cupones.Contains(codigo))
                     throw new Falla($"El cupón {codigo} ya está aplicado.");
-                if (Importes(l.Datos, l.Usuario).Subtotal < (double)cupon["MontoMinimo"])
+                if (Carritos.Importes(l.Datos, l.Usuario).Subtotal < (double)cupon["MontoMinimo"])
                     throw new Falla($"El cupón {codigo} aplica en compras desde ${((double)cupon["MontoMinimo"]).ToString("#,0", CultureInfo.InvariantCulture)}.");
                 carrito.Cupones.Add(codigo);
             }
@@ -189,7 +179,7 @@ namespace Garrino.Mobile.Server
         // Shipping is the courier's cost; insurance, when chosen, its percentage of what the goods cost after discounts.
         static (double Subtotal, double Descuento, double Envio, double Seguro) Cuenta(Llamada l, JToken paqueteria, bool seguro)
         {
-            var (subtotal, descuento) = Importes(l.Datos, l.Usuario);
+            var (subtotal, descuento) = Carritos.Importes(l.Datos, l.Usuario);
             double envio = paqueteria == null ? 0 : (double)paqueteria["Costo"];
             double importeSeguro = paqueteria != null && seguro ? Math.Round((subtotal - descuento) * (double)paqueteria["SeguroPorcentaje"] / 100, 2) : 0;
             return (subtotal, descuento, envio, importeSeguro);
@@ -279,7 +269,8 @@ namespace Garrino.Mobile.Server
             };
         }
 
-        static double Saldo(Datos datos, Usuario usuario) =>
+        // The balance of the member's store credit: the movements not voided, redemptions taken off.
+        public static double Saldo(Datos datos, Usuario usuario) =>
             datos.Tabla("saldos").FirstOrDefault(s => (string)s["MembershipNumber"] == usuario.MembershipNumber)?["Movimientos"]
                 .Where(m => (string)m["VoidFlag"] != "true")
                 .Sum(m => double.Parse((string)m["ActivityAmount"], CultureInfo.InvariantCulture) * ((string)m["TransactionType"] == "Redemption" ? -1 : 1)) ?? 0;

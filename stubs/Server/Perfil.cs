@@ -144,8 +144,7 @@ namespace Garrino.Mobile.Server
             {
                 var cuenta = llamada.Datos.Tabla("saldos").FirstOrDefault(s => (string)s["MembershipNumber"] == tarjeta);
                 var movimientos = cuenta?["Movimientos"].Cast<JObject>().ToList() ?? new List<JObject>();
-                double saldo = movimientos.Where(m => (string)m["VoidFlag"] != "true")
-                    .Sum(m => double.Parse((string)m["ActivityAmount"], CultureInfo.InvariantCulture) * ((string)m["TransactionType"] == "Redemption" ? -1 : 1));
+                double saldo = CarritoCompra.Saldo(llamada.Datos, llamada.Usuario);
                 return new
                 {
                     CardSerialNumber = "S" + tarjeta,

@@ -201,6 +201,17 @@ namespace Garrino.Mobile.Server
                 .Where(c => c != null && subtotal >= (double)c["MontoMinimo"])
                 .Sum(c => (string)c["Tipo"] == "Porcentaje" ? subtotal * (double)c["Valor"] / 100 : (double)c["Valor"]), 2);
 
+        // The goods of the user's cart at their store's prices, and the coupons' discount (never above them).
+        public static (double Subtotal, double Descuento) Importes(Datos datos, Usuario usuario)
+        {
+            lock (datos.Candado)
+            {
+                var carrito = De(datos, usuario);
+                double subtotal = carrito.Lineas.Sum(x => Precio(datos, usuario, x.ProductId) * x.Quantity);
+                return (subtotal, Math.Min(subtotal, Descuento(datos, carrito, subtotal)));
+            }
+        }
+
         public static object Resumen(Datos datos, Usuario usuario)
         {
             lock (datos.Candado)
@@ -215,7 +226,7 @@ namespace Garrino.Mobile.Server
                     CatalogRefId = l.Sku,
                     PriceInfo = new { CurrencyCode = "MXN", Amount = Precio(datos, usuario, l.ProductId) * l.Quantity },
                 }).ToList();
-                double subtotal = lineas.Sum(l => l.PriceInfo.Amount), descuento = Math.Min(subtotal, Descuento(datos, carrito, subtotal));
+                var (subtotal, descuento) = Importes(datos, usuario);
                 return new
                 {
                     Order = new
