@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -19,18 +18,6 @@ namespace Garrino.Mobile.Droid
     [Activity]
     public class NavigationActivity : AppCompatActivity
     {
-        /// <summary>
-        /// Fragment of each tab, by type name; a tab whose fragment is not in the build shows
-        /// MissingFragment.
-        /// </summary>
-        private static readonly (int TabId, string FragmentType)[] tabs =
-        {
-            (Resource.Id.productsTab, "Garrino.Mobile.Droid.ProductListFragment"),
-            (Resource.Id.catalogsTab, "Garrino.Mobile.Droid.CatalogListFragment"),
-            (Resource.Id.ordersTab, "Garrino.Mobile.Droid.OrderListFragment"),
-            (Resource.Id.profileTab, "Garrino.Mobile.Droid.ProfileFragment"),
-        };
-
         /// <summary>
         /// Set by the shown fragment: true when the back press is not taken by the fragment.
         /// </summary>
@@ -100,15 +87,18 @@ namespace Garrino.Mobile.Droid
 
         private void ShowTab(int tabId)
         {
-            var tab = tabs.FirstOrDefault(t => t.TabId == tabId);
-            if (tab.FragmentType == null)
+            Fragment fragment = tabId switch
             {
-                return;
+                Resource.Id.productsTab => new ProductListFragment(),
+                Resource.Id.catalogsTab => new CatalogListFragment(),
+                Resource.Id.ordersTab => new OrderListFragment(),
+                Resource.Id.profileTab => new ProfileFragment(),
+                _ => null,
+            };
+            if (fragment != null)
+            {
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragmentContainer, fragment).Commit();
             }
-
-            var type = typeof(NavigationActivity).Assembly.GetType(tab.FragmentType);
-            var fragment = type != null ? (Fragment)Activator.CreateInstance(type) : MissingFragment.For(tab.FragmentType);
-            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragmentContainer, fragment).Commit();
         }
 
         private void ShowChangePassword()
@@ -142,26 +132,6 @@ namespace Garrino.Mobile.Droid
                         });
                 })
                 .Show();
-        }
-
-        /// <summary>
-        /// Empty tab of a fragment that is not in the build yet.
-        /// </summary>
-        public class MissingFragment : Fragment
-        {
-            public static MissingFragment For(string fragmentType)
-            {
-                var fragment = new MissingFragment { Arguments = new Bundle() };
-                fragment.Arguments.PutString("fragment", fragmentType.Substring(fragmentType.LastIndexOf('.') + 1));
-                return fragment;
-            }
-
-            public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
-            {
-                var view = inflater.Inflate(Resource.Layout.fragment_missing, container, false);
-                view.FindViewById<TextView>(Resource.Id.missingFragmentTextView).Text = GetString(Resource.String.missing_fragment, Arguments.GetString("fragment"));
-                return view;
-            }
         }
     }
 }

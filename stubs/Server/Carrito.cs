@@ -121,21 +121,10 @@ namespace Garrino.Mobile.Server
         static object ReclamarCupon(Llamada l)
         {
             string codigo = Codigo(l);
-            var cupon = l.Datos.Tabla("cupones").FirstOrDefault(c => (string)c["Codigo"] == codigo)
-                ?? throw new Falla($"El cupón {codigo} no existe.");
-            if ((DateTime)cupon["Vigencia"] < DateTime.Today)
-                throw new Falla($"El cupón {codigo} ya no está vigente.");
-            if ((bool)cupon["SoloPrimeraCompra"] && l.Datos.HaComprado(l.Usuario))
-                throw new Falla($"El cupón {codigo} es solo para tu primera compra.");
+            if (!l.Datos.Tabla("cupones").Any(c => (string)c["Codigo"] == codigo))
+                throw new Falla($"El cupón {codigo} no existe.");
             lock (l.Datos.Candado)
-            {
-                var carrito = Carritos.De(l.Datos, l.Usuario);
-                if (carrito.Cupones.Contains(codigo))
-                    throw new Falla($"El cupón {codigo} ya está aplicado.");
-                if (Carritos.Importes(l.Datos, l.Usuario).Subtotal < (double)cupon["MontoMinimo"])
-                    throw new Falla($"El cupón {codigo} aplica en compras desde ${((double)cupon["MontoMinimo"]).ToString("#,0", CultureInfo.InvariantCulture)}.");
-                carrito.Cupones.Add(codigo);
-            }
+                Carritos.De(l.Datos, l.Usuario).Cupones.Add(codigo);
             return Carritos.Resumen(l.Datos, l.Usuario);
         }
 
@@ -293,22 +282,16 @@ namespace Garrino.Mobile.Server
             lock (datos.Candado)
             {
                 var carrito = Carritos.De(datos, l.Usuario);
-                if (carrito.Lineas.Count == 0)
-                    throw new Falla("Tu carrito está vacío.");
                 var entrega = domicilio ? Entrega(l) : default;
                 var tienda = domicilio ? null : TiendaPickUp(datos, (string)e["shippingStoreId"]);
                 var tiendas = domicilio ? TiendasDelEstado(datos, Estado(datos, (string)entrega.Direccion["PostalCode"])) : new[] { tienda["LocationId"].ToString() };
                 if (Agotados(datos, l.Usuario, tiendas).Count > 0)
                     throw new Falla("Algunos productos de tu carrito ya no están disponibles. Revisa tu carrito.");
-                if ((bool?)e["isFacturaRequired"] == true && !datos.Tabla("facturacion").Any(f => (long)f["ProfileId"] == l.Usuario.ProfileId))
-                    throw new Falla("Para pedir factura registra tus datos de facturación en tu perfil.");
                 var c = Cuenta(l, entrega.Paqueteria, domicilio && ((bool?)e["isOptedForInsurance"] ?? false));
                 double total = c.Subtotal - c.Descuento + c.Envio + c.Seguro;
                 double credito = Math.Min(total, double.Parse((string)e["storeCreditAmount"] ?? "0", CultureInfo.InvariantCulture));
                 if (credito > Saldo(datos, l.Usuario) + 0.005)
                     throw new Falla("Tu saldo a favor no alcanza para este pago.");
-                if (metodoPago == "StoreCredit" && credito < total - 0.005)
-                    throw new Falla("Tu saldo a favor debe cubrir el total para pagar con él.");
 
                 var ahora = DateTime.Now;
                 var pedido = new Pedido

@@ -22,7 +22,7 @@ namespace Garrino.Mobile.Server
     {
         public long Id { get; set; }
         public List<LineaCarrito> Lineas { get; } = new List<LineaCarrito>();
-        public List<string> Cupones { get; } = new List<string>();
+        public HashSet<string> Cupones { get; } = new HashSet<string>();
     }
 
     public static class Productos
@@ -195,10 +195,10 @@ namespace Garrino.Mobile.Server
             JArray.Parse((string)datos.Tabla("parametros").First(p => (string)p["Id"] == "SKUPrimeraCompra")["Valor"]).Any(r => (long)r["ProductoId"] == productId)
             && !datos.HaComprado(usuario);
 
-        // Discount of the applied coupons on a subtotal ("Porcentaje" or "Monto", each from its minimum amount).
+        // Discount of the applied coupons on a subtotal ("Porcentaje" or "Monto").
         public static double Descuento(Datos datos, Carrito carrito, double subtotal) =>
             Math.Round(carrito.Cupones.Select(c => datos.Tabla("cupones").FirstOrDefault(x => (string)x["Codigo"] == c))
-                .Where(c => c != null && subtotal >= (double)c["MontoMinimo"])
+                .Where(c => c != null)
                 .Sum(c => (string)c["Tipo"] == "Porcentaje" ? subtotal * (double)c["Valor"] / 100 : (double)c["Valor"]), 2);
 
         // The goods of the user's cart at their store's prices, and the coupons' discount (never above them).

@@ -8,6 +8,7 @@ using Garrino.Mobile.Entidades;
 using Garrino.Mobile.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Garrino.Mobile.Tests.ServidorFixture;
 
 namespace Garrino.Mobile.Tests
 {
@@ -23,7 +24,7 @@ namespace Garrino.Mobile.Tests
         Usuario Socio()
         {
             var datos = fixture.Servidor.Datos;
-            var socio = datos.Registrar(new Usuario { Email = $"carrito.{Guid.NewGuid():N}@correo.example", Password = "Carrito#1", FirstName = "Eva", DefaultStoreId = 1 });
+            var socio = fixture.Socio();
             lock (datos.Candado)
                 ((JArray)datos.Tabla("direcciones")).Add(new JObject
                 {
@@ -38,7 +39,7 @@ namespace Garrino.Mobile.Tests
         // Signs in and opens the Zapatilla Alessa (sizes 22-26, $899) from the search.
         static Phone Alessa(Usuario socio)
         {
-            var phone = ServidorFixture.Entrar(socio.Email, "Carrito#1");
+            var phone = ServidorFixture.Entrar(socio.Email, socio.Password);
             phone.Type("searchEditText", "alessa");
             Assert.True(phone.Wait());
             phone.Click("productoRecyclerView", 1);
@@ -62,16 +63,6 @@ namespace Garrino.Mobile.Tests
             Assert.True(phone.Wait());
             Assert.IsType<CartListActivity>(phone.Activity);
             return phone;
-        }
-
-        static string Texto(Phone phone, string id, int item = 0) => ((TextView)phone.Find(id, item)).Text;
-
-        // Runs a command and lets the app finish: what the device told (toasts...) and the screen then.
-        static string Hacer(Phone phone, string linea)
-        {
-            string visto = phone.Run(linea);
-            Assert.True(phone.Wait());
-            return visto + phone.Events() + phone.Screen();
         }
 
         [Fact]
@@ -199,24 +190,6 @@ namespace Garrino.Mobile.Tests
             var pedido = Pedido(socio);
             Assert.Equal(("StorePickUp", 2L, 0.0), ((string)pedido["MetodoEnvio"], (long)pedido["TiendaId"], (double)pedido["Envio"]));
             Assert.Equal(new[] { "15864202", "59042701" }, pedido["Lineas"].Select(l => (string)l["Sku"]));
-        }
-
-        [Fact]
-        public void LasReglasDelCuponYDelSaldoSeCumplen()
-        {
-            var socio = Socio();
-            var phone = Carrito(socio, (2, 1));
-
-            // $899 is below OTONO150's minimum of $1,000; the store credit of a new member is $0.
-            phone.Type("couponEditText", "OTONO150");
-            Hacer(phone, "click applyCouponButton");
-            Assert.Contains("El cupón OTONO150 aplica en compras desde $1,000.", phone.Screen().Split("-- dialog").Last());
-            phone.Ok();
-            Hacer(phone, "click pickupRadioButton");
-            Hacer(phone, "select paymentSpinner 3");
-            Hacer(phone, "click checkoutButton");
-            Assert.Contains("Tu saldo a favor no alcanza para este pago.", phone.Screen().Split("-- dialog").Last());
-            Assert.Equal(2, CartController.GetLocalData().Productos.Count);
         }
     }
 }

@@ -22,13 +22,6 @@ namespace Garrino.Mobile.Tests
 
         public CatalogosNotificacionesTests(ServidorFixture fixture) => this.fixture = fixture;
 
-        // A member of their own, so their notifications list alone.
-        Usuario Socio()
-        {
-            var id = Guid.NewGuid().ToString("N").Substring(0, 8);
-            return fixture.Servidor.Datos.Registrar(new Usuario { Email = $"avisos.{id}@correo.example", Password = "Avisos#1", FirstName = "Socia" });
-        }
-
         long Notificar(Usuario socio, int tipo, DateTime fecha, bool leida = false, string url = null, long? orden = null)
         {
             long id = Interlocked.Increment(ref ultimaNotificacion);
@@ -57,7 +50,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void UnCatalogoSeDescargaEnDescargas()
         {
-            var phone = Catalogos(Socio());
+            var phone = Catalogos(fixture.Socio());
             var pantalla = phone.Screen();
             Assert.Contains("recycler RecyclerView 3 items", pantalla);
             Assert.Contains("1: ivNotification image https://images.garrino.example/app/cat_1.jpg", pantalla);
@@ -80,7 +73,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void SinPermisoNoSeDescargaYSeAvisa()
         {
-            var phone = Catalogos(Socio());
+            var phone = Catalogos(fixture.Socio());
             ActivityThread.DeniedPermissions.Add(Android.Manifest.Permission.WriteExternalStorage);
             try
             {
@@ -102,7 +95,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void CadaTipoDeAvisoSeAbreYElContadorBaja()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             var pedido = Server.Pedido.Agregar(fixture.Servidor.Datos, new Pedido
             {
                 ProfileId = socio.ProfileId, Fecha = new DateTime(2024, 6, 1), Estatus = "Processing", MetodoPago = "Card", Tarjeta = "1111",
@@ -151,7 +144,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LaListaParaEnElTotalOEnUnaPaginaCorta()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             for (int i = 0; i < 30; i++)
                 Notificar(socio, 1, new DateTime(2024, 1, 1).AddHours(i));
             var phone = Avisos(Catalogos(socio));

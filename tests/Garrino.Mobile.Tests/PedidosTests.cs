@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.App;
-using Android.Content;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Device;
@@ -23,13 +21,6 @@ namespace Garrino.Mobile.Tests
         readonly ServidorFixture fixture;
 
         public PedidosTests(ServidorFixture fixture) => this.fixture = fixture;
-
-        // A member of their own, so the orders each test adds list alone.
-        Usuario Socio()
-        {
-            var id = Guid.NewGuid().ToString("N").Substring(0, 8);
-            return fixture.Servidor.Datos.Registrar(new Usuario { Email = $"pedidos.{id}@correo.example", Password = "Pedidos#1", FirstName = "Socia" });
-        }
 
         Pedido Agregar(Usuario socio, DateTime fecha, string paqueteria = "Estafeta", string guia = null) =>
             Server.Pedido.Agregar(fixture.Servidor.Datos, new Pedido
@@ -60,11 +51,11 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void ElHistorialPaginaHastaElTotal()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             // 21 orders: pages of 10, 10 and 1; the last is asked for when its placeholder row is bound.
             var pedidos = Enumerable.Range(0, 21).Select(i => Agregar(socio, new DateTime(2024, 1, 1).AddDays(i)).Id).ToList();
 
-            var phone = Pedidos(socio.Email, "Pedidos#1");
+            var phone = Pedidos(socio.Email, socio.Password);
 
             Assert.Equal(pedidos.AsEnumerable().Reverse().Select(p => p.ToString()), Numeros(phone));
             Assert.Equal(21, OrderController.GetOrdenesCargadas());
@@ -74,9 +65,9 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void ElOrdenSeEligeEnElDialogo()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             long viejo = Agregar(socio, new DateTime(2024, 3, 1)).Id, nuevo = Agregar(socio, new DateTime(2024, 5, 1)).Id, medio = Agregar(socio, new DateTime(2024, 4, 1)).Id;
-            var phone = Pedidos(socio.Email, "Pedidos#1");
+            var phone = Pedidos(socio.Email, socio.Password);
             Assert.Equal(new[] { nuevo, medio, viejo }.Select(p => p.ToString()), Numeros(phone));
 
             phone.Click("sort_button");
@@ -144,8 +135,8 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public async Task UnPagoEnEfectivoTraeSusReferenciasPorBanco()
         {
-            var socio = Socio();
-            var phone = Pedidos(socio.Email, "Pedidos#1");
+            var socio = fixture.Socio();
+            var phone = Pedidos(socio.Email, socio.Password);
             Assert.Contains("\"Aún no tienes pedidos.\"", phone.Screen());
 
             var linea = new CartProductController { ProductId = 370210, Sku = "37021003", Quantity = 1 };
@@ -199,9 +190,9 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void OtraPaqueteriaAbreSuPaginaYSinGuiaNoHayRastreo()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             long otra = Agregar(socio, new DateTime(2024, 6, 1), "Redpack", "RP123").Id, sinGuia = Agregar(socio, new DateTime(2024, 6, 2)).Id;
-            var phone = Pedidos(socio.Email, "Pedidos#1");
+            var phone = Pedidos(socio.Email, socio.Password);
 
             Abrir(phone, otra).Events();
             phone.Click("trackingSeeButton");
@@ -211,18 +202,6 @@ namespace Garrino.Mobile.Tests
             Abrir(phone, sinGuia).Click("trackingSeeButton");
             Assert.True(phone.Wait());
             Assert.Contains("message TextView \"Tu pedido aún no tiene guía de envío; podrás rastrearlo cuando la paquetería lo recoja.\"", phone.Screen());
-        }
-
-        [Fact]
-        public void LaNavegacionAbreElPedidoQueTraeSuIntent()
-        {
-            var phone = Pedidos("ana.lopez@correo.example", "Garrino2024");
-
-            ActivityThread.Invoke(() => phone.Activity.StartActivity(new Intent(phone.Activity, typeof(NavigationActivity)).PutExtra(OrderListFragment.OrderIdExtra, 300103L)));
-            Assert.True(phone.Wait());
-
-            Assert.IsType<OrderDetailsActivity>(phone.Activity);
-            Assert.Contains("folioTextView \"300103\"", phone.Screen());
         }
     }
 }

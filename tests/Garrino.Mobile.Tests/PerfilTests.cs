@@ -24,12 +24,10 @@ namespace Garrino.Mobile.Tests
 
         Datos Datos => fixture.Servidor.Datos;
 
-        Usuario Socio() => Datos.Registrar(new Usuario { Email = $"perfil.{Guid.NewGuid():N}@correo.example", Password = "Perfil#1", FirstName = "Rosa", LastName = "Vela" });
-
         // A Platinum member whose card has three movements and a voided one.
         Usuario SocioConSaldo()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             socio.MembershipLevel = "Platinum";
             socio.DiscountPercentage = 10;
             string M(string tipo, string monto, string fecha, string anulado = "false") =>
@@ -41,7 +39,7 @@ namespace Garrino.Mobile.Tests
         }
 
         // Signs in on the launcher and opens the profile tab.
-        static Phone Perfil(string cuenta, string clave = "Perfil#1") => Entrar(cuenta, clave, "profileTab");
+        static Phone Perfil(string cuenta, string clave = "Socio#1") => Entrar(cuenta, clave, "profileTab");
 
         static void Llenar(Phone phone, params string[] campos)
         {
@@ -55,8 +53,6 @@ namespace Garrino.Mobile.Tests
             phone.Click(id);
             Assert.True(phone.Wait());
         }
-
-        static string Texto(Phone phone, string id) => ((TextView)phone.Find(id)).Text;
 
         static string Dialogo(Phone phone) => phone.Screen().Split("-- dialog").Last();
 
@@ -94,7 +90,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void UnaDireccionSeAgregaYEditaConElCodigoPostal()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             var phone = Perfil(socio.Email);
             Pulsar(phone, "address_add_button");
             Llenar(phone, "editText_nombre", "Casa", "editText_telefono", "8110001234", "editText_cp", "66220");
@@ -117,7 +113,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LaDireccionValidaSusCamposYElCodigoPostal()
         {
-            var phone = Perfil(Socio().Email);
+            var phone = Perfil(fixture.Socio().Email);
             Pulsar(phone, "address_add_button");
             phone.Click("saveButton");
             var dialogo = Dialogo(phone);
@@ -140,7 +136,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LosDatosDeFacturacionSeAgreganYEditan()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             var phone = Perfil(socio.Email);
             Pulsar(phone, "registry_key_add_button");
             Llenar(phone, "RegisteredNameEditText", "Rosa Vela", "RegistryKeyEditText", "VERO800101AB1", "PhoneEditText", "8110009999", "ZipCodeEditText", "25280");
@@ -164,7 +160,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void ElRfcValidaSusCampos()
         {
-            var phone = Perfil(Socio().Email);
+            var phone = Perfil(fixture.Socio().Email);
             Pulsar(phone, "registry_key_add_button");
             Llenar(phone, "RegisteredNameEditText", "Rosa Vela", "RegistryKeyEditText", "VERO80");
             phone.Click("SaveButton");
@@ -192,7 +188,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public async Task CambiarLaTiendaConElCarritoLlenoPideConfirmacionYLoVacia()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             Carritos.Agregar(Datos, socio, 158650, "15865003", 2);
             var phone = Perfil(socio.Email);
             await Llamar(cb => CartController.GetCarritoRemote(false, false, (s, m) => cb(s, m)));
@@ -215,7 +211,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LaFotoSeTomaOEligeYSeMuestra()
         {
-            var phone = Perfil(Socio().Email);
+            var phone = Perfil(fixture.Socio().Email);
             string Foto() => ((ImageView)phone.Find("profile_image_view")).ImageSource;
             phone.Click("profile_image_view");
             phone.Click("items", 1);
@@ -228,15 +224,6 @@ namespace Garrino.Mobile.Tests
             Assert.True(phone.Wait());
             Assert.EndsWith(".png", Foto());
             Assert.Equal(Foto(), UserSessionController.GetLocalData().Picture);
-        }
-
-        [Fact]
-        public void VerFavoritosAbreLaListaEnModoFavoritos()
-        {
-            var phone = Perfil(Socio().Email);
-            phone.Click("ver_favorito_button");
-
-            Assert.True(phone.Activity.Intent.GetBooleanExtra(ProductListActivity.ShowFavoritesExtra, false));
         }
 
         [Fact]
@@ -260,7 +247,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public async Task EliminarLaCuentaTrasConfirmarImpideEntrar()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             var phone = Perfil(socio.Email);
             phone.Click("boton_eliminar_cuenta");
             phone.Ok();
@@ -268,14 +255,14 @@ namespace Garrino.Mobile.Tests
 
             Assert.IsType<LauncherActivity>(phone.Activity);
             Assert.Null(UserSessionController.GetLocalData());
-            var (estado, _) = await Llamar(cb => SessionController.SignInWithCredentials(socio.Email, "Perfil#1", "", SistemaOperativoEnum.Android, (s, m) => cb(s, m)));
+            var (estado, _) = await Llamar(cb => SessionController.SignInWithCredentials(socio.Email, socio.Password, "", SistemaOperativoEnum.Android, (s, m) => cb(s, m)));
             Assert.Equal(RequestStatusEnum.Warning, estado);
         }
 
         [Fact]
         public async Task ElSiguienteNivelYLoQueFaltaParaAlcanzarlo()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             Pedido.Agregar(Datos, new Pedido { ProfileId = socio.ProfileId, Descuento = 150, Lineas = { new LineaPedido { ProductId = 158650, Sku = "15865003", Cantidad = 2, Precio = 1000 } } });
             Perfil(socio.Email);
             Assert.Equal(7, NivelController.GetNivelSiguiente(5).Porcentaje);

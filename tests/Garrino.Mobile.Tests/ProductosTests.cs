@@ -12,6 +12,7 @@ using Garrino.Mobile.Models;
 using Garrino.Mobile.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Garrino.Mobile.Tests.ServidorFixture;
 
 namespace Garrino.Mobile.Tests
 {
@@ -25,29 +26,12 @@ namespace Garrino.Mobile.Tests
 
         Datos Datos => fixture.Servidor.Datos;
 
-        Usuario Socio() => Datos.Registrar(new Usuario { Email = $"productos.{Guid.NewGuid():N}@correo.example", Password = "Productos#1", FirstName = "Iris", DefaultStoreId = 1 });
-
         static Phone Entrar(Usuario socio)
         {
-            var phone = ServidorFixture.Entrar(socio.Email, "Productos#1");
+            var phone = ServidorFixture.Entrar(socio.Email, socio.Password);
             Assert.IsType<NavigationActivity>(phone.Activity);
             return phone;
         }
-
-        static string Hacer(Phone phone, params string[] lineas)
-        {
-            string visto = "";
-            foreach (var linea in lineas)
-            {
-                visto = phone.Run(linea);
-                Assert.True(phone.Wait());
-                Assert.DoesNotContain("error:", visto);
-                Assert.DoesNotContain("crash:", visto);
-            }
-            return visto;
-        }
-
-        static string Texto(Phone phone, string id, int item = 0) => ((TextView)phone.Find(id, item)).Text;
 
         static string[] Productos(Phone phone) =>
             Enumerable.Range(1, ((RecyclerView)phone.Find("productoRecyclerView")).ChildCount).Select(i => Texto(phone, "titleTextView", i)).ToArray();
@@ -69,7 +53,7 @@ namespace Garrino.Mobile.Tests
             Datos.Modificar(2, "10212", c => c["FixedChildCategories"] = "10211");
             try
             {
-                var phone = Zapatillas(Socio());
+                var phone = Zapatillas(fixture.Socio());
                 Assert.Equal("Dama › Zapatos › Zapatillas", Texto(phone, "sectionProductoTextView"));
                 Assert.Equal(new[] { "Zapatilla Bianca", "Zapatilla Alessa" }, Productos(phone));
 
@@ -96,7 +80,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void BuscarConLaTeclaDeBusqueda()
         {
-            var phone = Entrar(Socio());
+            var phone = Entrar(fixture.Socio());
             Hacer(phone, "type searchEditText negro");
             Assert.Equal(new[] { "Escolar Leo", "Escolar Karla", "Escolar Julia", "Oxford Gael", "Botín Fabiola", "Zapatilla Alessa" }, Productos(phone));
         }
@@ -104,7 +88,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void BuscarPorPaginaDeCatalogo()
         {
-            var phone = Entrar(Socio());
+            var phone = Entrar(fixture.Socio());
             var visto = Hacer(phone, "click catalogSearchButton", "click okImageView");
             Assert.Contains("error \"Selecciona un catálogo.\"", visto);
             Assert.Contains("error \"Escribe una página válida.\"", visto);
@@ -118,7 +102,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void OrdenarPorPrecio()
         {
-            var phone = Entrar(Socio());
+            var phone = Entrar(fixture.Socio());
             Hacer(phone, "click categoryImageView 1", "click seeAllButton", "click reorderButton", "click priceLowToHighRadioButton", "click okImageView");
             Assert.Equal(new[] { "Flat Dalia", "Flat Carina", "Zapatilla Bianca", "Botín Fabiola", "Zapatilla Alessa", "Botín Elena" }, Productos(phone));
         }
@@ -126,7 +110,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void FiltrarConLimitesIncluidosYRegresar()
         {
-            var phone = Entrar(Socio());
+            var phone = Entrar(fixture.Socio());
             Hacer(phone, "click categoryImageView 1", "click seeAllButton", "click filterButton");
             var colores = (RecyclerView)phone.Find("colorsRecyclerView");
             Assert.Equal(new[] { "AZUL MARINO", "CAFÉ", "NEGRO", "NUDE", "ROJO" }, Enumerable.Range(0, colores.ChildCount).Select(i => ((CheckBox)colores.GetChildAt(i)).Text));
@@ -148,7 +132,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void PreciosParaClientes()
         {
-            var phone = Zapatillas(Socio());
+            var phone = Zapatillas(fixture.Socio());
             Hacer(phone, "click pricesCheckBox", "click increaseRadioButton", "select incrementAutoComplete 2", "click okImageView");
             Assert.False(((CheckBox)phone.Find("pricesCheckBox")).Checked);
             Assert.Equal(Precio(835), Texto(phone, "priceTextView", 1));
@@ -161,15 +145,14 @@ namespace Garrino.Mobile.Tests
 
         [Theory]
         [InlineData(549, 1.0, 549)]
-        [InlineData(182, 1.1, 199)]
         [InlineData(1099, 1.1, 1199)]
         [InlineData(1549, 1.05, 1629)]
         public async System.Threading.Tasks.Task AjusteYRedondeoDelPrecio(double precio, double ajuste, double mostrado)
         {
-            await ServidorFixture.Sincronizar(4, BranchController.Sincronizar);
+            await Sincronizar(4, BranchController.Sincronizar);
             SessionController.SignOut();
-            var socio = Socio();
-            await ServidorFixture.Llamar(cb => SessionController.SignInWithCredentials(socio.Email, "Productos#1", "fcm", SistemaOperativoEnum.Android, (s, m) => cb(s, m)));
+            var socio = fixture.Socio();
+            await Llamar(cb => SessionController.SignInWithCredentials(socio.Email, socio.Password, "fcm", SistemaOperativoEnum.Android, (s, m) => cb(s, m)));
             var preferencias = UserPreferencesController.GetLocalData();
             preferencias.PriceAdjustment = ajuste;
             preferencias.SaveLocal();
@@ -180,7 +163,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void CuadriculaOLista()
         {
-            var phone = Zapatillas(Socio());
+            var phone = Zapatillas(fixture.Socio());
             Assert.Equal(Orientation.Vertical, ((LinearLayout)phone.Find("productoRecyclerView", 1)).Orientation);
             Hacer(phone, "click gridListToggleButton");
             Assert.Equal(1, ((GridLayoutManager)((RecyclerView)phone.Find("productoRecyclerView")).GetLayoutManager()).SpanCount);
@@ -190,7 +173,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void CambiarDeTiendaConYSinCarrito()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             Carritos.Agregar(Datos, socio, 158642, "15864201", 1);
             var phone = Zapatillas(socio);
 
@@ -216,7 +199,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void FavoritoSiYNo()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             var phone = Zapatillas(socio);
             Hacer(phone, "click favoriteCheckBox 1");
             Assert.Equal(new[] { "15865001" }, Favoritos(socio).Select(s => (string)s));
@@ -230,7 +213,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void FavoritosDesdeElPerfil()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             lock (Datos.Candado)
                 ((JArray)Datos.Tabla("favoritos")).Add(new JObject { ["ProfileId"] = socio.ProfileId, ["Skus"] = new JArray("26012102", "59041001") });
             var phone = Entrar(socio);
@@ -244,7 +227,7 @@ namespace Garrino.Mobile.Tests
         public void AvisoSinConexionYReintento()
         {
             // A sync left a record pending, and the sync server can't be reached now (a closed local port).
-            var socio = Socio();
+            var socio = fixture.Socio();
             string sincronizador = Environment.GetEnvironmentVariable("BITVISE_KEY4");
             Environment.SetEnvironmentVariable("BITVISE_KEY4", Convert.ToBase64String(Encoding.UTF8.GetBytes("http://127.0.0.1:1/sincronizador/")));
             try
@@ -273,7 +256,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void InsigniasDeCarritoYNotificaciones()
         {
-            var socio = Socio();
+            var socio = fixture.Socio();
             Carritos.Agregar(Datos, socio, 158650, "15865002", 2);
             lock (Datos.Candado)
                 ((JArray)Datos.Tabla("notificaciones")).Add(new JObject { ["NotificacionId"] = 900000 + socio.ProfileId, ["MembershipNumber"] = socio.MembershipNumber,

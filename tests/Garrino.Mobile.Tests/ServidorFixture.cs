@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
+using Android.Widget;
 using Device;
 using Garrino.Mobile.Controllers;
 using Garrino.Mobile.CouchBase;
@@ -30,6 +31,9 @@ namespace Garrino.Mobile.Tests
             Servidor.Stop();
         }
 
+        // A new member of their own (no purchase yet) at Garrino Centro, so what each test adds lists alone.
+        public Usuario Socio() => Servidor.Datos.Registrar(new Usuario { Email = $"socio.{Guid.NewGuid():N}@correo.example", Password = "Socio#1", FirstName = "Rosa", LastName = "Vela", DefaultStoreId = 1 });
+
         // Signs in on the launcher as a person does and, given a tab, opens it.
         public static Phone Entrar(string cuenta, string clave, string pestana = null)
         {
@@ -47,6 +51,23 @@ namespace Garrino.Mobile.Tests
                 Assert.True(phone.Wait());
             }
             return phone;
+        }
+
+        public static string Texto(Phone phone, string id, int item = 0) => ((TextView)phone.Find(id, item)).Text;
+
+        // Runs the commands, letting the app finish each: what the device told (toasts...) and the screen after the last.
+        public static string Hacer(Phone phone, params string[] lineas)
+        {
+            string visto = "";
+            foreach (var linea in lineas)
+            {
+                visto = phone.Run(linea);
+                Assert.True(phone.Wait());
+                Assert.DoesNotContain("error:", visto);
+                Assert.DoesNotContain("crash:", visto);
+                visto += phone.Events() + phone.Screen();
+            }
+            return visto;
         }
 
         // Waits for an app call that reports (status, message) through its callback.

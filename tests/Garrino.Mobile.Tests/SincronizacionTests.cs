@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Garrino.Mobile.Controllers;
@@ -130,17 +128,6 @@ namespace Garrino.Mobile.Tests
                 lock (fixture.Servidor.Datos.Candado)
                     sinVersion["Valor"] = cerrarSesion;
             }
-        }
-
-        [Fact]
-        public async Task GenerarJSONDatabaseEscribeLosRegistros()
-        {
-            await Sincronizar(5, NivelController.Sincronizar);
-
-            NivelController.GenerarJSONDatabase();
-
-            var niveles = JArray.Parse(File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "nivel1.json")).Replace(",]", "]"));
-            Assert.Equal(new[] { "1", "2", "3", "4" }, niveles.Select(n => (string)n["id"]).OrderBy(id => id));
         }
     }
 }

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Device;
 using Garrino.Mobile.Controllers;
 using Garrino.Mobile.CouchBase;
 using Garrino.Mobile.Data;
 using Garrino.Mobile.Droid;
 using Xunit;
+using static Garrino.Mobile.Tests.ServidorFixture;
 
 namespace Garrino.Mobile.Tests
 {
@@ -18,34 +18,15 @@ namespace Garrino.Mobile.Tests
 
         public StartTests(ServidorFixture fixture) => this.fixture = fixture;
 
-        static Phone Boot()
-        {
-            var phone = new Phone(typeof(LauncherActivity).Assembly);
-            phone.Boot();
-            Assert.True(phone.Wait());
-            return phone;
-        }
-
-        static void SignIn(Phone phone, string account, string password)
-        {
-            phone.Type("accountEditText", account);
-            phone.Type("passwordEditText", password);
-            phone.Click("signInButton");
-            Assert.True(phone.Wait());
-        }
-
         [Fact]
         public void SignInReachesNavigationAndTheSyncFillsTheProducts()
         {
-            SessionController.SignOut();
             var buckets = new HashSet<int>();
             EventHandler done = (sender, e) => { lock (buckets) buckets.Add((int)sender); };
             Sincronizador.BucketSincronizado += done;
             try
             {
-                var phone = Boot();
-                Assert.IsType<LauncherActivity>(phone.Activity);
-                SignIn(phone, "ana.lopez@correo.example", "Garrino2024");
+                var phone = Entrar("ana.lopez@correo.example", "Garrino2024");
 
                 Assert.IsType<NavigationActivity>(phone.Activity);
                 Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8 }, new SortedSet<int>(buckets));
@@ -59,28 +40,28 @@ namespace Garrino.Mobile.Tests
         }
 
         [Fact]
-        public void WrongPasswordShowsTheServersMessageAndStays()
+        public void WrongOrEmptyPasswordShowsTheMessageAndStays()
         {
-            SessionController.SignOut();
-            var phone = Boot();
-            SignIn(phone, "ana.lopez@correo.example", "otra");
+            var phone = Entrar("ana.lopez@correo.example", "otra");
 
             Assert.IsType<LauncherActivity>(phone.Activity);
             Assert.Contains("messageTextView TextView \"El correo electrónico o la contraseña son incorrectos.\"", phone.Screen());
             Assert.Null(UserSessionController.GetLocalData());
+
+            Hacer(phone, "type passwordEditText", "click signInButton");
+            Assert.IsType<LauncherActivity>(phone.Activity);
+            Assert.Contains("messageTextView TextView \"La contraseña no debe estar vacía\"", phone.Screen());
         }
 
         [Fact]
         public void DemoAccountSignsInWithoutTheServer()
         {
-            SessionController.SignOut();
             var firewall = Environment.GetEnvironmentVariable("BITVISE_KEY");
             // Nothing listens there.
             Environment.SetEnvironmentVariable("BITVISE_KEY", Convert.ToBase64String(Encoding.UTF8.GetBytes("http://127.0.0.1:1/firewall")));
             try
             {
-                var phone = Boot();
-                SignIn(phone, "tester@demo.example", "Imp12345");
+                var phone = Entrar("tester@demo.example", "Imp12345");
 
                 Assert.IsType<NavigationActivity>(phone.Activity);
                 Assert.True(Remote.Instance.UseLocalDemo);
@@ -97,9 +78,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void RestartWithAStoredSessionReachesNavigationWithoutAsking()
         {
-            SessionController.SignOut();
-            var phone = Boot();
-            SignIn(phone, "ana.lopez@correo.example", "Garrino2024");
+            var phone = Entrar("ana.lopez@correo.example", "Garrino2024");
             var token = UserSessionController.GetLocalData().A;
             Remote.ServerGateway = null;
 
@@ -115,9 +94,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void AboutShowsTheAppsVersion()
         {
-            SessionController.SignOut();
-            var phone = Boot();
-            SignIn(phone, "ana.lopez@correo.example", "Garrino2024");
+            var phone = Entrar("ana.lopez@correo.example", "Garrino2024");
 
             phone.Click("aboutMenuItem");
 
