@@ -29,11 +29,6 @@ namespace AndroidX.AppCompat.App
 
         protected AlertDialog(Context context) : base(context) { }
 
-        public void SetTitle(string title) { this.title = title; if (FindViewById<TextView>(Android.Resource.Id.Title) is TextView t) t.Text = title; }
-        public void SetMessage(string message) { this.message = message; if (FindViewById<TextView>(Android.Resource.Id.Message) is TextView t) t.Text = message; }
-        public void SetView(View view) => this.view = view;
-        public Button GetButton(int whichButton) => FindViewById<Button>(Android.Resource.Id.Button1 - 1 - whichButton);
-
         // Title, message, items, the app's view, then the positive, negative and neutral buttons.
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -93,23 +88,17 @@ namespace AndroidX.AppCompat.App
 
             public Builder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
             public Builder SetTitle(string title) { this.title = title; return this; }
-            public Builder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
             public Builder SetMessage(string message) { this.message = message; return this; }
             public Builder SetView(View view) { this.view = view; return this; }
-            public Builder SetView(int layoutResId) { viewId = layoutResId; return this; }
             public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
             public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { dismissListener = listener; return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { cancelListener = listener; return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { this.items = items; itemsHandler = handler; return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(Context.Resources.GetStringArray(itemsId), handler);
 
             Builder Button(int index, string text, EventHandler<DialogClickEventArgs> handler) { buttons[index] = (text, handler); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(0, text, handler);
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(0, Context.GetString(textId), handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(1, text, handler);
             public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(1, Context.GetString(textId), handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(2, text, handler);
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(2, Context.GetString(textId), handler);
 
             public virtual AlertDialog Create()
             {
@@ -135,19 +124,7 @@ namespace AndroidX.AppCompat.App
     }
 }
 
-namespace AndroidX.AppCompat.Widget
-{
-    public class AppCompatTextView : TextView { public AppCompatTextView(Context context) : base(context) { } }
-    public class AppCompatEditText : EditText { public AppCompatEditText(Context context) : base(context) { } }
-    public class AppCompatButton : Button { public AppCompatButton(Context context) : base(context) { } }
-    public class AppCompatImageView : ImageView { public AppCompatImageView(Context context) : base(context) { } }
-    public class AppCompatImageButton : ImageButton { public AppCompatImageButton(Context context) : base(context) { } }
-    public class AppCompatCheckBox : CheckBox { public AppCompatCheckBox(Context context) : base(context) { } }
-    public class AppCompatRadioButton : RadioButton { public AppCompatRadioButton(Context context) : base(context) { } }
-    public class AppCompatSpinner : Spinner { public AppCompatSpinner(Context context) : base(context) { } }
-    public class AppCompatAutoCompleteTextView : AutoCompleteTextView { public AppCompatAutoCompleteTextView(Context context) : base(context) { } }
-    public class SwitchCompat : CompoundButton { public SwitchCompat(Context context) : base(context) { } }
-}
+namespace AndroidX.AppCompat.Widget { public class Placeholder { } }
 
 namespace AndroidX.Fragment.App
 {
@@ -180,13 +157,6 @@ namespace AndroidX.Fragment.App
         public Bundle Arguments { get; set; }
         public int Id { get; internal set; }
         public string Tag { get; internal set; }
-        public bool IsAdded => Activity != null;
-        public bool IsHidden => hidden;
-        public bool IsResumed => resumed;
-        public bool IsVisible => IsAdded && !hidden && View != null && View.IsShown;
-        public FragmentManager ParentFragmentManager => Activity?.SupportFragmentManager;
-        public FragmentManager FragmentManager => ParentFragmentManager;
-        public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -204,8 +174,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
-        public Context RequireContext() => RequireActivity();
-        public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
         public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.StartActivity(RequireActivity(), intent, requestCode, this);
@@ -226,11 +194,7 @@ namespace AndroidX.Fragment.App
 
         internal FragmentManager(FragmentActivity host) { this.host = host; }
 
-        public IList<Fragment> Fragments => added.ToList();
-        public int BackStackEntryCount => back.Count;
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.Id == id);
-        public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.Tag == tag);
 
         internal void Commit(List<Op> ops, bool addToBackStack, bool now)
         {
@@ -258,8 +222,6 @@ namespace AndroidX.Fragment.App
             }
             return any;
         }
-
-        public void PopBackStack() => ActivityThread.Post(() => PopBackStackImmediate());
 
         public bool PopBackStackImmediate()
         {
@@ -365,19 +327,8 @@ namespace AndroidX.Fragment.App
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
         FragmentTransaction Op(FragmentManager.Kind kind, int container, Fragment f, string tag) { ops.Add(new FragmentManager.Op(kind, container, f, tag)); return this; }
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Op(FragmentManager.Kind.Add, containerViewId, fragment, null);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op(FragmentManager.Kind.Add, containerViewId, fragment, tag);
-        public FragmentTransaction Add(Fragment fragment, string tag) => Op(FragmentManager.Kind.Add, 0, fragment, tag);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Op(FragmentManager.Kind.Replace, containerViewId, fragment, null);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Op(FragmentManager.Kind.Replace, containerViewId, fragment, tag);
-        public FragmentTransaction Remove(Fragment fragment) => Op(FragmentManager.Kind.Remove, fragment.Id, fragment, fragment.Tag);
-        public FragmentTransaction Show(Fragment fragment) => Op(FragmentManager.Kind.Show, fragment.Id, fragment, fragment.Tag);
-        public FragmentTransaction Hide(Fragment fragment) => Op(FragmentManager.Kind.Hide, fragment.Id, fragment, fragment.Tag);
-        public FragmentTransaction AddToBackStack(string name) { toBack = true; return this; }
         public int Commit() { manager.Commit(ops, toBack, false); return 0; }
-        public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => manager.Commit(ops, toBack, true);
-        public void CommitNowAllowingStateLoss() => CommitNow();
     }
 }
 
@@ -399,17 +350,11 @@ namespace AndroidX.RecyclerView.Widget
             adapter?.views.Add(this);
             Changed();
         }
-        public Adapter GetAdapter() => adapter;
         public void SetLayoutManager(LayoutManager layout) => this.layout = layout;
         public LayoutManager GetLayoutManager() => layout;
         public void SmoothScrollToPosition(int position) { }
-        public void ScrollToPosition(int position) { }
-        public bool HasFixedSize { get; set; }
-        public void SetHasFixedSize(bool hasFixedSize) => HasFixedSize = hasFixedSize;
 
         public int GetChildAdapterPosition(View child) => holders.FindIndex(h => h.ItemView == child);
-        public ViewHolder GetChildViewHolder(View child) => holders.FirstOrDefault(h => h.ItemView == child);
-        public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < holders.Count ? holders[position] : null;
 
         // Lays the items out on the main thread's next turn, as the real view does after a change.
         internal void Changed()
@@ -444,14 +389,7 @@ namespace AndroidX.RecyclerView.Widget
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
-            public virtual long GetItemId(int position) => -1;
             public void NotifyDataSetChanged() { foreach (var v in views) v.Changed(); }
-            public void NotifyItemChanged(int position) => NotifyDataSetChanged();
-            public void NotifyItemInserted(int position) => NotifyDataSetChanged();
-            public void NotifyItemRemoved(int position) => NotifyDataSetChanged();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => NotifyDataSetChanged();
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => NotifyDataSetChanged();
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => NotifyDataSetChanged();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -460,10 +398,6 @@ namespace AndroidX.RecyclerView.Widget
             protected ViewHolder(View itemView) { ItemView = itemView; }
             public View ItemView { get; }
             public int ItemViewType { get; internal set; }
-            public int AdapterPosition => position;
-            public int LayoutPosition => position;
-            public int BindingAdapterPosition => position;
-            public int AbsoluteAdapterPosition => position;
         }
 
         public abstract class LayoutManager : Java.Lang.Object { }
@@ -471,7 +405,7 @@ namespace AndroidX.RecyclerView.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0, Vertical = 1;
+        public const int Vertical = 1;
         public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
         public int Orientation { get; set; }
@@ -491,7 +425,6 @@ namespace AndroidX.SwipeRefreshLayout.Widget
         public SwipeRefreshLayout(Context context) : base(context) { }
         public bool Refreshing { get; set; }
         public event EventHandler Refresh;
-        public void SetColorSchemeResources(params int[] colorResIds) { }
 
         // A tap on the layout itself stands for the person's pull-down.
         public override bool OnTouchEvent(MotionEvent e)
@@ -504,9 +437,6 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 }
 
 namespace AndroidX.CoordinatorLayout.Widget { public class CoordinatorLayout : FrameLayout { public CoordinatorLayout(Context context) : base(context) { } } }
-namespace AndroidX.ConstraintLayout.Widget { public class ConstraintLayout : FrameLayout { public ConstraintLayout(Context context) : base(context) { } } }
-namespace AndroidX.CardView.Widget { public class CardView : FrameLayout { public CardView(Context context) : base(context) { } } }
-namespace AndroidX.Core.Widget { public class NestedScrollView : ScrollView { public NestedScrollView(Context context) : base(context) { } } }
 
 namespace AndroidX.Core.Content
 {
@@ -517,14 +447,6 @@ namespace AndroidX.Core.Content
     }
 }
 
-namespace AndroidX.Core.App
-{
-    public static class ActivityCompat
-    {
-        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
-    }
-}
-
 namespace Google.Android.Material.TextField
 {
     public class TextInputLayout : LinearLayout
@@ -532,8 +454,6 @@ namespace Google.Android.Material.TextField
         public TextInputLayout(Context context) : base(context) { }
         public string Hint { get; set; }
         public string Error { get; set; }
-        public bool ErrorEnabled { get; set; }
-        public EditText EditText => Enumerable.Range(0, ChildCount).Select(GetChildAt).OfType<EditText>().FirstOrDefault();
 
         internal override void Inflate(Func<string, string> attr) { base.Inflate(attr); Hint = attr("hint"); }
     }
@@ -541,7 +461,7 @@ namespace Google.Android.Material.TextField
     public class TextInputEditText : EditText { public TextInputEditText(Context context) : base(context) { } }
 }
 
-namespace Google.Android.Material.Button { public class MaterialButton : global::Android.Widget.Button { public MaterialButton(Context context) : base(context) { } } }
+namespace Google.Android.Material.Button { public class Placeholder { } }
 namespace Google.Android.Material.FloatingActionButton { public class FloatingActionButton : ImageButton { public FloatingActionButton(Context context) : base(context) { } } }
-namespace Google.Android.Material.MaterialSwitch { public class MaterialSwitch : AndroidX.AppCompat.Widget.SwitchCompat { public MaterialSwitch(Context context) : base(context) { } } }
+namespace Google.Android.Material.MaterialSwitch { public class Placeholder { } }
 namespace Google.Android.Material.Dialog { public class Placeholder { } }

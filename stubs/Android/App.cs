@@ -239,28 +239,19 @@ namespace Android.App
         }
     }
 
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
-        public string Theme { get; set; }
-        public int Icon { get; set; }
-        public string Name { get; set; }
-        public bool Exported { get; set; }
-        public bool NoHistory { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public string Name { get; set; }
         public bool Exported { get; set; }
     }
 
@@ -269,7 +260,6 @@ namespace Android.App
     {
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
     }
 
     public class Application : ContextWrapper
@@ -277,11 +267,7 @@ namespace Android.App
         public static Context Context { get; } = new Application();
     }
 
-    public class Service : ContextWrapper
-    {
-        public virtual void OnCreate() { }
-        public virtual void OnDestroy() { }
-    }
+    public class Service : ContextWrapper { }
 
     public class Activity : ContextWrapper
     {
@@ -321,7 +307,6 @@ namespace Android.App
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
         public virtual void OnBackPressed() => Finish();
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
@@ -348,7 +333,6 @@ namespace Android.App
         }
 
         public void SetContentView(int layoutResID) => Window.SetContent(LayoutInflater.Inflate(layoutResID, null));
-        public void SetContentView(View view) => Window.SetContent(view);
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
@@ -359,7 +343,6 @@ namespace Android.App
             ActivityThread.Post(() => ActivityThread.Finish(this));
         }
 
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
         public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
 
         public void RunOnUiThread(Action action)
@@ -369,11 +352,6 @@ namespace Android.App
         }
 
         public override void StartActivity(Intent intent) => ActivityThread.StartActivity(this, intent, -1, null);
-        public void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.StartActivity(this, intent, requestCode, null);
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-
-        public void RequestPermissions(string[] permissions, int requestCode) =>
-            ActivityThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(ActivityThread.Answer).ToArray()));
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
@@ -394,11 +372,8 @@ namespace Android.App
         protected virtual void OnCreate(Bundle savedInstanceState) { }
 
         public void SetContentView(View view) => Window.SetContent(view);
-        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResID, null));
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
-        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
         public void SetCancelable(bool flag) => cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
         public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
 
@@ -433,8 +408,8 @@ namespace Android.App
         public virtual bool DispatchTouchEvent(MotionEvent ev) => Window.Deliver(ev);
     }
 
-    public enum DownloadNetwork { Mobile = 1, Wifi = 2 }
-    public enum DownloadVisibility { Visible = 0, VisibleNotifyCompleted = 1, Hidden = 2, VisibleNotifyOnlyCompletion = 3 }
+    public enum DownloadNetwork { Wifi = 2 }
+    public enum DownloadVisibility { VisibleNotifyCompleted = 1 }
 
     // Downloads into the device's Downloads folder; this machine has no network beyond itself,
     // so only loopback and file addresses can be fetched.
@@ -459,8 +434,6 @@ namespace Android.App
             public Request(Android.Net.Uri uri) { this.uri = uri; }
 
             public Request SetTitle(string title) { this.title = title; return this; }
-            public Request SetDescription(string description) => this;
-            public Request SetMimeType(string mimeType) => this;
             public Request SetAllowedNetworkTypes(DownloadNetwork flags) => this;
             public Request SetAllowedOverRoaming(bool allowed) => this;
             public Request SetNotificationVisibility(DownloadVisibility visibility) => this;
@@ -484,9 +457,4 @@ namespace Android.App
             }
         }
     }
-}
-
-namespace Android.Content.PM
-{
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 }

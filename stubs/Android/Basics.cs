@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using Android.App;
 
 namespace Android.Graphics
 {
@@ -14,11 +13,6 @@ namespace Android.Graphics
     {
         readonly int argb;
         public Color(int argb) { this.argb = argb; }
-        public Color(int r, int g, int b, int a = 255) { argb = (a << 24) | (r << 16) | (g << 8) | b; }
-        public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
         public int ToArgb() => argb;
         public override string ToString() => $"#{argb:X8}";
 
@@ -30,22 +24,16 @@ namespace Android.Graphics
             return new Color((int)(hex.Length == 6 ? v | 0xFF000000 : v));
         }
 
-        public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Transparent => new Color(0);
-        public static Color Red => new Color(unchecked((int)0xFFFF0000));
-        public static Color Gray => new Color(unchecked((int)0xFF808080));
         public static Color LimeGreen => new Color(unchecked((int)0xFF32CD32));
     }
 
-    [Flags] public enum PaintFlags { AntiAlias = 1, UnderlineText = 8, StrikeThruText = 16 }
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+    [Flags] public enum PaintFlags { StrikeThruText = 16 }
+    public enum TypefaceStyle { Bold = 1 }
 
     public class Bitmap : Java.Lang.Object
     {
         public int Width { get; internal set; }
         public int Height { get; internal set; }
-        public void Recycle() { }
     }
 
     // Reads the size of a PNG, JPEG or GIF; anything else is no image (null), as on a device.
@@ -73,11 +61,7 @@ namespace Android.Graphics
     }
 }
 
-namespace Android.Graphics.Drawables
-{
-    public class Drawable : Java.Lang.Object { }
-    public class ColorDrawable : Drawable { public ColorDrawable(Android.Graphics.Color color) { } }
-}
+namespace Android.Graphics.Drawables { public class Placeholder { } }
 
 namespace Android.Text
 {
@@ -89,8 +73,8 @@ namespace Android.Text
         NumberVariationPassword = 0x10, NumberFlagDecimal = 0x2000, TextFlagCapSentences = 0x4000, TextFlagMultiLine = 0x20000
     }
 
-    public enum SpanTypes { ExclusiveExclusive = 33, InclusiveExclusive = 17, InclusiveInclusive = 18, ExclusiveInclusive = 34 }
-    public enum FromHtmlOptions { ModeLegacy = 0, ModeCompact = 63 }
+    public enum SpanTypes { }
+    public enum FromHtmlOptions { ModeLegacy = 0 }
 
     public interface ISpanned : Java.Lang.ICharSequence { }
 
@@ -99,8 +83,6 @@ namespace Android.Text
         readonly string text;
         public SpannableString(string text) { this.text = text ?? ""; }
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) { }
-        public int Length() => text.Length;
-        public char CharAt(int index) => text[index];
         public override string ToString() => text;
     }
 
@@ -116,11 +98,9 @@ namespace Android.Text
 
     public static class TextUtils
     {
-        public static bool IsEmpty(string text) => string.IsNullOrEmpty(text);
-
         public sealed class TruncateAt : Java.Lang.Object
         {
-            public static readonly TruncateAt Start = new(), Middle = new(), End = new(), Marquee = new();
+            public static readonly TruncateAt Start = new(), End = new();
         }
     }
 
@@ -157,28 +137,19 @@ namespace Android.OS
         T Get<T>(string key, T defaultValue) => Map.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
 
         public bool IsEmpty => Map.Count == 0;
-        public int Size() => Map.Count;
         public bool ContainsKey(string key) => Map.ContainsKey(key);
         public void Remove(string key) => Map.Remove(key);
-        public ICollection<string> KeySet() => Map.Keys.ToList();
         public void PutString(string key, string value) => Map[key] = value;
-        public void PutInt(string key, int value) => Map[key] = value;
-        public void PutLong(string key, long value) => Map[key] = value;
-        public void PutBoolean(string key, bool value) => Map[key] = value;
-        public void PutDouble(string key, double value) => Map[key] = value;
-        public void PutStringArray(string key, string[] value) => Map[key] = value;
         public string GetString(string key) => Get<string>(key, null);
-        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
         public long GetLong(string key, long defaultValue = 0) => Map.TryGetValue(key, out var v) && v is int i ? i : Get(key, defaultValue);
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key, defaultValue);
-        public double GetDouble(string key, double defaultValue = 0) => Get(key, defaultValue);
         public string[] GetStringArray(string key) => Get<string[]>(key, null);
     }
 
     public enum BuildVersionCodes
     {
-        Kitkat = 19, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33
+        N = 24, P = 28, Tiramisu = 33
     }
 
     public static class Build
@@ -186,7 +157,6 @@ namespace Android.OS
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
-            public static string Release => "13";
         }
     }
 
@@ -195,7 +165,6 @@ namespace Android.OS
     {
         public const string DirectoryDownloads = "Download";
         public const string DirectoryPictures = "Pictures";
-        public const string DirectoryDocuments = "Documents";
 
         internal static string Storage(string type = null)
         {
@@ -214,24 +183,6 @@ namespace Android.OS
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public void Close() { }
     }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => ActivityThread.IsUiThread ? MainLooper : null;
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public bool Post(Action action) { ActivityThread.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            System.Threading.Tasks.Task.Delay((int)delayMillis).ContinueWith(_ => ActivityThread.Post(action));
-            return true;
-        }
-    }
 }
 
 namespace Android.Net
@@ -242,7 +193,6 @@ namespace Android.Net
         Uri(string text) { this.text = text; }
 
         public static Uri Parse(string uriString) => new Uri(uriString);
-        public static Uri FromFile(string path) => new Uri(new System.Uri(System.IO.Path.GetFullPath(path)).AbsoluteUri);
 
         System.Uri Net => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? u : null;
         public string Scheme => Net?.Scheme;

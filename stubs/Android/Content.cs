@@ -21,7 +21,6 @@ namespace Android.Content
         public const string LayoutInflaterService = "layout_inflater";
 
         public virtual Resources Resources => Resources.Instance;
-        public virtual Context ApplicationContext => Application.Context;
         public string PackageName => PackageManager.Manifest.Attribute("package")?.Value;
         public PackageManager PackageManager { get; } = new PackageManager();
         public ContentResolver ContentResolver { get; } = new ContentResolver();
@@ -41,7 +40,6 @@ namespace Android.Content
         public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray();
 
         public virtual void StartActivity(Intent intent) => ActivityThread.StartActivity(this as Activity, intent, -1, null);
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public void GrantUriPermission(string toPackage, Android.Net.Uri uri, ActivityFlags modeFlags) { }
     }
 
@@ -50,16 +48,13 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        GrantReadUriPermission = 1, GrantWriteUriPermission = 2, NoHistory = 0x40000000, SingleTop = 0x20000000,
+        GrantReadUriPermission = 1,
         NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x8000
     }
 
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ExtraText = "android.intent.extra.TEXT";
 
         Bundle extras = new Bundle();
 
@@ -67,7 +62,6 @@ namespace Android.Content
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context packageContext, Type type) { Component = type; }
-        public Intent(Intent other) { Action = other.Action; Data = other.Data; Type = other.Type; Component = other.Component; Flags = other.Flags; extras = new Bundle(other.extras); }
 
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
@@ -78,12 +72,9 @@ namespace Android.Content
         public Bundle Extras => extras.IsEmpty ? null : new Bundle(extras);
 
         public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
-        public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetClass(Context packageContext, Type type) { Component = type; return this; }
 
         Intent Put(string name, object value) { extras.Map[name] = value; return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);
@@ -91,19 +82,13 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, long value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
-        public Intent PutExtra(string name, double value) => Put(name, value);
-        public Intent PutExtras(Bundle bundle) { foreach (var p in bundle.Map) extras.Map[p.Key] = p.Value; return this; }
         public void RemoveExtra(string name) => extras.Remove(name);
         public bool HasExtra(string name) => extras.ContainsKey(name);
 
-        public string GetStringExtra(string name) => extras.GetString(name);
         public string[] GetStringArrayExtra(string name) => extras.GetStringArray(name);
         public int GetIntExtra(string name, int defaultValue) => extras.GetInt(name, defaultValue);
         public long GetLongExtra(string name, long defaultValue) => extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.GetBoolean(name, defaultValue);
-        public double GetDoubleExtra(string name, double defaultValue) => extras.GetDouble(name, defaultValue);
-
-        public static Intent CreateChooser(Intent target, string title) => target;
     }
 
     public class ClipData : Java.Lang.Object
@@ -117,7 +102,6 @@ namespace Android.Content
         readonly Item item;
         ClipData(string label, string text) { Label = label; item = new Item(text); }
         public string Label { get; }
-        public int ItemCount => 1;
         public Item GetItemAt(int index) => item;
         public static ClipData NewPlainText(string label, string text) => new ClipData(label, text);
     }
@@ -127,7 +111,6 @@ namespace Android.Content
         internal static readonly ClipboardManager Instance = new ClipboardManager();
         ClipData clip;
 
-        public bool HasPrimaryClip => clip != null;
         public ClipData PrimaryClip
         {
             get => clip;
@@ -140,11 +123,7 @@ namespace Android.Content
         public ParcelFileDescriptor OpenFileDescriptor(Android.Net.Uri uri, string mode) => new ParcelFileDescriptor(uri.Path);
     }
 
-    public interface IDialogInterface
-    {
-        void Dismiss();
-        void Cancel();
-    }
+    public interface IDialogInterface { }
 
     public interface IDialogInterfaceOnDismissListener { void OnDismiss(IDialogInterface dialog); }
     public interface IDialogInterfaceOnCancelListener { void OnCancel(IDialogInterface dialog); }
@@ -159,9 +138,8 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-    [Flags] public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, ScreenSize = 0x400 }
-    [Flags] public enum PackageInfoFlags { Activities = 1, MetaData = 0x80 }
+    public enum ScreenOrientation { Portrait = 1 }
+    [Flags] public enum PackageInfoFlags { MetaData = 0x80 }
 
     public class PackageInfo : Java.Lang.Object
     {

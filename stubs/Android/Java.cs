@@ -6,11 +6,7 @@ using System.IO;
 
 namespace Java.Lang
 {
-    public interface ICharSequence
-    {
-        int Length();
-        char CharAt(int index);
-    }
+    public interface ICharSequence { }
 
     public class Object : IDisposable
     {
@@ -25,17 +21,10 @@ namespace Java.Lang
         public static implicit operator Object(string value) => Wrap(value);
         public static implicit operator Object(int value) => Wrap(value);
         public static implicit operator Object(long value) => Wrap(value);
-        public static implicit operator Object(int? value) => Wrap(value);
         public static implicit operator Object(long? value) => Wrap(value);
-        public static implicit operator Object(bool value) => Wrap(value);
-        public static implicit operator Object(double value) => Wrap(value);
-        public static implicit operator Object(float value) => Wrap(value);
 
         public static explicit operator string(Object value) => value?.ToString();
-        public static explicit operator int(Object value) => Convert.ToInt32(value.Value);
         public static explicit operator long(Object value) => Convert.ToInt64(value.Value);
-        public static explicit operator bool(Object value) => Convert.ToBoolean(value.Value);
-        public static explicit operator double(Object value) => Convert.ToDouble(value.Value);
 
         public override string ToString() => Value == null ? base.ToString() : Convert.ToString(Value, CultureInfo.CurrentCulture);
         public override bool Equals(object obj) => Value == null ? ReferenceEquals(this, obj) : Equals(Value, (obj as Object)?.Value ?? obj);

@@ -2,7 +2,6 @@
 // crashlytics log to the console, messaging gives this device's token), FFImageLoading (records
 // what an ImageView shows) and Plugin.Media (the camera and the gallery give a blank picture).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -16,7 +15,6 @@ namespace Firebase
     public class FirebaseApp : Java.Lang.Object
     {
         public static FirebaseApp Instance { get; } = new FirebaseApp();
-        public static FirebaseApp InitializeApp(Context context) => Instance;
         public string Name => "[DEFAULT]";
     }
 }
@@ -36,15 +34,12 @@ namespace Firebase.Analytics
         public class Event
         {
             public const string ScreenView = "screen_view";
-            public const string Login = "login";
-            public const string SignUp = "sign_up";
         }
 
         public class Param
         {
             public const string ScreenClass = "screen_class";
             public const string ScreenName = "screen_name";
-            public const string Method = "method";
         }
     }
 }
@@ -55,7 +50,6 @@ namespace Firebase.Crashlytics
     {
         public static FirebaseCrashlytics Instance { get; } = new FirebaseCrashlytics();
         public void SetUserId(string identifier) => Console.WriteLine($"[crashlytics] user id {identifier}");
-        public void Log(string message) => Console.WriteLine($"[crashlytics] {message}");
     }
 }
 
@@ -82,16 +76,7 @@ namespace Firebase.Messaging
         }
     }
 
-    public class RemoteMessage : Java.Lang.Object
-    {
-        public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
-    }
-
-    public class FirebaseMessagingService : Android.App.Service
-    {
-        public virtual void OnNewToken(string token) { }
-        public virtual void OnMessageReceived(RemoteMessage message) { }
-    }
+    public class FirebaseMessagingService : Android.App.Service { }
 }
 
 namespace FFImageLoading
@@ -146,10 +131,6 @@ namespace Plugin.Media.Abstractions
 {
     public interface IMedia
     {
-        bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
-        bool IsPickPhotoSupported { get; }
-        Task<bool> Initialize();
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
     }
@@ -166,18 +147,12 @@ namespace Plugin.Media.Abstractions
     {
         public MediaFile(string path) { Path = path; }
         public string Path { get; }
-        public Stream GetStream() => File.OpenRead(Path);
         public void Dispose() { }
     }
 
     // The device's camera and gallery: each gives a new blank (white) picture in Pictures/.
     sealed class Media : IMedia
     {
-        public bool IsCameraAvailable => true;
-        public bool IsTakePhotoSupported => true;
-        public bool IsPickPhotoSupported => true;
-        public Task<bool> Initialize() => Task.FromResult(true);
-
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) =>
             Task.FromResult(Picture(options?.Directory, options?.Name ?? $"IMG_{DateTime.Now:yyyyMMdd_HHmmss}.jpg"));
 

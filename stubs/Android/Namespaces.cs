@@ -7,5 +7,4 @@ namespace Android.App.Job { public class Placeholder { } }
 namespace Android.Print { public class PrintAttributes { } }
 namespace Android.Animation { public class Placeholder { } }
 namespace Android.Preferences { public class Placeholder { } }
-namespace AndroidX.ViewPager2.Adapter { public class Placeholder { } }
 namespace AndroidX.ViewPager2.Widget { public class Placeholder { } }

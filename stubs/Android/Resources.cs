@@ -78,7 +78,6 @@ namespace Android.Content.Res
         }
 
         public static string NameOf(int id) { Load(null); return names.TryGetValue(id, out var n) ? n.Name : null; }
-        public static string TypeOf(int id) { Load(null); return names.TryGetValue(id, out var n) ? n.Type : null; }
         public static int IdOf(string type, string name) { Load(null); return ids.TryGetValue((type, name), out var id) ? id : 0; }
 
         // The file res/<folder>/<name of id>.xml, e.g. a layout or a menu.
@@ -215,20 +214,15 @@ namespace Android.Content.Res
 
         public string GetString(int id) => ResourceTable.String(id);
         public string GetString(int id, params Java.Lang.Object[] formatArgs) => JavaFormat.Format(ResourceTable.String(id), formatArgs);
-        public string GetQuantityString(int id, int quantity) => ResourceTable.Quantity(id, quantity);
         public string GetQuantityString(int id, int quantity, params Java.Lang.Object[] formatArgs) =>
             JavaFormat.Format(ResourceTable.Quantity(id, quantity), formatArgs);
         public string[] GetStringArray(int id) => ResourceTable.StringArray(id);
-        public Color GetColor(int id) => new Color(ResourceTable.Color(id));
-        public int GetInteger(int id) => int.Parse(ResourceTable.Value(id, "integer").Value.Trim());
-        public bool GetBoolean(int id) => bool.Parse(ResourceTable.Value(id, "bool").Value.Trim());
     }
 
     // Attributes of a theme: this device's theme defines none, so every read gives the default.
     public class TypedArray : Java.Lang.Object
     {
         public Color GetColor(int index, int defValue) => new Color(defValue);
-        public void Recycle() { }
     }
 }
 
@@ -266,7 +260,6 @@ namespace Android
         {
             public const string Camera = "android.permission.CAMERA";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
         }
     }
 }

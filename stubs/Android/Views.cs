@@ -18,8 +18,7 @@ using Android.Widget;
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-    [Flags] public enum SoftInput { StateHidden = 2, StateAlwaysHidden = 3, AdjustResize = 0x10, AdjustPan = 0x20 }
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+    public enum MotionEventActions { Down = 0, Up = 1, Cancel = 3 }
 
     public interface IViewParent { IViewParent Parent { get; } }
 
@@ -28,10 +27,7 @@ namespace Android.Views
         // A tap on a view: the device knows the view instead of the coordinates.
         public MotionEvent(MotionEventActions action, View target) { Action = action; Target = target; }
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action;
         public View Target { get; }
-        public float GetX() => 0;
-        public float GetY() => 0;
     }
 
     public class KeyEvent : Java.Lang.Object { }
@@ -69,7 +65,6 @@ namespace Android.Views
         public Java.Lang.Object Tag { get; set; }
         public string ContentDescription { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public float Alpha { get; set; } = 1;
         public bool Clickable { get => clickable ?? DefaultClickable; set => clickable = value; }
         internal virtual bool DefaultClickable => false;
         internal virtual bool FocusableInTouchMode => false;
@@ -78,7 +73,6 @@ namespace Android.Views
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<TouchEventArgs> Touch;
 
-        public void SetOnClickListener(IOnClickListener listener) { clickListener = listener; Clickable = true; }
         public void SetOnTouchListener(IOnTouchListener listener) => touchListener = listener;
 
         public virtual bool PerformClick()
@@ -88,7 +82,6 @@ namespace Android.Views
             clickListener?.OnClick(this);
             return handled;
         }
-        public bool CallOnClick() => PerformClick();
 
         public virtual bool DispatchTouchEvent(MotionEvent e)
         {
@@ -141,11 +134,6 @@ namespace Android.Views
         internal virtual View Find(int id) => Id == id ? this : null;
 
         public void SetBackgroundColor(Color color) { }
-        public void SetBackgroundResource(int resid) { }
-        public void SetPadding(int left, int top, int right, int bottom) { }
-        public bool Post(Action action) { ActivityThread.Post(action); return true; }
-        public void Invalidate() { }
-        public void RequestLayout() { }
 
         // Reads the view's attributes from its layout element (values already resolved).
         internal virtual void Inflate(Func<string, string> attr)
@@ -175,7 +163,6 @@ namespace Android.Views
         public int IndexOfChild(View child) => children.IndexOf(child);
 
         public void AddView(View child) => AddView(child, -1);
-        public void AddView(View child, ViewGroup.LayoutParams lp) { child.LayoutParameters = lp; AddView(child, -1); }
         public virtual void AddView(View child, int index)
         {
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
@@ -189,14 +176,12 @@ namespace Android.Views
             if (child.HasFocus) child.Window.Focus(null);
             child.Parent = null;
         }
-        public void RemoveViewAt(int index) => RemoveView(children[index]);
         public void RemoveAllViews() { foreach (var c in children.ToList()) RemoveView(c); }
 
         internal override View Find(int id) => base.Find(id) ?? children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1, WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
             public int Height { get; set; }
@@ -205,7 +190,6 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public void SetMargins(int left, int top, int right, int bottom) { }
         }
     }
 
@@ -227,10 +211,6 @@ namespace Android.Views
 
         public View DecorView { get; }
         public View CurrentFocus => focused;
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable drawable) { }
-        public void SetBackgroundDrawableResource(int resid) { }
-        public void SetLayout(int width, int height) { }
 
         internal void SetContent(View content)
         {
@@ -270,18 +250,15 @@ namespace Android.Views
         int ItemId { get; }
         string TitleFormatted { get; }
         bool IsVisible { get; }
-        IMenuItem SetTitle(string title);
         IMenuItem SetVisible(bool visible);
     }
 
     public interface IMenu
     {
-        IMenuItem Add(string title);
         IMenuItem Add(int groupId, int itemId, int order, string title);
         IMenuItem FindItem(int id);
         IMenuItem GetItem(int index);
         int Size();
-        void Clear();
     }
 
     sealed class Menu : Java.Lang.Object, IMenu
@@ -291,18 +268,15 @@ namespace Android.Views
             public int ItemId { get; init; }
             public string TitleFormatted { get; set; }
             public bool IsVisible { get; set; } = true;
-            public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
             public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         }
 
         readonly List<IMenuItem> items = new List<IMenuItem>();
         public Menu(Context context) { }
-        public IMenuItem Add(string title) => Add(0, 0, 0, title);
         public IMenuItem Add(int groupId, int itemId, int order, string title) { var i = new Item { ItemId = itemId, TitleFormatted = title }; items.Add(i); return i; }
         public IMenuItem FindItem(int id) => items.FirstOrDefault(i => i.ItemId == id);
         public IMenuItem GetItem(int index) => items[index];
         public int Size() => items.Count;
-        public void Clear() => items.Clear();
     }
 
     public class MenuInflater : Java.Lang.Object
@@ -329,7 +303,6 @@ namespace Android.Views
 
         LayoutInflater(Context context) { this.context = context; }
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-        public Context Context => context;
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -415,9 +388,8 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    public enum ShowFlags { Implicit = 1, Forced = 2 }
+    public enum ImeAction { Unspecified = 0, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+    public enum HideSoftInputFlags { None = 0 }
 
     // The soft keyboard: up while an editable field has focus, until the app hides it.
     public class InputMethodManager : Java.Lang.Object
@@ -427,7 +399,6 @@ namespace Android.Views.InputMethods
 
         public bool IsAcceptingText => !hidden && ActivityThread.Top?.CurrentFocus is EditText e && e.InputType != InputTypes.Null;
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) { hidden = true; return windowToken != null; }
-        public bool ShowSoftInput(View view, ShowFlags flags) { hidden = false; return true; }
         internal void Shown() => hidden = false;
     }
 }

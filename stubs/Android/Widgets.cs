@@ -18,12 +18,9 @@ namespace Android.Widget
     public enum ToastLength { Short = 0, Long = 1 }
 
     public class FrameLayout : ViewGroup { public FrameLayout(Context context) : base(context) { } }
-    public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
     public class ScrollView : FrameLayout
     {
         public ScrollView(Context context) : base(context) { }
-        public void ScrollTo(int x, int y) { }
-        public void SmoothScrollTo(int x, int y) { }
     }
     public class HorizontalScrollView : FrameLayout { public HorizontalScrollView(Context context) : base(context) { } }
     public class Space : View { public Space(Context context) : base(context) { } }
@@ -42,7 +39,6 @@ namespace Android.Widget
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
             public float Weight { get; set; }
         }
     }
@@ -53,7 +49,7 @@ namespace Android.Widget
 
         public TextView(Context context) : base(context) { }
 
-        public enum BufferType { Normal, Spannable, Editable }
+        public enum BufferType { Normal }
 
         public class EditorActionEventArgs : EventArgs
         {
@@ -81,17 +77,13 @@ namespace Android.Widget
         public ImeAction ImeOptions { get; set; }
         public TextUtils.TruncateAt Ellipsize { get; set; }
         public PaintFlags PaintFlags { get; set; }
-        public int Length() => text.Length;
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
-        public void SetText(string text) => Text = text;
         public void SetText(int resid) => Text = Context.GetString(resid);
         public void SetText(Java.Lang.ICharSequence text, BufferType type) => Text = text?.ToString();
-        public void SetHint(int resid) => Hint = Context.GetString(resid);
-        public void Append(string more) => Text = text + more;
         public void SetTextColor(Color color) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
 
@@ -135,7 +127,6 @@ namespace Android.Widget
         public EditText(Context context) : base(context) { InputType = InputTypes.ClassText; }
         internal override bool DefaultClickable => true;
         internal override bool FocusableInTouchMode => true;
-        public void SetSelection(int index) { }
 
         public override bool OnTouchEvent(MotionEvent e)
         {
@@ -157,12 +148,9 @@ namespace Android.Widget
         public AutoCompleteTextView(Context context) : base(context) { }
 
         public IListAdapter Adapter { get => adapter; set => adapter = value; }
-        public int Threshold { get; set; }
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
 
         public void SetText(string text, bool filter) => Text = text;
-        public void ShowDropDown() { }
-        public void DismissDropDown() { }
 
         // The person picks the item at this position in the drop-down.
         public void PerformItemClick(int position)
@@ -220,7 +208,6 @@ namespace Android.Widget
     }
 
     public class CheckBox : CompoundButton { public CheckBox(Context context) : base(context) { } }
-    public class Switch : CompoundButton { public Switch(Context context) : base(context) { } }
 
     public class ToggleButton : CompoundButton
     {
@@ -317,9 +304,6 @@ namespace Android.Widget
         public string ImageSource { get; set; }
 
         public void SetImageResource(int resId) => ImageSource = "@drawable/" + ResourceTable.NameOf(resId);
-        public void SetImageBitmap(Bitmap bm) => ImageSource = bm == null ? null : "bitmap";
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => ImageSource = drawable == null ? null : "drawable";
-        public void SetImageURI(Android.Net.Uri uri) => ImageSource = uri?.ToString();
 
         internal override void Inflate(Func<string, string> attr)
         {
@@ -359,7 +343,7 @@ namespace Android.Widget
     }
 
     public interface IListAdapter : IAdapter { }
-    public interface ISpinnerAdapter : IAdapter { View GetDropDownView(int position, View convertView, ViewGroup parent); }
+    public interface ISpinnerAdapter : IAdapter { }
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
@@ -369,15 +353,6 @@ namespace Android.Widget
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public bool IsEmpty => Count == 0;
-        public void NotifyDataSetChanged() => Changed?.Invoke();
-        public void NotifyDataSetInvalidated() => Changed?.Invoke();
-    }
-
-    public abstract class BaseAdapter<T> : BaseAdapter
-    {
-        public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.Wrap(this[position]);
     }
 
     public class ArrayAdapter : BaseAdapter
@@ -386,7 +361,6 @@ namespace Android.Widget
         readonly int resource, field;
         int dropDownResource;
 
-        public ArrayAdapter(Context context, int resource) : this(context, resource, 0, null) { }
         public ArrayAdapter(Context context, int resource, IList objects) : this(context, resource, 0, objects) { }
         protected ArrayAdapter(Context context, int resource, int textViewResourceId, IEnumerable objects)
         {
@@ -400,7 +374,6 @@ namespace Android.Widget
         public override int Count => Items.Count;
         public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.Wrap(Items[position]);
         public override long GetItemId(int position) => position;
-        public void SetDropDownViewResource(int resource) => dropDownResource = resource;
 
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId) =>
             new ArrayAdapter(context, textViewResId, context.Resources.GetStringArray(textArrayResId));
@@ -421,18 +394,10 @@ namespace Android.Widget
 
     public class ArrayAdapter<T> : ArrayAdapter
     {
-        public ArrayAdapter(Context context, int resource) : base(context, resource, 0, null) { }
         public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, 0, objects) { }
         public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, 0, objects) { }
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, textViewResourceId, objects) { }
 
         public new T GetItem(int position) => (T)Items[position];
-        public int GetPosition(T item) => Items.IndexOf(item);
-        public void Add(T item) { Items.Add(item); NotifyDataSetChanged(); }
-        public void AddAll(ICollection<T> items) { Items.AddRange(items.Cast<object>()); NotifyDataSetChanged(); }
-        public void Insert(T item, int index) { Items.Insert(index, item); NotifyDataSetChanged(); }
-        public void Remove(T item) { Items.Remove(item); NotifyDataSetChanged(); }
-        public void Clear() { Items.Clear(); NotifyDataSetChanged(); }
     }
 
     public abstract class AdapterView : ViewGroup
@@ -464,8 +429,6 @@ namespace Android.Widget
         public abstract IAdapter RawAdapter { get; }
         public int Count => RawAdapter?.Count ?? 0;
         public int SelectedItemPosition { get; private set; } = -1;
-        public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
-        public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
 
         public void SetSelection(int position)
         {
@@ -536,7 +499,6 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId));
-        public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString());
         public void Show() => ActivityThread.Record("toast", text);
     }
 }
