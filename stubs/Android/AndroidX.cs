@@ -74,12 +74,10 @@ namespace AndroidX.AppCompat.App
         {
             string title, message;
             View view;
-            int viewId;
             bool cancelable = true;
             string[] items;
             EventHandler<DialogClickEventArgs> itemsHandler;
             IDialogInterfaceOnDismissListener dismissListener;
-            IDialogInterfaceOnCancelListener cancelListener;
             readonly (string, EventHandler<DialogClickEventArgs>)[] buttons = new (string, EventHandler<DialogClickEventArgs>)[3];
 
             public Builder(Context context) { Context = context; }
@@ -105,12 +103,11 @@ namespace AndroidX.AppCompat.App
                 var dialog = new AlertDialog(Context)
                 {
                     title = title, message = message, items = items, itemsHandler = itemsHandler,
-                    view = view ?? (viewId != 0 ? LayoutInflater.From(Context).Inflate(viewId, null) : null)
+                    view = view
                 };
                 Array.Copy(buttons, dialog.buttons, 3);
                 dialog.SetCancelable(cancelable);
                 dialog.SetOnDismissListener(dismissListener);
-                dialog.SetOnCancelListener(cancelListener);
                 return dialog;
             }
 
@@ -134,11 +131,6 @@ namespace AndroidX.Fragment.App
 
         public FragmentManager SupportFragmentManager { get; }
 
-        public override void OnBackPressed()
-        {
-            if (!SupportFragmentManager.PopBackStackImmediate()) base.OnBackPressed();
-        }
-
         internal override void PerformStart() { base.PerformStart(); SupportFragmentManager.Update(); }
         internal override void PerformResume() { base.PerformResume(); SupportFragmentManager.Update(); }
         internal override void PerformPause() { SupportFragmentManager.Down(true, false); base.PerformPause(); }
@@ -148,7 +140,7 @@ namespace AndroidX.Fragment.App
 
     public class Fragment : Java.Lang.Object
     {
-        internal bool created, started, resumed, hidden;
+        internal bool created, started, resumed;
 
         public FragmentActivity Activity { get; internal set; }
         public Context Context => Activity;
@@ -156,7 +148,6 @@ namespace AndroidX.Fragment.App
         public View View { get; internal set; }
         public Bundle Arguments { get; set; }
         public int Id { get; internal set; }
-        public string Tag { get; internal set; }
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -169,7 +160,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
-        public virtual void OnHiddenChanged(bool hidden) { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
@@ -184,81 +174,36 @@ namespace AndroidX.Fragment.App
 
     public class FragmentManager : Java.Lang.Object
     {
-        internal enum Kind { Add, Replace, Remove, Show, Hide }
-        internal record Op(Kind Kind, int Container, Fragment Fragment, string Tag);
-
         readonly FragmentActivity host;
         readonly List<Fragment> added = new List<Fragment>();
-        readonly Stack<List<Op>> back = new Stack<List<Op>>();
-        readonly List<(List<Op> Ops, bool Back)> pending = new List<(List<Op>, bool)>();
+        readonly List<(int Container, Fragment Fragment)> pending = new List<(int, Fragment)>();
 
         internal FragmentManager(FragmentActivity host) { this.host = host; }
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-        internal void Commit(List<Op> ops, bool addToBackStack, bool now)
+        internal void Commit(List<(int, Fragment)> replaces)
         {
-            pending.Add((ops, addToBackStack));
-            if (now) ExecutePendingTransactions();
-            else ActivityThread.Post(() => ExecutePendingTransactions());
+            pending.AddRange(replaces);
+            ActivityThread.Post(() => ExecutePendingTransactions());
         }
 
-        public bool ExecutePendingTransactions()
+        // Each committed fragment takes the place of those in its container.
+        void ExecutePendingTransactions()
         {
-            var any = pending.Count > 0;
             while (pending.Count > 0)
             {
-                var (ops, toBack) = pending[0];
+                var (container, f) = pending[0];
                 pending.RemoveAt(0);
-                var done = new List<Op>();
-                foreach (var op in ops)
+                foreach (var old in added.Where(o => o.Id == container).ToList())
                 {
-                    if (op.Kind == Kind.Replace)
-                        foreach (var old in added.Where(f => f.Id == op.Container).ToList())
-                            Apply(new Op(Kind.Remove, op.Container, old, old.Tag), toBack, done);
-                    Apply(op.Kind == Kind.Replace ? op with { Kind = Kind.Add } : op, toBack, done);
+                    added.Remove(old);
+                    Tear(old, true);
                 }
-                if (toBack) back.Push(done);
+                f.Id = container;
+                added.Add(f);
+                Bring(f);
             }
-            return any;
-        }
-
-        public bool PopBackStackImmediate()
-        {
-            ExecutePendingTransactions();
-            if (back.Count == 0) return false;
-            var ops = back.Pop();
-            for (int i = ops.Count - 1; i >= 0; i--)
-            {
-                var op = ops[i];
-                var undo = op.Kind switch { Kind.Add => Kind.Remove, Kind.Remove => Kind.Add, Kind.Show => Kind.Hide, _ => Kind.Show };
-                Apply(op with { Kind = undo }, false, null);
-            }
-            return true;
-        }
-
-        void Apply(Op op, bool keep, List<Op> done)
-        {
-            var f = op.Fragment;
-            switch (op.Kind)
-            {
-                case Kind.Add:
-                    f.Id = op.Container;
-                    f.Tag = op.Tag;
-                    added.Add(f);
-                    Bring(f);
-                    break;
-                case Kind.Remove:
-                    added.Remove(f);
-                    Tear(f, !keep);
-                    break;
-                default:
-                    f.hidden = op.Kind == Kind.Hide;
-                    if (f.View != null) f.View.Visibility = f.hidden ? ViewStates.Gone : ViewStates.Visible;
-                    f.OnHiddenChanged(f.hidden);
-                    break;
-            }
-            done?.Add(op);
         }
 
         // Moves a fragment up to its host's state: created, with its view in the container, started, resumed.
@@ -279,7 +224,6 @@ namespace AndroidX.Fragment.App
                 {
                     f.View = view;
                     f.OnViewCreated(view, null);
-                    if (f.hidden) view.Visibility = ViewStates.Gone;
                     container?.AddView(view);
                 }
             }
@@ -321,14 +265,12 @@ namespace AndroidX.Fragment.App
     public class FragmentTransaction : Java.Lang.Object
     {
         readonly FragmentManager manager;
-        readonly List<FragmentManager.Op> ops = new List<FragmentManager.Op>();
-        bool toBack;
+        readonly List<(int, Fragment)> replaces = new List<(int, Fragment)>();
 
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
-        FragmentTransaction Op(FragmentManager.Kind kind, int container, Fragment f, string tag) { ops.Add(new FragmentManager.Op(kind, container, f, tag)); return this; }
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Op(FragmentManager.Kind.Replace, containerViewId, fragment, null);
-        public int Commit() { manager.Commit(ops, toBack, false); return 0; }
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment) { replaces.Add((containerViewId, fragment)); return this; }
+        public int Commit() { manager.Commit(replaces); return 0; }
     }
 }
 

@@ -18,7 +18,6 @@ using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
 using Android.Views;
-using Android.Widget;
 
 namespace Android.App
 {
@@ -358,7 +357,6 @@ namespace Android.App
     {
         bool cancelable = true;
         IDialogInterfaceOnDismissListener dismissListener;
-        IDialogInterfaceOnCancelListener cancelListener;
         Activity owner;
         bool created;
 
@@ -375,7 +373,6 @@ namespace Android.App
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
         public void SetCancelable(bool flag) => cancelable = flag;
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
-        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
 
         public virtual void Show()
         {
@@ -400,7 +397,6 @@ namespace Android.App
         {
             if (!IsShowing) return;
             CancelEvent?.Invoke(this, EventArgs.Empty);
-            cancelListener?.OnCancel(this);
             Dismiss();
         }
 

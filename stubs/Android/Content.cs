@@ -1,8 +1,6 @@
 // Plain stand-in of the Android platform for running the app here: contexts, intents, the
 // clipboard, the package manager (read from the app's AndroidManifest.xml) and dialog interfaces.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content.PM;
@@ -126,7 +124,6 @@ namespace Android.Content
     public interface IDialogInterface { }
 
     public interface IDialogInterfaceOnDismissListener { void OnDismiss(IDialogInterface dialog); }
-    public interface IDialogInterfaceOnCancelListener { void OnCancel(IDialogInterface dialog); }
 
     public class DialogClickEventArgs : EventArgs
     {

@@ -36,12 +36,10 @@ namespace Android.Views
     {
         bool? clickable;
         EventHandler click;
-        IOnClickListener clickListener;
         IOnTouchListener touchListener;
 
         public View(Context context) { Context = context; }
 
-        public interface IOnClickListener { void OnClick(View v); }
         public interface IOnTouchListener { bool OnTouch(View v, MotionEvent e); }
 
         public class FocusChangeEventArgs : EventArgs
@@ -77,9 +75,8 @@ namespace Android.Views
 
         public virtual bool PerformClick()
         {
-            var handled = click != null || clickListener != null;
+            var handled = click != null;
             click?.Invoke(this, EventArgs.Empty);
-            clickListener?.OnClick(this);
             return handled;
         }
 

@@ -347,7 +347,6 @@ namespace Android.Widget
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
-        internal event Action Changed;
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
@@ -359,7 +358,6 @@ namespace Android.Widget
     {
         internal readonly List<object> Items;
         readonly int resource, field;
-        int dropDownResource;
 
         public ArrayAdapter(Context context, int resource, IList objects) : this(context, resource, 0, objects) { }
         protected ArrayAdapter(Context context, int resource, int textViewResourceId, IEnumerable objects)
@@ -379,8 +377,6 @@ namespace Android.Widget
             new ArrayAdapter(context, textViewResId, context.Resources.GetStringArray(textArrayResId));
 
         public override View GetView(int position, View convertView, ViewGroup parent) => Bind(position, convertView, parent, resource);
-        public override View GetDropDownView(int position, View convertView, ViewGroup parent) =>
-            Bind(position, convertView, parent, dropDownResource != 0 ? dropDownResource : resource);
 
         View Bind(int position, View convertView, ViewGroup parent, int layout)
         {
@@ -445,13 +441,6 @@ namespace Android.Widget
             return true;
         }
 
-        internal void Watch(IAdapter old, IAdapter now)
-        {
-            if (old is BaseAdapter o) o.Changed -= DataChanged;
-            if (now is BaseAdapter n) n.Changed += DataChanged;
-            DataChanged();
-        }
-
         internal virtual void DataChanged()
         {
             if (SelectedItemPosition >= Count) SelectedItemPosition = -1;
@@ -465,7 +454,7 @@ namespace Android.Widget
 
         public Spinner(Context context) : base(context) { }
 
-        public ISpinnerAdapter Adapter { get => adapter; set { var old = adapter; adapter = value; Watch(old, value); } }
+        public ISpinnerAdapter Adapter { get => adapter; set { adapter = value; DataChanged(); } }
         public override IAdapter RawAdapter => adapter;
 
         internal override void Inflate(Func<string, string> attr)
@@ -482,7 +471,7 @@ namespace Android.Widget
 
         public ListView(Context context) : base(context) { }
 
-        public IListAdapter Adapter { get => adapter; set { var old = adapter; adapter = value; Watch(old, value); } }
+        public IListAdapter Adapter { get => adapter; set { adapter = value; DataChanged(); } }
         public override IAdapter RawAdapter => adapter;
 
         internal override void DataChanged()
