@@ -357,14 +357,12 @@ namespace Android.Widget
     public class ArrayAdapter : BaseAdapter
     {
         internal readonly List<object> Items;
-        readonly int resource, field;
+        readonly int resource;
 
-        public ArrayAdapter(Context context, int resource, IList objects) : this(context, resource, 0, objects) { }
-        protected ArrayAdapter(Context context, int resource, int textViewResourceId, IEnumerable objects)
+        public ArrayAdapter(Context context, int resource, IEnumerable objects)
         {
             Context = context;
             this.resource = resource;
-            field = textViewResourceId;
             Items = objects?.Cast<object>().ToList() ?? new List<object>();
         }
 
@@ -376,12 +374,10 @@ namespace Android.Widget
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId) =>
             new ArrayAdapter(context, textViewResId, context.Resources.GetStringArray(textArrayResId));
 
-        public override View GetView(int position, View convertView, ViewGroup parent) => Bind(position, convertView, parent, resource);
-
-        View Bind(int position, View convertView, ViewGroup parent, int layout)
+        public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var view = convertView ?? LayoutInflater.From(Context).Inflate(layout, parent, false);
-            var text = (field == 0 ? view as TextView : view.FindViewById<TextView>(field))
+            var view = convertView ?? LayoutInflater.From(Context).Inflate(resource, parent, false);
+            var text = view as TextView
                        ?? throw new InvalidOperationException("ArrayAdapter requires the resource ID to be a TextView");
             text.Text = Items[position]?.ToString();
             return view;
@@ -390,8 +386,8 @@ namespace Android.Widget
 
     public class ArrayAdapter<T> : ArrayAdapter
     {
-        public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, 0, objects) { }
-        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, 0, objects) { }
+        public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, objects) { }
+        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, objects) { }
 
         public new T GetItem(int position) => (T)Items[position];
     }

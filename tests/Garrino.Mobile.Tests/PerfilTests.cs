@@ -39,7 +39,9 @@ namespace Garrino.Mobile.Tests
         }
 
         // Signs in on the launcher and opens the profile tab.
-        static Phone Perfil(string cuenta, string clave = "Socio#1") => Entrar(cuenta, clave, "profileTab");
+        static Phone Perfil(string cuenta, string clave) => Entrar(cuenta, clave, "profileTab");
+
+        static Phone Perfil(Usuario socio) => Perfil(socio.Email, socio.Password);
 
         static void Llenar(Phone phone, params string[] campos)
         {
@@ -60,7 +62,7 @@ namespace Garrino.Mobile.Tests
         public void ElPerfilMuestraElSocioSuNivelSaldoYFavoritos()
         {
             var socio = SocioConSaldo();
-            var phone = Perfil(socio.Email);
+            var phone = Perfil(socio);
 
             Assert.Equal("Vela Rosa", Texto(phone, "nombre_valor_text_view"));
             Assert.Equal(socio.MembershipNumber, Texto(phone, "noSocioValueTextView"));
@@ -74,7 +76,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LosMovimientosDelSaldoSumanLosNoAnulados()
         {
-            var phone = Perfil(SocioConSaldo().Email);
+            var phone = Perfil(SocioConSaldo());
             Pulsar(phone, "saldo_favor_linear_layout");
 
             Assert.Equal(600.50.ToString("C"), Texto(phone, "saldoTotalTextView"));
@@ -91,7 +93,7 @@ namespace Garrino.Mobile.Tests
         public void UnaDireccionSeAgregaYEditaConElCodigoPostal()
         {
             var socio = fixture.Socio();
-            var phone = Perfil(socio.Email);
+            var phone = Perfil(socio);
             Pulsar(phone, "address_add_button");
             Llenar(phone, "editText_nombre", "Casa", "editText_telefono", "8110001234", "editText_cp", "66220");
             Assert.Equal("San Pedro Garza García", Texto(phone, "editText_ciudad"));
@@ -113,7 +115,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LaDireccionValidaSusCamposYElCodigoPostal()
         {
-            var phone = Perfil(fixture.Socio().Email);
+            var phone = Perfil(fixture.Socio());
             Pulsar(phone, "address_add_button");
             phone.Click("saveButton");
             var dialogo = Dialogo(phone);
@@ -137,7 +139,7 @@ namespace Garrino.Mobile.Tests
         public void LosDatosDeFacturacionSeAgreganYEditan()
         {
             var socio = fixture.Socio();
-            var phone = Perfil(socio.Email);
+            var phone = Perfil(socio);
             Pulsar(phone, "registry_key_add_button");
             Llenar(phone, "RegisteredNameEditText", "Rosa Vela", "RegistryKeyEditText", "VERO800101AB1", "PhoneEditText", "8110009999", "ZipCodeEditText", "25280");
             Assert.Equal("Coahuila", Texto(phone, "StateEditText"));
@@ -160,7 +162,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void ElRfcValidaSusCampos()
         {
-            var phone = Perfil(fixture.Socio().Email);
+            var phone = Perfil(fixture.Socio());
             Pulsar(phone, "registry_key_add_button");
             Llenar(phone, "RegisteredNameEditText", "Rosa Vela", "RegistryKeyEditText", "VERO80");
             phone.Click("SaveButton");
@@ -190,7 +192,7 @@ namespace Garrino.Mobile.Tests
         {
             var socio = fixture.Socio();
             Carritos.Agregar(Datos, socio, 158650, "15865003", 2);
-            var phone = Perfil(socio.Email);
+            var phone = Perfil(socio);
             await Llamar(cb => CartController.GetCarritoRemote(false, false, (s, m) => cb(s, m)));
             phone.Click("productsTab");
             Pulsar(phone, "profileTab");
@@ -211,7 +213,7 @@ namespace Garrino.Mobile.Tests
         [Fact]
         public void LaFotoSeTomaOEligeYSeMuestra()
         {
-            var phone = Perfil(fixture.Socio().Email);
+            var phone = Perfil(fixture.Socio());
             string Foto() => ((ImageView)phone.Find("profile_image_view")).ImageSource;
             phone.Click("profile_image_view");
             phone.Click("items", 1);
@@ -248,7 +250,7 @@ namespace Garrino.Mobile.Tests
         public async Task EliminarLaCuentaTrasConfirmarImpideEntrar()
         {
             var socio = fixture.Socio();
-            var phone = Perfil(socio.Email);
+            var phone = Perfil(socio);
             phone.Click("boton_eliminar_cuenta");
             phone.Ok();
             Assert.True(phone.Wait());
@@ -264,7 +266,7 @@ namespace Garrino.Mobile.Tests
         {
             var socio = fixture.Socio();
             Pedido.Agregar(Datos, new Pedido { ProfileId = socio.ProfileId, Descuento = 150, Lineas = { new LineaPedido { ProductId = 158650, Sku = "15865003", Cantidad = 2, Precio = 1000 } } });
-            Perfil(socio.Email);
+            Perfil(socio);
             Assert.Equal(7, NivelController.GetNivelSiguiente(5).Porcentaje);
 
             await Llamar(cb => SaldoFavorController.GetVentasSocio((s, m) => cb(s, m)));
