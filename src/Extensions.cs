@@ -7,14 +7,14 @@ namespace Garrino.Mobile
     public static class Extensions
     {
         static readonly string EmailRegex = @"^[a-zA-Z0-9.!#$%&’*+/=?^_`{|}~-]+@[a-zA-Z0-9-]+(?:\.[a-zA-Z0-9-]+)*$";
-        static readonly string RFCRegex = @"^(([ÑA-Z|ña-z|&amp;]{3}|[A-Z|a-z]{4})\d{2}((0[1-9]|1[012])(0[1-9]|1\d|2[0-8])|(0[13456789]|1[012])(29|30)|(0[13578]|1[02])31)(\w{2})([A|a|0-9]{1}))$|^(([ÑA-Z|ña-z|&amp;]{3}|[A-Z|a-z]{4})([02468][048]|[13579][26])0229)(\w{2})([A|a|0-9]{1})$";
+        static readonly string RFCRegex = @"^(([ÑA-Zña-z&]{3}|[A-Za-z]{4})\d{2}((0[1-9]|1[012])(0[1-9]|1\d|2[0-8])|(0[13456789]|1[012])(29|30)|(0[13578]|1[02])31)(\w{2})([Aa0-9]{1}))$|^(([ÑA-Zña-z&]{3}|[A-Za-z]{4})([02468][048]|[13579][26])0229)(\w{2})([Aa0-9]{1})$";
         static readonly string CurrencyRegex = @"^[0-9]{1,3}(?:,?[0-9]{3})*(\.[0-9]{1,2})?$";
 
         public static string GetDigits(this string self)
             => new string(self.Where(char.IsDigit).ToArray());
 
         public static bool IsValidEmail(this string self)
-            => Regex.IsMatch(self, EmailRegex);
+            => !string.IsNullOrEmpty(self) && Regex.IsMatch(self, EmailRegex);
 
         public static bool IsValidaRFC(this string self)
         {

@@ -108,6 +108,7 @@ namespace Garrino.Mobile.CouchBase
 
                 config.Channels = channels?.Select(x => "channel." + x).ToArray();
 
+                StopReplication();
                 replicator = new Replicator(config);
                 replicatorListenerToken = replicator.AddChangeListener(OnReplicatorUpdate);
                 replicator.Start();
@@ -199,8 +200,8 @@ namespace Garrino.Mobile.CouchBase
 
         public void StopReplication()
         {
-            replicator.RemoveChangeListener(replicatorListenerToken);
-            replicator.Stop();
+            replicator?.RemoveChangeListener(replicatorListenerToken);
+            replicator?.Stop();
         }
 
         public void Dispose()
@@ -217,7 +218,7 @@ namespace Garrino.Mobile.CouchBase
                 replicator.Dispose();
             }
 
-            database.Close();
+            database?.Close();
             database = null;
         }
     }

@@ -811,9 +811,8 @@ namespace Garrino.Mobile.CouchBase
                 });
 
                 // The server returned fewer products than were requested. The missing ids are
-                // removed from the pending list so they are not requested forever.
-                // ProductosPendientes is then reset to 0, so the progress text goes back to its
-                // starting message.
+                // removed from the pending list so they are not requested forever, and from
+                // ProductosPendientes, so the sync is complete once the rest is downloaded.
                 if(productos.Count != dataRegistros.Count)
                 {
                     // What remains are the ids that are missing from the response, compared as
@@ -826,8 +825,9 @@ namespace Garrino.Mobile.CouchBase
                         registroPendiente.Delete();
                     }
 
-                    ProductosPendientes = 0;
-                    EstatusSync = EstatusSincronizadorEnum.Sincronizado;
+                    ProductosPendientes -= dataRegistros.Count;
+                    if (ProductosDescargados >= ProductosPendientes)
+                        EstatusSync = EstatusSincronizadorEnum.Sincronizado;
                     NotificarProgreso();
                }
 
@@ -841,8 +841,8 @@ namespace Garrino.Mobile.CouchBase
                         registroPendiente.Delete();
                     }
 
-                    ProductosPendientes = 0;
-                    EstatusSync = EstatusSincronizadorEnum.Sincronizado;
+                    if (ProductosDescargados >= ProductosPendientes)
+                        EstatusSync = EstatusSincronizadorEnum.Sincronizado;
                     NotificarProgreso();
                 }
 

@@ -29,8 +29,8 @@ namespace Garrino.Mobile.Data
         /// </summary>
         public static LocalAsync Instance
         {
-            // The lazy creation has no lock, so concurrent first calls can each build a connection
-            // and run the table setup.
+            // Synchronized: concurrent first calls wait for the one connection and its tables.
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             get
             {
                 if (instance == null)

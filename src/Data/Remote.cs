@@ -181,7 +181,7 @@ namespace Garrino.Mobile.Data
 
         public async Task RequestString(string method, string path, Dictionary<string, string> headers, object data, Callback callback)
         {
-            ApiEnum servidor = path.StartsWith(ServerSincronizador) ? ApiEnum.ApiSincronizador : path.StartsWith(ServerFirewall) ? ApiEnum.ApiFirewall : path.StartsWith(ServerGateway) && !String.IsNullOrEmpty(ServerGateway) ? ApiEnum.APIGatewayCompleta : ApiEnum.APIGateway;
+            ApiEnum servidor = path.StartsWith(ServerSincronizador) ? ApiEnum.ApiSincronizador : path.StartsWith(ServerFirewall) ? ApiEnum.ApiFirewall : !String.IsNullOrEmpty(ServerGateway) && path.StartsWith(ServerGateway) ? ApiEnum.APIGatewayCompleta : ApiEnum.APIGateway;
             bool isRetry = headers?.ContainsKey("X-Retry") ?? false;
             if (isRetry)
             {
@@ -214,27 +214,37 @@ namespace Garrino.Mobile.Data
                 string error = null;
                 if (exception == null)
                 {
-                    if (servidor != ApiEnum.ApiSincronizador)
+                    try
                     {
-                        Dictionary<string, string> r = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
-                        error = r == null ? null : r.ContainsKey("message") ? r["message"] : null;
-                        var Token = r["token"];
-                        stringResponse = JweDecode(r["token"]);
-                        //APIGateway o ruta que termina con getSaldoFavor o rastreo
-                        if (servidor == ApiEnum.APIGateway || ruta.EndsWith(Instance.ApiGetSaldoFavor) || ruta.EndsWith(Instance.ApiGetRastreoEstafera))
+                        if (servidor != ApiEnum.ApiSincronizador)
                         {
-                            if (!String.IsNullOrEmpty(stringResponse))
+                            Dictionary<string, string> r = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
+                            error = r == null ? null : r.ContainsKey("message") ? r["message"] : null;
+                            var Token = r["token"];
+                            stringResponse = JweDecode(r["token"]);
+                            //APIGateway o ruta que termina con getSaldoFavor o rastreo
+                            if (servidor == ApiEnum.APIGateway || ruta.EndsWith(Instance.ApiGetSaldoFavor) || ruta.EndsWith(Instance.ApiGetRastreoEstafera))
                             {
-                                Dictionary<string, string> rt = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
-                                var tengoData = rt["data"];
-                                if (!String.IsNullOrEmpty(tengoData))
+                                if (!String.IsNullOrEmpty(stringResponse))
                                 {
-                                    stringResponse = JweDecode(tengoData);
+                                    Dictionary<string, string> rt = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
+                                    var tengoData = rt["data"];
+                                    if (!String.IsNullOrEmpty(tengoData))
+                                    {
+                                        stringResponse = JweDecode(tengoData);
+                                    }
                                 }
                             }
                         }
+                        requestStatus = statusCode < 300 && statusCode != 206 ? RequestStatusEnum.Success : RequestStatusEnum.Warning;
                     }
-                    requestStatus = statusCode < 300 && statusCode != 206 ? RequestStatusEnum.Success : RequestStatusEnum.Warning;
+                    catch (Exception e)
+                    {
+                        // A reply that isn't the expected envelope (no token, no body, not JSON) is an error.
+                        requestStatus = RequestStatusEnum.Error;
+                        stringResponse = null;
+                        error = "No se ha podido realizar la petición correctamente. Intenta nuevamente por favor.\n" + e.Message;
+                    }
                     Console.WriteLine("[Remote] Decoded response: ({0})", statusCode);
                 }
                 else
@@ -285,10 +295,9 @@ namespace Garrino.Mobile.Data
             });
         }
 
-        public async Task BasicRequest(string method, string path, Callback callback)
+        public async Task BasicRequest(string method, string path, Callback callback, bool isRetry = false)
         {
-            ApiEnum servidor = path.StartsWith(ServerSincronizador) ? ApiEnum.ApiSincronizador : path.StartsWith(ServerFirewall) ? ApiEnum.ApiFirewall : path.StartsWith(ServerGateway) && !String.IsNullOrEmpty(ServerGateway) ? ApiEnum.APIGatewayCompleta : ApiEnum.APIGateway;
-            bool isRetry = false;
+            ApiEnum servidor = path.StartsWith(ServerSincronizador) ? ApiEnum.ApiSincronizador : path.StartsWith(ServerFirewall) ? ApiEnum.ApiFirewall : !String.IsNullOrEmpty(ServerGateway) && path.StartsWith(ServerGateway) ? ApiEnum.APIGatewayCompleta : ApiEnum.APIGateway;
             string ruta = servidor == ApiEnum.APIGateway ? ServerGateway + ApiGateway : servidor == ApiEnum.APIGatewayCompleta ? path : servidor == ApiEnum.ApiFirewall ? path : servidor == ApiEnum.ApiSincronizador ? path : String.Empty;
             var pathDetalle = path;
             await SimpleRequest.Instance.BasicRequest(method, ruta, (statusCode, stringResponse, exception) =>
@@ -297,27 +306,37 @@ namespace Garrino.Mobile.Data
                 string error = null;
                 if (exception == null)
                 {
-                    if (servidor != ApiEnum.ApiSincronizador)
+                    try
                     {
-                        Dictionary<string, string> r = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
-                        error = r == null ? null : r.ContainsKey("message") ? r["message"] : null;
-                        var Token = r["token"];
-                        stringResponse = JweDecode(r["token"]);
-                        //APIGateway o ruta que termina con getSaldoFavor o rastreo
-                        if (servidor == ApiEnum.APIGateway || ruta.EndsWith(Instance.ApiGetSaldoFavor) || ruta.EndsWith(Instance.ApiGetRastreoEstafera))
+                        if (servidor != ApiEnum.ApiSincronizador)
                         {
-                            if (!String.IsNullOrEmpty(stringResponse))
+                            Dictionary<string, string> r = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
+                            error = r == null ? null : r.ContainsKey("message") ? r["message"] : null;
+                            var Token = r["token"];
+                            stringResponse = JweDecode(r["token"]);
+                            //APIGateway o ruta que termina con getSaldoFavor o rastreo
+                            if (servidor == ApiEnum.APIGateway || ruta.EndsWith(Instance.ApiGetSaldoFavor) || ruta.EndsWith(Instance.ApiGetRastreoEstafera))
                             {
-                                Dictionary<string, string> rt = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
-                                var tengoData = rt["data"];
-                                if (!String.IsNullOrEmpty(tengoData))
+                                if (!String.IsNullOrEmpty(stringResponse))
                                 {
-                                    stringResponse = JweDecode(tengoData);
+                                    Dictionary<string, string> rt = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
+                                    var tengoData = rt["data"];
+                                    if (!String.IsNullOrEmpty(tengoData))
+                                    {
+                                        stringResponse = JweDecode(tengoData);
+                                    }
                                 }
                             }
                         }
+                        requestStatus = statusCode < 300 && statusCode != 206 ? RequestStatusEnum.Success : RequestStatusEnum.Warning;
                     }
-                    requestStatus = statusCode < 300 && statusCode != 206 ? RequestStatusEnum.Success : RequestStatusEnum.Warning;
+                    catch (Exception e)
+                    {
+                        // A reply that isn't the expected envelope (no token, no body, not JSON) is an error.
+                        requestStatus = RequestStatusEnum.Error;
+                        stringResponse = null;
+                        error = "No se ha podido realizar la petición correctamente. Intenta nuevamente por favor.\n" + e.Message;
+                    }
                     Console.WriteLine("[Remote] Decoded response: ({0})", statusCode);
                 }
                 else
@@ -332,7 +351,7 @@ namespace Garrino.Mobile.Data
                             if (!isRetry)
                             {
                                 Console.WriteLine("[Remote] Receive failure. Retrying.");
-                                BasicRequest(method, path, callback);
+                                BasicRequest(method, path, callback, true);
                                 return;
                             }
                             else

@@ -30,16 +30,16 @@ namespace Garrino.Mobile.Data
 
             Console.WriteLine($"[Request] {method} {path}");
 
-            var request = WebRequest.CreateHttp(path);
-            request.Method = method;
-
             Exception ex = null;
             short resultCode = 0;
             var result = default(string);
 
             try
             {
-                var response = await request.GetResponseAsync();
+                var request = WebRequest.CreateHttp(path);
+                request.Method = method;
+
+                using var response = await request.GetResponseAsync();
                 var http = response as HttpWebResponse;
 
                 // If the server answers with an error status, GetResponseAsync throws first, so
@@ -120,10 +120,9 @@ namespace Garrino.Mobile.Data
                         }
                         var list = new List<byte>();
 
-                        // The cast only works for Dictionary<string, object>. Any other
-                        // Dictionary<,> gives null here, and the foreach then throws before the
-                        // request is sent.
-                        foreach (var kv in data as Dictionary<string, object>)
+                        // Any Dictionary<,> is read through IDictionary, so each value is
+                        // sent whatever the dictionary's value type.
+                        foreach (System.Collections.DictionaryEntry kv in (System.Collections.IDictionary)data)
                         {
                             var file = kv.Value as FileData;
                             if (file != null)
@@ -208,30 +207,30 @@ namespace Garrino.Mobile.Data
 
             Console.WriteLine($"[Request] {method} {path}");
 
-            var request = WebRequest.CreateHttp(path);
-            request.Method = method;
-            if (headers != null)
-            {
-                foreach (var kv in headers)
-                {
-                    // Authorization values are masked in the log. All other headers, and the whole
-                    // body, are written in full.
-                    Console.WriteLine($"[Request] {kv.Key}: {(string.Equals(kv.Key, "Authorization", StringComparison.OrdinalIgnoreCase) ? "***" : kv.Value)}");
-                    // Content-Type has to go through the ContentType property. Adding it to
-                    // Headers would throw.
-                    if (kv.Key == "Content-Type")
-                        request.ContentType = kv.Value;
-                    else
-                        request.Headers.Add(kv.Key, kv.Value);
-                }
-            }
-
             Exception ex = null;
             short resultCode = 0;
             var result = default(string);
 
             try
             {
+                var request = WebRequest.CreateHttp(path);
+                request.Method = method;
+                if (headers != null)
+                {
+                    foreach (var kv in headers)
+                    {
+                        // Authorization values are masked in the log. All other headers, and the whole
+                        // body, are written in full.
+                        Console.WriteLine($"[Request] {kv.Key}: {(string.Equals(kv.Key, "Authorization", StringComparison.OrdinalIgnoreCase) ? "***" : kv.Value)}");
+                        // Content-Type, in any case, has to go through the ContentType property.
+                        // Adding it to Headers would throw.
+                        if (string.Equals(kv.Key, "Content-Type", StringComparison.OrdinalIgnoreCase))
+                            request.ContentType = kv.Value;
+                        else
+                            request.Headers.Add(kv.Key, kv.Value);
+                    }
+                }
+
                 if (data != null)
                 {
                     Console.WriteLine($"[Request] Body: {Encoding.UTF8.GetString(data)}");
@@ -241,7 +240,7 @@ namespace Garrino.Mobile.Data
                     bodyStream.Close();
                 }
 
-                var response = await request.GetResponseAsync();
+                using var response = await request.GetResponseAsync();
                 var http = response as HttpWebResponse;
 
                 resultCode = (short)http.StatusCode;
