@@ -31,8 +31,7 @@ namespace Garrino.Mobile.CouchBase
 
         /// <summary>
         /// This is the total number of product records to download. It is set once from the pending
-        /// list when bucket 1 starts, and reset to 0 when the server returns fewer products than
-        /// were requested.
+        /// list when bucket 1 starts, and lowered by the ids the server leaves out of a page.
         /// </summary>
         public static int ProductosPendientes { get; set; } = 0;
         public static int ProductosDescargados { get; set; } = 0;
