@@ -63,8 +63,8 @@ namespace Garrino.Mobile.Controllers
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
             var results = ((IQuery)query).Execute().AllResults();
-            // Builds a JSON array by concatenation. A trailing comma stays after the last element,
-            // for example "[{...},{...},]".
+            // Builds a JSON array by concatenation. The comma after the last element is trimmed,
+            // for example "[{...},{...}]".
             String jsonCatalogo = "[";
             if (results.Count > 0)
             {
@@ -75,7 +75,7 @@ namespace Garrino.Mobile.Controllers
                 }
             }
             
-            jsonCatalogo += "]";
+            jsonCatalogo = jsonCatalogo.TrimEnd(',') + "]";
 
 
             string TextFileName = "tienda1.json";

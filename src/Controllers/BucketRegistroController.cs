@@ -29,7 +29,7 @@ namespace Garrino.Mobile.Controllers
         /// <summary>
         /// Returns the records for one BucketId, or an empty list when none exist.
         /// </summary>
-        public static List<BucketRegistro> Get(Models.Bucket bucket)
+        public static List<BucketRegistro> Get(Models.Bucket bucket, bool reintentar = true)
         {
 
             // Get the database (and create it if it doesn’t exist).
@@ -64,19 +64,20 @@ namespace Garrino.Mobile.Controllers
             }
             catch (Exception ex)
             {
-                // On any failure the database is closed, reopened and the query retried; a failure
-                // that persists recurses without limit.
+                // On any failure the database is closed, reopened and the query retried once; a
+                // failure that persists is thrown to the caller.
                 System.Console.Write(ex.Message);
+                if (!reintentar) throw;
                 collection.Close();
                 InicializarBucket();
-                return Get(bucket);
+                return Get(bucket, false);
             }
         }
 
         /// <summary>
         /// Guarda un registro de bucket en CouchBase
         /// </summary>
-        public static void Save(Garrino.Mobile.Models.BucketRegistro bucket)
+        public static void Save(Garrino.Mobile.Models.BucketRegistro bucket, bool reintentar = true)
         {
 
             // Get the database (and create it if it doesn’t exist).
@@ -126,11 +127,12 @@ namespace Garrino.Mobile.Controllers
             }
             catch (Exception ex)
             {
-                // Same close, reopen and retry as Get, also with no limit on retries.
+                // Same close, reopen and single retry as Get.
                 System.Console.Write(ex.Message);
+                if (!reintentar) throw;
                 collection.Close();
                 InicializarBucket();
-                Save(bucket);
+                Save(bucket, false);
             }
 
         }
@@ -170,7 +172,7 @@ namespace Garrino.Mobile.Controllers
         /// <summary>
         /// Borra el registro de la base de datos
         /// </summary>
-        public void Delete()
+        public void Delete(bool reintentar = true)
         {
 
             // Get the database (and create it if it doesn’t exist).
@@ -206,11 +208,12 @@ namespace Garrino.Mobile.Controllers
             }
             catch (Exception ex)
             {
-                // Same close, reopen and retry pattern, calling Delete again on this instance.
+                // Same close, reopen and single retry, calling Delete again on this instance.
                 System.Console.Write(ex.Message);
+                if (!reintentar) throw;
                 collection.Close();
                 InicializarBucket();
-                Delete();
+                Delete(false);
             }
         }
 

@@ -174,7 +174,7 @@ namespace Garrino.Mobile.Controllers
 
         public static CartController GetLocalDataForBranchId(long branchId)
         {
-            return Local.Instance.Table<CartController>().Where(item => item.Id == UserSessionController.GetLocalData().DefaultBranchId).FirstOrDefault();
+            return Local.Instance.Table<CartController>().Where(item => item.Id == branchId).FirstOrDefault();
         }
 
         /// <summary>
@@ -1002,11 +1002,12 @@ namespace Garrino.Mobile.Controllers
 
         /// <summary>
         /// Removes every out-of-stock line that has a commerce item id, then reloads the full cart
-        /// once the last removal replies. An empty list returns a Warning with no request.
+        /// once the last removal replies. A list with no commerce item id returns a Warning with
+        /// no request.
         /// </summary>
         public static void RemoveProductoAgotado(Callback callback)
         {
-            if (ProductoAgotado == null || ProductoAgotado.Count == 0)
+            if (ProductoAgotado == null || ProductoAgotado.All(p => string.IsNullOrEmpty(p.CommerceItemId)))
             {
                 callback?.Invoke(RequestStatusEnum.Warning, "No hay productos a eliminar");
                 return;
@@ -1027,7 +1028,7 @@ namespace Garrino.Mobile.Controllers
                         borrados++;
                     }
 
-                    if (total == intentoBorrados)
+                    if (productos.Count == intentoBorrados)
                     {
                         GetCarritoRemote(true, false, (respuestaCarrito, mensajeCarrito) =>
                         {

@@ -55,8 +55,8 @@ namespace Garrino.Mobile.Controllers
 
             // Run the query.
             var result = query.Execute().AllResults();
-            // Built by string concatenation, so a non-empty result leaves a trailing comma before
-            // "]", e.g. two documents give "[{...},{...},]"; an empty database writes "[]".
+            // Built by string concatenation; the last element's comma is trimmed before "]", e.g.
+            // two documents give "[{...},{...}]"; an empty database writes "[]".
             string jsonarr = "[";
             if (result.Count > 0)
             {
@@ -70,7 +70,7 @@ namespace Garrino.Mobile.Controllers
                 }
 
             }
-            jsonarr=jsonarr+"]";
+            jsonarr=jsonarr.TrimEnd(',')+"]";
             string jsonFileName = "catalogo1.json";
             string jsonPath = System.IO.Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

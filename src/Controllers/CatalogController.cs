@@ -52,8 +52,8 @@ namespace Garrino.Mobile.Controllers
 
             var query = QueryBuilder.Select(SelectResult.All()).From(DataSource.Database(database));
             var results = query.Execute().AllResults();
-            // Items are each followed by a comma, so a non-empty result ends with ",]" before the
-            // closing bracket; an empty database writes "[]".
+            // Items are each followed by a comma, and the last one is trimmed before the closing
+            // bracket; an empty database writes "[]".
             string resultJson = "[";
             if (results.Count > 0)
             {
@@ -63,7 +63,7 @@ namespace Garrino.Mobile.Controllers
                     resultJson = resultJson + JsonConvert.SerializeObject(dataBaseObject) + ",";
                 }
             }
-            resultJson = resultJson + "]";
+            resultJson = resultJson.TrimEnd(',') + "]";
             // Written to the documents folder, replacing any earlier file of the same name.
             string fileName = "productoporcatalogo1.json";
             string filePath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), fileName);

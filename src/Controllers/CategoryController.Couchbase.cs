@@ -130,14 +130,14 @@ namespace Garrino.Mobile.Controllers
 				{
 					var dictionary = res.GetDictionary(nombreDB);
 
-					// Each element is followed by a comma, including the last one. Two documents
-					// produce "[{...},{...},]", and an empty database produces "[]".
+					// Each element is followed by a comma; the last one is trimmed below. Two
+					// documents produce "[{...},{...}]", and an empty database produces "[]".
 					text +=
 						JsonConvert.SerializeObject(dictionary) +
 						",";
 				}
 			}
-			text += "]";
+			text = text.TrimEnd(',') + "]";
 
 
 			var filename = "categoria1.json";
@@ -389,7 +389,7 @@ namespace Garrino.Mobile.Controllers
 		{
 			var categoria = GetCategiriaPorId(categoriaId);
 
-			var productosIds = GetProductosIdPorCategoria(categoria.CategoriasCadena, 1);
+			var productosIds = string.IsNullOrEmpty(categoria.CategoriasCadena) ? categoria.ProductosCadena : GetProductosIdPorCategoria(categoria.CategoriasCadena, 1);
 			return productosIds;
 		}
 
@@ -496,8 +496,8 @@ namespace Garrino.Mobile.Controllers
 		}
 
 		/// <summary>
-		/// Maps the full document into a Merchier. The three DateTime.Parse calls throw on missing
-		/// or unparseable dates.
+		/// Maps the full document into a Merchier. A missing date gives DateTime.MinValue; an
+		/// unparseable one throws.
 		/// </summary>
 		private static Merchier SetMerchier(IResult result)
 		{
@@ -517,14 +517,14 @@ namespace Garrino.Mobile.Controllers
 					ChildProductGroup = dictionary.GetString("childProductGroup"),
 					ChildProducts = dictionary.GetString("childProducts"),
 					ComputedCatalogs = dictionary.GetString("computedCatalogs"),
-					CreationDate = DateTime.Parse(dictionary.GetString("creationDate")),
+					CreationDate = Convert.ToDateTime(dictionary.GetString("creationDate")),
 					DefaultParentCategory = dictionary.GetString("defaultParentCategory"),
 					Description = dictionary.GetString("description"),
 					DisplayName = dictionary.GetString("displayName"),
 					DynamicChildCategories = dictionary.GetString("dynamicChildCategories"),
 					DynamicChildProducts = dictionary.GetString("dynamicChildProducts"),
 					DynamicRelatedCategories = dictionary.GetString("dynamicRelatedCategories"),
-					EndDate = DateTime.Parse(dictionary.GetString("endDate")),
+					EndDate = Convert.ToDateTime(dictionary.GetString("endDate")),
 					FixedParentCategories = dictionary.GetString("fixedParentCategories"),
 					FixedChildCategories = dictionary.GetString("fixedChildCategories"),
 					FixedChildProducts = dictionary.GetString("fixedChildProducts"),
@@ -542,7 +542,7 @@ namespace Garrino.Mobile.Controllers
 					SiteGroupIds = dictionary.GetString("siteGroupIds"),
 					SiteIds = dictionary.GetString("siteIds"),
 					SmallImage = dictionary.GetString("smallImage"),
-					StartDate = DateTime.Parse(dictionary.GetString("startDate")),
+					StartDate = Convert.ToDateTime(dictionary.GetString("startDate")),
 					SubCatalogs = dictionary.GetString("subCatalogs"),
 					Template = dictionary.GetString("template"),
 					ThumbnailImage = dictionary.GetString("thumbnailImage"),

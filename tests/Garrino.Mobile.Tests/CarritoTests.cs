@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Widget;
 using Device;
 using Garrino.Mobile.Controllers;
+using Garrino.Mobile.Data;
 using Garrino.Mobile.Droid;
 using Garrino.Mobile.Entidades;
 using Garrino.Mobile.Server;
@@ -165,6 +166,21 @@ namespace Garrino.Mobile.Tests
 
             phone.Click("doneButton");
             Assert.IsNotType<CartListActivity>(phone.Activity);
+        }
+
+        // An out-of-stock entry without a cart line id gets no request, yet the removal still replies.
+        [Fact]
+        public async System.Threading.Tasks.Task QuitarAgotadosSinIdDeLineaResponde()
+        {
+            var socio = Socio();
+            Carritos.Agregar(fixture.Servidor.Datos, socio, 158650, "15865002", 1);
+            Entrar(socio.Email, socio.Password);
+            string linea = CartController.GetLocalData().Productos.Single(l => l.Sku == "15865002").CommerceItemId;
+            CartController.ProductoAgotado = new() { new ProductoAgotado { CommerceItemId = linea }, new ProductoAgotado { ProductId = "158642" } };
+            Assert.Equal(RequestStatusEnum.Warning, (await Llamar(c => CartController.RemoveProductoAgotado((e, m) => c(e, m)))).Estado);
+            Assert.DoesNotContain(CartController.GetLocalData().Productos, l => l.Sku == "15865002");
+            CartController.ProductoAgotado = new() { new ProductoAgotado { ProductId = "158642" } };
+            Assert.Equal(RequestStatusEnum.Warning, (await Llamar(c => CartController.RemoveProductoAgotado((e, m) => c(e, m)))).Estado);
         }
 
         [Fact]

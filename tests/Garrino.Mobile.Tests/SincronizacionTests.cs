@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Garrino.Mobile.Controllers;
 using Newtonsoft.Json.Linq;
@@ -42,6 +45,12 @@ namespace Garrino.Mobile.Tests
             Assert.DoesNotContain(105, principales);
             Assert.Equal(new[] { "Zapatos", "Botas", "Ver todo Dama" }, CategoryController.GetCategoriaPorCategoria("1011|1012|99101").Select(c => c.Nombre));
             Assert.Equal("158642|158650|158710|158671|158688|158699|158703", CategoryController.GetTodosProductosPorCategoria(101).Replace(" ", ""));
+            Assert.Equal("158642|158650|158710", CategoryController.GetTodosProductosPorCategoria(10111));
+
+            // A category document without dates still lists.
+            await MerchierController.InicializarCatalogo();
+            new Couchbase.Lite.Database("merchier").Save(new Couchbase.Lite.MutableDocument().SetString("displayName", "Dama"));
+            Assert.Contains(await MerchierController.GetAllLocalData(), m => m.DisplayName == "Dama");
         }
 
         [Fact]
@@ -52,6 +61,8 @@ namespace Garrino.Mobile.Tests
             var catalogos = CatalagoCBController.GetAllLocalData();
             Assert.Equal(new long[] { 1, 2, 3 }, catalogos.Select(c => c.CatalogId));
             Assert.Equal(fixture.Servidor.Gateway.Replace("/gw/", "/media/catalogos/1.pdf"), catalogos[0].Url);
+            CatalagoCBController.GenerarJSONDatabase();
+            Assert.True(JsonValido(Environment.SpecialFolder.LocalApplicationData, "catalogo1.json") > 0);
         }
 
         [Fact]
@@ -104,6 +115,33 @@ namespace Garrino.Mobile.Tests
             Assert.Equal(new long[] { 1, 2, 3 }, CatalogController.GetAllLocalData().Select(c => c.Id.Value).OrderBy(id => id));
             Assert.Equal("158642 | 158650", CatalogController.GetProductosPorCatalagoPagina(1, 10));
             Assert.Equal("Zapatillas", CatalogController.GetCategoriaProducto(158642).Single().Nombre);
+            CatalogController.GenerarJSONDatabase();
+            Assert.True(JsonValido(Environment.SpecialFolder.MyDocuments, "productoporcatalogo1.json") > 0);
+        }
+
+        // The length of the JSON array in a dump file, read strictly.
+        static int JsonValido(Environment.SpecialFolder carpeta, string archivo) =>
+            JsonDocument.Parse(File.ReadAllText(Path.Combine(Environment.GetFolderPath(carpeta), archivo))).RootElement.GetArrayLength();
+
+        [Fact]
+        public void UnRegistroQueNoSePuedeGuardarFallaSinCiclarse()
+        {
+            // A folder where the file of the bucketRegistro database goes: every write fails, as with a locked database.
+            string archivo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "couchbase", "bucketRegistro.json");
+            bool habia = File.Exists(archivo);
+            if (habia)
+                File.Move(archivo, archivo + ".bak");
+            Directory.CreateDirectory(archivo);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => BucketRegistroController.Save(new BucketRegistroController { BucketId = 1, RegistroId = "158650" }));
+            }
+            finally
+            {
+                Directory.Delete(archivo);
+                if (habia)
+                    File.Move(archivo + ".bak", archivo);
+            }
         }
 
         [Fact]
