@@ -29,6 +29,7 @@ namespace Garrino.Mobile.Droid
         private TextView cartTextView;
         private TextView notificacionBadgeTextView;
         private UserSessionController userSession;
+        private EventHandler actualizarNotificaciones;
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
@@ -38,6 +39,11 @@ namespace Garrino.Mobile.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             return SetView(inflater, container);
+        }
+        public override void OnDestroyView()
+        {
+            NotificationController.ActualizarNumeroNotificaciones -= actualizarNotificaciones;
+            base.OnDestroyView();
         }
         public override void OnStart()
         {
@@ -63,7 +69,7 @@ namespace Garrino.Mobile.Droid
                 {"screen_name", "Catalog list" },
             });
         }
-        public override void OnActivityResult(int requestCode, int resultCode, Intent data)
+        public override async void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
             if (requestCode == createDocumentRequest && resultCode == (int)Result.Ok)
@@ -81,10 +87,9 @@ namespace Garrino.Mobile.Droid
                         var fileDescriptor = this.Activity.ContentResolver.OpenFileDescriptor(uri, "w");
                         var fileOutputStream = new Java.IO.FileOutputStream(fileDescriptor.FileDescriptor);
 
-                        // Downloads the whole file into memory on the calling thread before
-                        // writing it, so the size of the PDF sets peak memory and this call blocks
-                        // until the transfer ends.
-                        byte[] bytes = new WebClient().DownloadData(new System.Uri(downloadFilePath));
+                        // Downloads the whole file into memory off the UI thread before writing it,
+                        // so the size of the PDF sets peak memory.
+                        byte[] bytes = await new WebClient().DownloadDataTaskAsync(new System.Uri(downloadFilePath));
                         fileOutputStream.Write(bytes);
                         fileOutputStream.Close();
 
@@ -278,8 +283,7 @@ namespace Garrino.Mobile.Droid
         {
             if (NotificationController.NotificacionesNoLeidas > 0)
             {
-                // The badge event can fire off the UI thread, so the visible case is posted to it;
-                // the hidden case writes to the view from the calling thread.
+                // The badge event can fire off the UI thread, so both cases are posted to it.
                 Activity?.RunOnUiThread(() =>
                 {
                     notificacionBadgeTextView.Visibility = ViewStates.Visible;
@@ -288,7 +292,7 @@ namespace Garrino.Mobile.Droid
             }
             else
             {
-                notificacionBadgeTextView.Visibility = ViewStates.Gone;
+                Activity?.RunOnUiThread(() => notificacionBadgeTextView.Visibility = ViewStates.Gone);
             }
         }
 
@@ -337,9 +341,8 @@ namespace Garrino.Mobile.Droid
 
             swipeRefreshLayout.Refresh += SwipeRefreshLayout_Refresh;
 
-            // The subscription lasts as long as NotificationController keeps it and is added each
-            // time the view is created, so repeated view creation stacks handlers.
-            NotificationController.ActualizarNumeroNotificaciones += (s, e) => SetNotificacionesBadge();
+            // Added each time the view is created and removed in OnDestroyView.
+            NotificationController.ActualizarNumeroNotificaciones += actualizarNotificaciones = (s, e) => SetNotificacionesBadge();
             SetNotificacionesBadge();
 
             SetCatalogs();

@@ -383,7 +383,8 @@ namespace Garrino.Mobile.Droid {
 						// Bancos para pago en sucursales
 						string bancoEfectivoJson = ParametroController.GetParametroValor("BancosPagoEfectivo");
 						// The banks list is a JSON array in a parameter; no parameter means no
-						// bank rows. Rows are appended on every bind of the summary row.
+						// bank rows. Rows of an earlier bind of the summary row are cleared first.
+						bancosLinearLayout.RemoveAllViews();
 						if (!string.IsNullOrEmpty(bancoEfectivoJson)) {
 							List<BancoPagoEfectivo> bancos = JsonConvert.DeserializeObject<List<BancoPagoEfectivo>>(bancoEfectivoJson);
 							bancos.ForEach(banco => {
@@ -412,9 +413,9 @@ namespace Garrino.Mobile.Droid {
 					}
 				})
 			};
-			// The product list itself is used, and a null is put at index 0 as the placeholder for
-			// the summary row, so the order's own list gains that entry.
-			adapter.List = order.Products;
+			// A copy of the product list is used, and a null is put at index 0 as the placeholder
+			// for the summary row; the order's own list is left as it is.
+			adapter.List = new List<OrderProductController>(order.Products);
 			adapter.List.Insert(0, null);
 			FindViewById(Resource.Id.backButton).Click += BackButton_Click;
 			FindViewById(Resource.Id.cartButton).Click += CartButton_Click;

@@ -33,6 +33,7 @@ namespace Garrino.Mobile.Droid
 
 		bool caragandoOrdenes = false;
 		long ordenIdDetalle;
+		EventHandler actualizarNotificaciones;
 
 		public override void OnCreate(Bundle savedInstanceState)
 		{
@@ -42,6 +43,12 @@ namespace Garrino.Mobile.Droid
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			return SetView(inflater, container);
+		}
+
+		public override void OnDestroyView()
+		{
+			NotificationController.ActualizarNumeroNotificaciones -= actualizarNotificaciones;
+			base.OnDestroyView();
 		}
 
 		public override void OnStart()
@@ -317,8 +324,7 @@ namespace Garrino.Mobile.Droid
 		{
 			if (NotificationController.NotificacionesNoLeidas > 0)
 			{
-				// The badge event may be raised off the UI thread, so the visible case is posted
-				// to it; the hidden case is set directly.
+				// The badge event may be raised off the UI thread, so both cases are posted to it.
 				Activity?.RunOnUiThread(() =>
 				{
 					notificacionBadgeTextView.Visibility = ViewStates.Visible;
@@ -326,7 +332,7 @@ namespace Garrino.Mobile.Droid
 				});
 			}
 			else
-				notificacionBadgeTextView.Visibility = ViewStates.Gone;
+				Activity?.RunOnUiThread(() => notificacionBadgeTextView.Visibility = ViewStates.Gone);
 		}
 
 		#endregion
@@ -443,8 +449,8 @@ namespace Garrino.Mobile.Droid
 			scrollTopButton.Click += ScrollTopButton_Click;
 			volverCargarButton.Click += VolverCargarButton_Click;
 			swipeRefreshLayout.Refresh += SwipeRefreshLayout_Refresh;
-			// The handler is an anonymous lambda, so it cannot be unsubscribed later.
-			NotificationController.ActualizarNumeroNotificaciones += (object sender, EventArgs e) => SetNotificacionesBadge();
+			// Kept in a field so OnDestroyView can unsubscribe it.
+			NotificationController.ActualizarNumeroNotificaciones += actualizarNotificaciones = (object sender, EventArgs e) => SetNotificacionesBadge();
 
 			SetNotificacionesBadge();
 			// The list is cleared and shown empty before the first request, so stale orders from

@@ -114,6 +114,8 @@ namespace Garrino.Mobile.Droid
         private List<ProductController> listaProductos;
         private CartController cart;
         private string mensajeSinConexion;
+        private EventHandler actualizarNotificaciones;
+        private EventHandler cambioFavorito;
 
         public override void OnCreate(Bundle savedInstanceState)
         {
@@ -146,6 +148,8 @@ namespace Garrino.Mobile.Droid
             }
 
             ControlarMensajeSincronizar();
+            // Balanced by the unsubscribe in OnStop.
+            Sincronizador.ProductoSync += SincronizacionBucketsSecundariosTerminados;
         }
 
         public override void OnResume()
@@ -158,10 +162,6 @@ namespace Garrino.Mobile.Droid
             };
 
             AppAnalytics.Instance.LogEvent("screen_view", eventDataScreen);
-            // This subscription is balanced by the unsubscribe in OnStop. OnResume/OnStop pairs
-            // can be unequal after pause-only cycles, so the handler may end up added more than
-            // once.
-            Sincronizador.ProductoSync += SincronizacionBucketsSecundariosTerminados;
         }
 
         public override void OnStop()
@@ -179,6 +179,13 @@ namespace Garrino.Mobile.Droid
 
             base.OnStop();
             Sincronizador.ProductoSync -= SincronizacionBucketsSecundariosTerminados;
+        }
+
+        public override void OnDestroyView()
+        {
+            NotificationController.ActualizarNumeroNotificaciones -= actualizarNotificaciones;
+            ProductDetailsActivity.CambioFavorito -= cambioFavorito;
+            base.OnDestroyView();
         }
 
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
@@ -595,10 +602,9 @@ namespace Garrino.Mobile.Droid
                     else
                     {
                         // Category ids beginning with "99" stand for a "see all" entry of the
-                        // parent category. Stripping the leading 9s gives the parent id, so 99123
-                        // yields 123. TrimStart removes every leading 9, so a parent id that
-                        // itself begins with 9 loses those digits too.
-                        long param = long.Parse(category.Id.ToString().TrimStart('9'));
+                        // parent category. Dropping the "99" prefix gives the parent id, so 99123
+                        // yields 123 and 999123 yields 9123.
+                        long param = long.Parse(category.Id.ToString().Substring(2));
                         productsCategoryId = CategoryController.GetTodosProductosPorCategoria(param);
                     }
                 }
@@ -874,7 +880,7 @@ namespace Garrino.Mobile.Droid
         }
 
         /// <summary>
-        /// The visible branch is posted to the UI thread because the count event may fire off it.
+        /// Both branches are posted to the UI thread because the count event may fire off it.
         /// </summary>
         private void SetNotificacionesBadge()
         {
@@ -888,7 +894,7 @@ namespace Garrino.Mobile.Droid
             }
             else
             {
-                notificacionBadgeTextView.Visibility = ViewStates.Gone;
+                Activity?.RunOnUiThread(() => notificacionBadgeTextView.Visibility = ViewStates.Gone);
             }
         }
 
@@ -1238,13 +1244,13 @@ namespace Garrino.Mobile.Droid
             buscarImageView.Click += BuscarImageView_Click;
             sinConexionSincronizadorTextView.Click += SinConexionSincronizadorTextView_Click;
 
-            // These handlers are attached on every view creation and never detached.
-            NotificationController.ActualizarNumeroNotificaciones += (s, o) =>
+            // These handlers are attached on every view creation and detached in OnDestroyView.
+            NotificationController.ActualizarNumeroNotificaciones += actualizarNotificaciones = (s, o) =>
             {
                 SetNotificacionesBadge();
             };
 
-            ProductDetailsActivity.CambioFavorito += (sender, end) =>
+            ProductDetailsActivity.CambioFavorito += cambioFavorito = (sender, end) =>
             {
                 // Syncs favourite changes made on the detail screen into the loaded list. This
                 // only happens while products are shown.

@@ -59,6 +59,8 @@ namespace Garrino.Mobile.Droid
 
         CartController cart;
 
+        EventHandler actualizarNotificaciones;
+
         #endregion
 
         #region Override Methods
@@ -72,6 +74,12 @@ namespace Garrino.Mobile.Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             return SetView(inflater, container);
+        }
+
+        public override void OnDestroyView()
+        {
+            NotificationController.ActualizarNumeroNotificaciones -= actualizarNotificaciones;
+            base.OnDestroyView();
         }
 
         public override void OnStart()
@@ -920,8 +928,8 @@ namespace Garrino.Mobile.Droid
         private void SetNotificacionesBadge()
         {
 
-            // The event that calls this may fire off the UI thread, so the visible update is
-            // posted through RunOnUiThread.
+            // The event that calls this may fire off the UI thread, so both updates are posted
+            // through RunOnUiThread.
             if (NotificationController.NotificacionesNoLeidas > 0)
             {
                 this.Activity?.RunOnUiThread(() =>
@@ -932,7 +940,7 @@ namespace Garrino.Mobile.Droid
             }
             else
             {
-                notificacionBadgeTextView.Visibility = ViewStates.Gone;
+                this.Activity?.RunOnUiThread(() => notificacionBadgeTextView.Visibility = ViewStates.Gone);
             }
 
         }
@@ -1040,8 +1048,9 @@ namespace Garrino.Mobile.Droid
 
             profileImageView.Click += ProfileImageView_Click;
 
-            // Keeps the badge up to date while the notification count changes from elsewhere.
-            NotificationController.ActualizarNumeroNotificaciones += (object sender, EventArgs e) =>
+            // Keeps the badge up to date while the notification count changes from elsewhere; removed
+            // in OnDestroyView.
+            NotificationController.ActualizarNumeroNotificaciones += actualizarNotificaciones = (object sender, EventArgs e) =>
             {
                 SetNotificacionesBadge();
             };

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.Widget;
@@ -139,6 +140,21 @@ namespace Garrino.Mobile.Tests
             Assert.IsType<OrderDetailsActivity>(phone.Activity);
             Assert.Contains($"folioTextView \"{pedido.Id}\"", phone.Screen());
             Assert.Equal(0, NotificationController.NotificacionesNoLeidas);
+        }
+
+        // Handlers on an app-wide event: a tab's view adds its own and takes them off when it goes.
+        static int Manejadores(Type tipo, string evento) =>
+            ((Delegate)tipo.GetField(evento, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Length ?? 0;
+
+        [Fact]
+        public void CambiarDePestanaNoAcumulaManejadores()
+        {
+            var phone = Catalogos(fixture.Socio());
+            int avisos = Manejadores(typeof(NotificationController), "ActualizarNumeroNotificaciones"), favoritos = Manejadores(typeof(ProductDetailsActivity), "CambioFavorito");
+
+            ServidorFixture.Hacer(phone, "click productsTab", "click ordersTab", "click profileTab", "click catalogsTab");
+            Assert.Equal(avisos, Manejadores(typeof(NotificationController), "ActualizarNumeroNotificaciones"));
+            Assert.Equal(favoritos, Manejadores(typeof(ProductDetailsActivity), "CambioFavorito"));
         }
 
         [Fact]

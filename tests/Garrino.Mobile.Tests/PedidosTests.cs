@@ -88,6 +88,8 @@ namespace Garrino.Mobile.Tests
         {
             var phone = Abrir(Pedidos("ana.lopez@correo.example", "Garrino2024"), 300101);
             var pantalla = phone.Screen();
+            // The summary row's placeholder is the screen's own, not put into the order's products.
+            Assert.DoesNotContain(null, OrderController.OrdenDetalle.Products);
 
             Assert.Contains("folioTextView \"300101\"", pantalla);
             Assert.Contains("addressTextView \"Calle Azucenas 123, Del Valle, San Pedro Garza García, Nuevo León, C.P. 66220\"", pantalla);
