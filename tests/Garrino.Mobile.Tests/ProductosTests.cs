@@ -78,6 +78,31 @@ namespace Garrino.Mobile.Tests
         }
 
         [Fact]
+        public void VerTodoDeUnaCategoriaQueEmpiezaConNueve()
+        {
+            // Dama gets a "99" entry for 9013, a category whose own id begins with 9.
+            lock (Datos.Candado)
+                foreach (var c in new[] {
+                    new JObject { ["Id"] = 9013, ["DisplayName"] = "Sandalias", ["ParentCategory"] = "101", ["Order"] = 8, ["Active"] = true, ["FixedChildCategories"] = "10112", ["FixedChildProducts"] = "" },
+                    new JObject { ["Id"] = 999013, ["DisplayName"] = "Ver todo Sandalias", ["ParentCategory"] = "101", ["Order"] = 10, ["Active"] = true, ["FixedChildCategories"] = "", ["FixedChildProducts"] = "" } })
+                    ((JArray)Datos.Tabla("categorias")).Add(c);
+            Datos.Modificar(2, "9013", c => { });
+            Datos.Modificar(2, "999013", c => { });
+            Datos.Modificar(2, "101", c => c["FixedChildCategories"] = "1011|1012|99101|999013");
+            try
+            {
+                var phone = Entrar(fixture.Socio());
+                Hacer(phone, "click categoryImageView 1", "click recyclerView 4");
+                Assert.Equal("Dama › Ver todo Sandalias", Texto(phone, "sectionProductoTextView"));
+                Assert.Equal(new[] { "Flat Dalia" }, Productos(phone));
+            }
+            finally
+            {
+                Datos.Modificar(2, "101", c => c["FixedChildCategories"] = "1011|1012|99101");
+            }
+        }
+
+        [Fact]
         public void BuscarConLaTeclaDeBusqueda()
         {
             var phone = Entrar(fixture.Socio());
