@@ -463,16 +463,16 @@ namespace Garrino.Mobile.Controllers
 
 		/// <summary>
 		/// The image file name is c_&lt;id&gt;.jpg for ids shorter than 5 digits and &lt;id&gt;.jpg
-		/// otherwise. Leading 9s are trimmed when the id starts with "99", so 99123 becomes
-		/// "123.jpg" and 512 becomes "c_512.jpg".
+		/// otherwise. The "99" prefix is dropped when the id starts with it, so 99123 becomes
+		/// "123.jpg", 999013 "9013.jpg" and 512 becomes "c_512.jpg".
 		/// </summary>
 		private static CategoryController MapearMerchierToCategoria(DictionaryObject dictionary)
 		{
 			var id = dictionary.GetLong("id");
-			var image = Remote.Instance.ImagesAccess + "app/c_" + (id.ToString().StartsWith("99") ? id.ToString().TrimStart('9') : id.ToString()) + ".jpg"; ;
+			var image = Remote.Instance.ImagesAccess + "app/c_" + (id.ToString().StartsWith("99") ? id.ToString().Substring(2) : id.ToString()) + ".jpg"; ;
 			if (id.ToString().Length >= 5)
 			{
-				image = Remote.Instance.ImagesAccess + "app/" + (id.ToString().StartsWith("99") ? id.ToString().TrimStart('9') : id.ToString()) + ".jpg";
+				image = Remote.Instance.ImagesAccess + "app/" + (id.ToString().StartsWith("99") ? id.ToString().Substring(2) : id.ToString()) + ".jpg";
 			}
 			// Appending the current tick count makes every mapped URL unique.
 			image = image + "?nocache=" + DateTime.Now.Ticks;

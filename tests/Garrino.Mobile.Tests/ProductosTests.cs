@@ -92,7 +92,9 @@ namespace Garrino.Mobile.Tests
             try
             {
                 var phone = Entrar(fixture.Socio());
-                Hacer(phone, "click categoryImageView 1", "click recyclerView 4");
+                Hacer(phone, "click categoryImageView 1");
+                Assert.Contains("/app/9013.jpg?", ((ImageView)phone.Find("categoryImageView", 4)).ImageSource);
+                Hacer(phone, "click recyclerView 4");
                 Assert.Equal("Dama › Ver todo Sandalias", Texto(phone, "sectionProductoTextView"));
                 Assert.Equal(new[] { "Flat Dalia" }, Productos(phone));
             }
