@@ -39,8 +39,7 @@ namespace Garrino.Mobile.Controllers
 
         /// <summary>
         /// Writes every level document as a JSON array to nivel1.json in the app's personal folder.
-        /// Entries are joined with a trailing comma, so two levels give "[{..},{..},]", and no
-        /// levels give "[]".
+        /// Entries are joined with commas, so two levels give "[{..},{..}]", and no levels give "[]".
         /// </summary>
         public static void GenerarJSONDatabase()
         {
@@ -59,7 +58,7 @@ namespace Garrino.Mobile.Controllers
                     informacion = informacion + miJson + ",";
                 }
             }
-            informacion += "]";
+            informacion = informacion.TrimEnd(',') + "]";
 
             string filename1 = "nivel1.json";
             string app_documents = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -212,21 +211,21 @@ namespace Garrino.Mobile.Controllers
                     Porcentaje = 0,
                     Adicional = 0,
                 };
-                // With no matching level the second level in the list is taken as the target; this
-                // needs at least two levels, or indexing throws.
-                siguiente = listaNiveles[1];
+                // With no matching level the first level above the sales is taken as the target;
+                // when there is none, the empty level is its own successor.
+                siguiente = listaNiveles.FirstOrDefault(p => p.Minimo > ventaTotal) ?? actual;
             }
             else
             {
                 actual = nivelResponse;
-                // An open-ended top level is its own successor; otherwise the next level in Minimo
-                // order is taken, which throws if the match is the last level in the list.
-                siguiente = nivelResponse.Maximo == 0 ? nivelResponse : listaNiveles[listaNiveles.IndexOf(nivelResponse) + 1];
+                // An open-ended top level, or the last level in the list, is its own successor;
+                // otherwise the next level in Minimo order is taken.
+                siguiente = nivelResponse.Maximo == 0 ? nivelResponse : listaNiveles.ElementAtOrDefault(listaNiveles.IndexOf(nivelResponse) + 1) ?? nivelResponse;
 
             }
-            // Compares the current level's percentage with the next level's Id; when they are
-            // equal nothing is owed and zero is returned.
-            if (actual.Porcentaje != siguiente.Id)
+            // Compares the current level's percentage with the next level's; when they are
+            // equal (the level is its own successor) nothing is owed and zero is returned.
+            if (actual.Porcentaje != siguiente.Porcentaje)
             {
                 return (siguiente.Minimo - ventaTotal).ToString("C");
             }

@@ -371,9 +371,8 @@ namespace Garrino.Mobile.Controllers
             {
                 var message = error;
                 // A request from index zero is a fresh load, so the cache is cleared before its
-                // page is saved. This happens even when the request failed, leaving the cache
-                // empty.
-                if (notificacionesCargadas==0) {
+                // page is saved; a failed request keeps the cache.
+                if (notificacionesCargadas==0 && requestStatus == RequestStatusEnum.Success && !string.IsNullOrEmpty(response)) {
                     DeleteAllLocalData();
                 }
                 // If we have data let evaluate it otherwise just finish
@@ -480,7 +479,7 @@ namespace Garrino.Mobile.Controllers
                 { "Content-Type", "application/json" }
             };
 
-            var uri = Remote.Instance.ApiGetNotificacionesPendientes + "?notificacion/fcm?NoMembresia=" + userSessionController.MembershipNumber;
+            var uri = Remote.Instance.ApiGetNotifiacacion + "/fcm?NoMembresia=" + userSessionController.MembershipNumber;
 
             Remote.Instance.RequestString("GET", uri, headers, null, (requestStatus, response, error) =>
             {

@@ -39,8 +39,7 @@ namespace Garrino.Mobile.Controllers
         }
 
         /// <summary>
-        /// Same export as the catalog: a JSON array with a trailing comma when not empty, written
-        /// to paqueteria1.json.
+        /// Same export as the catalog: a JSON array of the documents, written to paqueteria1.json.
         /// </summary>
         public static void GenerarJSONDatabase()
         {
@@ -62,7 +61,7 @@ namespace Garrino.Mobile.Controllers
                 }
 
             }
-            jsonarr = jsonarr + "]";
+            jsonarr = jsonarr.TrimEnd(',') + "]";
             string jsonFileName = "paqueteria1.json";
             string jsonPath = System.IO.Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -119,15 +118,15 @@ namespace Garrino.Mobile.Controllers
         }
 
         /// <summary>
-        /// Case-insensitive match on Nombre; a null argument, a null name or any other failure
-        /// returns null instead of throwing.
+        /// Case-insensitive match on Nombre; a stored carrier with a null name is skipped, and a null
+        /// argument or any other failure returns null instead of throwing.
         /// </summary>
         public static PaqueteriaRastreoController GetPaqueteriaPorNombre(string nombre)
         {
             try
             {
                 var paqueterias = GetAllLocalData();
-                return paqueterias.Where(p => p.Nombre.ToLower() == nombre.ToLower()).FirstOrDefault();
+                return paqueterias.Where(p => p.Nombre?.ToLower() == nombre.ToLower()).FirstOrDefault();
             }
             catch (Exception ex)
             {

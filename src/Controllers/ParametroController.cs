@@ -80,8 +80,7 @@ namespace Garrino.Mobile.Controllers
             var query = QueryBuilder.Select(SelectResult.All())
                             .From(DataSource.Database(database));
             var lstResult = query.Execute().AllResults();
-            // Each document is followed by a comma, so a non-empty result ends with ",]" before it
-            // is written.
+            // Documents are joined with commas; the last one's comma is dropped before the bracket.
             string json = "[";
             if (lstResult.Count > 0)
             {
@@ -93,7 +92,7 @@ namespace Garrino.Mobile.Controllers
                     json += JsonConvert.SerializeObject(reader) + ",";
                 }
             }
-            json += "]";
+            json = json.TrimEnd(',') + "]";
 
             //Create file path
             var filename1 = "parametro1.json";

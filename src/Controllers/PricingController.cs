@@ -72,13 +72,12 @@ namespace Garrino.Mobile.Controllers
             try
             {
                 Database db = await databaseManager.GetDataBase();
-                // Filters on "Id" with a capital I, while SetPrecio reads "id"; property names are
-                // case sensitive, so the two must match the stored document.
+                // Filters on "id", the name SetPrecio reads; property names are case sensitive.
                 IWhere queryAllOrders = QueryBuilder
                     .Select(SelectResult.All())
                     .From(DataSource.Database(db))
                     .Where(Expression
-                    .Property("Id")
+                    .Property("id")
                     .EqualTo(Expression.String(id)));
                 List<Result> listResult = queryAllOrders.Execute().AllResults();
                 if (listResult.Count > 0)

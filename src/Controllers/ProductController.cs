@@ -192,7 +192,7 @@ namespace Garrino.Mobile.Controllers
 
         /// <summary>
         /// Writes every "producto" dictionary as a JSON array to producto1.json in the personal
-        /// folder. Each element is followed by a comma, so the output is "[a,b,]", and an empty
+        /// folder. Elements are joined with commas, so the output is "[a,b]", and an empty
         /// database gives "[]".
         /// </summary>
         public static void GenerarJSONDatabase()
@@ -210,7 +210,7 @@ namespace Garrino.Mobile.Controllers
                     productoJSON += JsonConvert.SerializeObject(dic) + ",";
                 }
             }
-            productoJSON += "]";
+            productoJSON = productoJSON.TrimEnd(',') + "]";
             var destino = "producto1.json";
             var rutaJSON = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), destino);
             System.IO.File.WriteAllText(rutaJSON, productoJSON);
@@ -583,7 +583,6 @@ namespace Garrino.Mobile.Controllers
                 }
             }
 
-            productosFiltro = productosFiltro.Where(p=>p.Codigo == "100000").ToList();
             var productosCodigos = string.Empty;
             productosFiltro.ForEach(p=> { productosCodigos += p.Codigo + ", "; });
             Console.WriteLine(productosCodigos);
@@ -758,7 +757,7 @@ namespace Garrino.Mobile.Controllers
 
         public static List<ProductController> GetAllLocalDataForCategory(long categoryId)
         {
-            return Local.Instance.Table<ProductController>().Where(item => item.CategoriaId == categoryId.ToString()).ToList();
+            return Local.Instance.Table<ProductController>().ToList().Where(item => item.CategoriaId.DivideByPipeList().Contains(categoryId.ToString())).ToList();
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Collections.Generic;
@@ -110,9 +111,8 @@ namespace Garrino.Mobile.Controllers
                         var obj = JsonConvert.DeserializeObject<DatosSado>(response);
                         if (obj != null)
                         {
-                            // Parsed with the current culture; a decimal separator that differs
-                            // from the device's changes or breaks the value.
-                            SaldoTotal = Double.Parse(obj.TenderAccount.Balance.Amount);
+                            // Parsed with the invariant culture, as the server sends a dot decimal.
+                            SaldoTotal = Double.Parse(obj.TenderAccount.Balance.Amount, CultureInfo.InvariantCulture);
                             Moneda = obj.TenderAccount.Balance.Currency;
                             Double saldoAnterior = SaldoTotal;
                             // Only redemptions and recharges that are not voided are kept, newest
@@ -125,8 +125,8 @@ namespace Garrino.Mobile.Controllers
                                     TipoTransaccion = transaccion.TransactionType == abono ? TipoSaldoFavorEnum.Abono : TipoSaldoFavorEnum.Cargo,
                                     Fecha = transaccion.ActivityDateTime,
                                     NumeroOperacion = transaccion.TenderTranId,
-                                    Abono = transaccion.TransactionType == abono ? Double.Parse(transaccion.ActivityAmount) : 0,
-                                    Cargo = transaccion.TransactionType == cargo ? Double.Parse(transaccion.ActivityAmount) : 0,
+                                    Abono = transaccion.TransactionType == abono ? Double.Parse(transaccion.ActivityAmount, CultureInfo.InvariantCulture) : 0,
+                                    Cargo = transaccion.TransactionType == cargo ? Double.Parse(transaccion.ActivityAmount, CultureInfo.InvariantCulture) : 0,
                                     Concepto = transaccion.Comments,
                                     Saldo = saldoAnterior
                                 };
@@ -186,7 +186,7 @@ namespace Garrino.Mobile.Controllers
                         var obj = JsonConvert.DeserializeObject<DatosSado>(response);
                         if (obj != null)
                         {
-                            SaldoTotal = Double.Parse(obj.TenderAccount.Balance.Amount);
+                            SaldoTotal = Double.Parse(obj.TenderAccount.Balance.Amount, CultureInfo.InvariantCulture);
                             Moneda = obj.TenderAccount.Balance.Currency;
                         }
                     }

@@ -13,11 +13,10 @@ namespace Garrino.Mobile.Controllers
         public delegate void Callback(RequestStatusEnum requestStatus, string message);
 
         /// <summary>
-        /// A null LocalId on a new instance is left for the SQLite layer to resolve on insert.
-        /// Saving the instance returned by GetLocalData keeps the row's key, so the row is updated
-        /// rather than duplicated.
+        /// A null LocalId on a new instance is assigned by the SQLite layer on insert and written
+        /// back, so saving the same instance again updates its row rather than duplicating it.
         /// </summary>
-        [PrimaryKey, Unique]
+        [PrimaryKey, AutoIncrement, Unique]
         public long? LocalId
         {
             get;

@@ -466,8 +466,6 @@ namespace Garrino.Mobile.Controllers
                     try
                     {
                         loginResponse = JsonConvert.DeserializeObject<LoginResponse>(response);
-
-                        requestStatus = RequestStatusEnum.Success;
                     }
                     catch (System.Exception exception)
                     {

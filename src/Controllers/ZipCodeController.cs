@@ -58,7 +58,7 @@ namespace Garrino.Mobile.Controllers
                             {
                                 lista.Add(new ZipCodeController()
                                 {
-                                    City = cp.Municipality,
+                                    City = cp.City,
                                     State = cp.State,
                                     Country = cp.Country,
                                     Colony = cp.Colony,

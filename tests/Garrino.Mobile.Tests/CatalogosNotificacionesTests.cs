@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Widget;
 using Device;
 using Garrino.Mobile.Controllers;
+using Garrino.Mobile.Data;
 using Garrino.Mobile.Droid;
 using Garrino.Mobile.Server;
 using Newtonsoft.Json.Linq;
@@ -139,6 +141,26 @@ namespace Garrino.Mobile.Tests
             Assert.IsType<OrderDetailsActivity>(phone.Activity);
             Assert.Contains($"folioTextView \"{pedido.Id}\"", phone.Screen());
             Assert.Equal(0, NotificationController.NotificacionesNoLeidas);
+        }
+
+        [Fact]
+        public async Task SinRedLaRecargaConservaLosAvisos()
+        {
+            var socio = fixture.Socio();
+            Notificar(socio, 1, new DateTime(2024, 6, 1));
+            Avisos(Catalogos(socio));
+            string gateway = Remote.ServerGateway;
+            Remote.ServerGateway = "http://127.0.0.1:1/gw/";
+            try
+            {
+                NotificationController.ReiniciarDatos();
+                Assert.NotEqual(RequestStatusEnum.Success, (await ServidorFixture.Llamar(cb => NotificationController.GetNotificaciones((s, m) => cb(s, m)))).Estado);
+            }
+            finally
+            {
+                Remote.ServerGateway = gateway;
+            }
+            Assert.Single(NotificationController.GetAllLocalData());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Widget;
@@ -87,6 +88,28 @@ namespace Garrino.Mobile.Tests
             Assert.Equal($"Abono {250.50:C} {new DateTime(2024, 9, 20):d} {600.50:C}", Fila(0));
             Assert.Equal($"Cargo {-150.0:C} {new DateTime(2024, 7, 10):d} {350.0:C}", Fila(1));
             Assert.Equal($"Abono {500.0:C} {new DateTime(2024, 6, 2):d} {500.0:C}", Fila(2));
+        }
+
+        [Fact]
+        public async Task ElSaldoYSusMovimientosSeLeenIgualConComaDecimal()
+        {
+            var socio = SocioConSaldo();
+            Entrar(socio.Email, socio.Password);
+            var cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+            try
+            {
+                await Llamar(cb => SaldoFavorController.GetRemoteDataForUser((s, m) => cb(s, m)));
+                var movimientos = SaldoFavorController.GetAllLocalData();
+                Assert.Equal(new[] { 150, 250.5, 500 }, movimientos.Select(m => m.Abono + m.Cargo).OrderBy(m => m));
+                Assert.Equal(new[] { 350, 500, 600.5 }, movimientos.Select(m => m.Saldo).OrderBy(m => m));
+                await Llamar(cb => SaldoFavorController.GetSaldoFavor((s, m) => cb(s, m)));
+                Assert.Equal(600.5, SaldoFavorController.SaldoTotal);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = cultura;
+            }
         }
 
         [Fact]
@@ -276,6 +299,9 @@ namespace Garrino.Mobile.Tests
             Assert.Equal(0.5.ToString("C"), NivelController.GetFaltanteSiguienteNivel());
             SaldoFavorController.TotalVentas = 5000;
             Assert.Equal(10000.0.ToString("C"), NivelController.GetFaltanteSiguienteNivel());
+            // The open-ended top level is its own successor: nothing is owed.
+            SaldoFavorController.TotalVentas = 35000;
+            Assert.Equal(0.ToString("C"), NivelController.GetFaltanteSiguienteNivel());
         }
     }
 }

@@ -34,6 +34,17 @@ namespace Garrino.Mobile.Tests
         }
 
         [Fact]
+        public void LasPreferenciasGuardadasDosVecesQuedanEnUnaFila()
+        {
+            UserPreferencesController.DeleteAllLocalData();
+            var preferencias = UserPreferencesController.GetLocalData();
+            preferencias.PreferedServer = Remote.ServerGateway;
+            preferencias.SaveLocal();
+            preferencias.SaveLocal();
+            Assert.Equal(1, Local.Instance.Table<UserPreferencesController>().Count());
+        }
+
+        [Fact]
         public async Task RecuperarYCambiarLaClave()
         {
             await Sincronizar(6, ParametroController.Sincronizar);

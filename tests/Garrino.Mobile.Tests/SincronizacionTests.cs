@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Garrino.Mobile.Controllers;
 using Newtonsoft.Json.Linq;
@@ -16,6 +19,10 @@ namespace Garrino.Mobile.Tests
 
         public SincronizacionTests(ServidorFixture fixture) => this.fixture = fixture;
 
+        // The documents a GenerarJSONDatabase wrote, read back as a strict JSON array.
+        static JsonElement[] Exportado(Environment.SpecialFolder carpeta, string archivo) =>
+            JsonDocument.Parse(File.ReadAllText(Path.Combine(Environment.GetFolderPath(carpeta), archivo))).RootElement.EnumerateArray().ToArray();
+
         [Fact]
         public async Task Productos()
         {
@@ -30,6 +37,7 @@ namespace Garrino.Mobile.Tests
             Assert.Contains("158650", ofertas);
             Assert.DoesNotContain("158642", ofertas);
             Assert.DoesNotContain(ProductController.GetProductosId("158642|158710"), p => p.Id == 158710);
+            Assert.Contains(await ProductController.GetAllLocalData(), p => p.Id == 158642);
         }
 
         [Fact]
@@ -84,6 +92,8 @@ namespace Garrino.Mobile.Tests
 
             Assert.Equal("5, 10, 15, 20", ParametroController.GetParametroValor("PreciosClientes"));
             Assert.Equal(590427, CartController.GetProductosPrimeraCompra().Single().ProductoId);
+            ParametroController.GenerarJSONDatabase();
+            Assert.NotEmpty(Exportado(Environment.SpecialFolder.Personal, "parametro1.json"));
         }
 
         [Fact]
@@ -93,6 +103,8 @@ namespace Garrino.Mobile.Tests
 
             Assert.Equal("rastreo", PaqueteriaRastreoController.GetPaqueteriaPorNombre("estafeta").Tipo);
             Assert.Contains("{numeroGuia}", PaqueteriaRastreoController.GetPaqueteriaPorNombre("DHL").Enlace);
+            PaqueteriaRastreoController.GenerarJSONDatabase();
+            Assert.NotEmpty(Exportado(Environment.SpecialFolder.LocalApplicationData, "paqueteria1.json"));
         }
 
         [Fact]
