@@ -67,7 +67,7 @@ namespace Garrino.Mobile.Tests
             Assert.Equal(new long[] { 1, 2, 3 }, catalogos.Select(c => c.CatalogId));
             Assert.Equal(fixture.Servidor.Gateway.Replace("/gw/", "/media/catalogos/1.pdf"), catalogos[0].Url);
             CatalagoCBController.GenerarJSONDatabase();
-            Assert.True(JsonValido(Environment.SpecialFolder.LocalApplicationData, "catalogo1.json") > 0);
+            Assert.NotEmpty(Exportado(Environment.SpecialFolder.LocalApplicationData, "catalogo1.json"));
         }
 
         [Fact]
@@ -125,12 +125,8 @@ namespace Garrino.Mobile.Tests
             Assert.Equal("158642 | 158650", CatalogController.GetProductosPorCatalagoPagina(1, 10));
             Assert.Equal("Zapatillas", CatalogController.GetCategoriaProducto(158642).Single().Nombre);
             CatalogController.GenerarJSONDatabase();
-            Assert.True(JsonValido(Environment.SpecialFolder.MyDocuments, "productoporcatalogo1.json") > 0);
+            Assert.NotEmpty(Exportado(Environment.SpecialFolder.MyDocuments, "productoporcatalogo1.json"));
         }
-
-        // The length of the JSON array in a dump file, read strictly.
-        static int JsonValido(Environment.SpecialFolder carpeta, string archivo) =>
-            JsonDocument.Parse(File.ReadAllText(Path.Combine(Environment.GetFolderPath(carpeta), archivo))).RootElement.GetArrayLength();
 
         [Fact]
         public void UnRegistroQueNoSePuedeGuardarFallaSinCiclarse()
