@@ -159,7 +159,6 @@ namespace Garrino.Mobile.Data
                 {
                     byte[] arrBytesCert;
                     var nameCert = "Garrino.Mobile.Droid.";
-                    var names = this.GetType().Assembly.GetManifestResourceNames();
                     Assembly assembly = Assembly.GetExecutingAssembly();
                     Stream stream = assembly.GetManifestResourceStream(nameCert + "key.p12");
                     using (var memoryStream = new MemoryStream())
@@ -207,7 +206,6 @@ namespace Garrino.Mobile.Data
                 { "Token", JweEncode(new { path = path.ToLower(), data = data == null ? JsonConvert.SerializeObject(new { }) : JsonConvert.SerializeObject(data) }) }
             } : servidor == ApiEnum.ApiFirewall && data != null ? (object)new Dictionary<string, string> { { "Token", JweEncode(data) } } : servidor == ApiEnum.ApiSincronizador ? data : null;
             var encoded = JsonConvert.SerializeObject(data);
-            var pathDetalle = path;
             await SimpleRequest.Instance.RequestString(method, ruta, headers, encodedToken, (statusCode, stringResponse, exception) =>
             {
                 RequestStatusEnum requestStatus = RequestStatusEnum.Error;
@@ -220,7 +218,6 @@ namespace Garrino.Mobile.Data
                         {
                             Dictionary<string, string> r = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
                             error = r == null ? null : r.ContainsKey("message") ? r["message"] : null;
-                            var Token = r["token"];
                             stringResponse = JweDecode(r["token"]);
                             //APIGateway o ruta que termina con getSaldoFavor o rastreo
                             if (servidor == ApiEnum.APIGateway || ruta.EndsWith(Instance.ApiGetSaldoFavor) || ruta.EndsWith(Instance.ApiGetRastreoEstafera))
@@ -299,7 +296,6 @@ namespace Garrino.Mobile.Data
         {
             ApiEnum servidor = path.StartsWith(ServerSincronizador) ? ApiEnum.ApiSincronizador : path.StartsWith(ServerFirewall) ? ApiEnum.ApiFirewall : !String.IsNullOrEmpty(ServerGateway) && path.StartsWith(ServerGateway) ? ApiEnum.APIGatewayCompleta : ApiEnum.APIGateway;
             string ruta = servidor == ApiEnum.APIGateway ? ServerGateway + ApiGateway : servidor == ApiEnum.APIGatewayCompleta ? path : servidor == ApiEnum.ApiFirewall ? path : servidor == ApiEnum.ApiSincronizador ? path : String.Empty;
-            var pathDetalle = path;
             await SimpleRequest.Instance.BasicRequest(method, ruta, (statusCode, stringResponse, exception) =>
             {
                 RequestStatusEnum requestStatus = RequestStatusEnum.Error;
@@ -312,7 +308,6 @@ namespace Garrino.Mobile.Data
                         {
                             Dictionary<string, string> r = JsonConvert.DeserializeObject<Dictionary<string, string>>(stringResponse);
                             error = r == null ? null : r.ContainsKey("message") ? r["message"] : null;
-                            var Token = r["token"];
                             stringResponse = JweDecode(r["token"]);
                             //APIGateway o ruta que termina con getSaldoFavor o rastreo
                             if (servidor == ApiEnum.APIGateway || ruta.EndsWith(Instance.ApiGetSaldoFavor) || ruta.EndsWith(Instance.ApiGetRastreoEstafera))
