@@ -192,8 +192,7 @@ namespace Garrino.Mobile.Data
             }
             if (servidor == ApiEnum.APIGateway || servidor == ApiEnum.APIGatewayCompleta)
             {
-                UserSessionController userSessionController = UserSessionController.GetLocalData();
-                headers["XAUTH"] = userSessionController?.A;
+                headers["XAUTH"] = UserSessionController.GetLocalData()?.A;
             }
             headers["SAP-ENC"] = "1";
             if (data != null)
@@ -387,8 +386,7 @@ namespace Garrino.Mobile.Data
             {
                 var publicKey = Certificate.GetRSAPublicKey();
 
-                var payload = JWT.Encode(value, publicKey, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512);
-                return payload;
+                return JWT.Encode(value, publicKey, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512);
             }
             catch (Exception e)
             {
@@ -405,8 +403,7 @@ namespace Garrino.Mobile.Data
                     return null;
 
                 var privateKey = Certificate.GetRSAPrivateKey();
-                var payload = JWT.Decode(token, privateKey, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512);
-                return payload;
+                return JWT.Decode(token, privateKey, JweAlgorithm.RSA_OAEP, JweEncryption.A256CBC_HS512);
             }
             catch (Exception e)
             {

@@ -76,8 +76,7 @@ namespace Garrino.Mobile.Data
 
             if (data is byte[])
             {
-                var dataByte = data as byte[];
-                await RequestString(method, path, headers, dataByte, callback);
+                await RequestString(method, path, headers, data as byte[], callback);
             }
             else
             {
