@@ -671,11 +671,11 @@ namespace Garrino.Mobile.CouchBase
 
             try
             {
-                List<ProductoPorCatalogoSync> pxc = new List<ProductoPorCatalogoSync>();
-                pxc = JsonConvert.DeserializeObject<List<ProductoPorCatalogoSync>>(registrosJson);
+                List<ProductoPorCatalogoSync> productosPorCatalogo = new List<ProductoPorCatalogoSync>();
+                productosPorCatalogo = JsonConvert.DeserializeObject<List<ProductoPorCatalogoSync>>(registrosJson);
 
                 var dataBase = CatalogController.GetDatabase();
-                pxc.ForEach(item =>
+                productosPorCatalogo.ForEach(item =>
                 {
                     var document = new MutableDocument();
                     // The id is a string, so it is compared as a string, and it is also used
