@@ -44,10 +44,10 @@ namespace Garrino.Mobile.Controllers
         public static void GenerarJSONDatabase()
         {
             Database db = databaseManager.GetLocalDataBase();
-            IFrom queryAllOrders = QueryBuilder
+            IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             string informacion = "[";
             if (listResult.Count > 0)
             {
@@ -92,12 +92,12 @@ namespace Garrino.Mobile.Controllers
         public static List<NivelController> GetAllLocalData()
         {
 
-            var taskResult = new List<NivelController>();
+            var niveles = new List<NivelController>();
             Database db = databaseManager.GetLocalDataBase();
-            IFrom queryAllOrders = QueryBuilder
+            IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 foreach (var itemRes in listResult)
@@ -105,11 +105,11 @@ namespace Garrino.Mobile.Controllers
                     NivelController nvl = SetNivel(itemRes);
                     if (nvl != null)
                     {
-                        taskResult.Add(nvl);
+                        niveles.Add(nvl);
                     }
                 }
             }
-            return taskResult.Where(p => p.Id > 0).OrderBy(p => p.Minimo).ToList();
+            return niveles.Where(p => p.Id > 0).OrderBy(p => p.Minimo).ToList();
         }
 
         public static NivelController GetLocalDataForId(long id)
@@ -117,13 +117,13 @@ namespace Garrino.Mobile.Controllers
             try
             {
                 Database db = databaseManager.GetLocalDataBase();
-                IWhere queryAllOrders = QueryBuilder
+                IWhere query = QueryBuilder
                     .Select(SelectResult.All())
                     .From(DataSource.Database(db))
                     .Where(Expression
                     .Property("id")
                     .EqualTo(Expression.String(id.ToString())));
-                List<Result> listResult = queryAllOrders.Execute().AllResults();
+                List<Result> listResult = query.Execute().AllResults();
                 if (listResult.Count > 0)
                 {
                     return SetNivel(listResult[0]);

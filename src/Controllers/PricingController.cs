@@ -41,14 +41,14 @@ namespace Garrino.Mobile.Controllers
         public static List<Pricing> GetAllLocalData()
         {
 
-            var taskResult = new List<Pricing>();
+            var precios = new List<Pricing>();
             Database db = databaseManager.GetLocalDataBase();
             // Unfiltered query: every document in the database is read and mapped, so cost grows
             // with the whole catalogue.
-            IFrom queryAllOrders = QueryBuilder
+            IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 foreach (var itemRes in listResult)
@@ -56,11 +56,11 @@ namespace Garrino.Mobile.Controllers
                     Pricing pricing = SetPrecio(itemRes);
                     if (pricing != null)
                     {
-                        taskResult.Add(pricing);
+                        precios.Add(pricing);
                     }
                 }
             }
-            return taskResult;
+            return precios;
         }
 
         /// <summary>
@@ -73,13 +73,13 @@ namespace Garrino.Mobile.Controllers
             {
                 Database db = await databaseManager.GetDataBase();
                 // Filters on "id", the name SetPrecio reads; property names are case sensitive.
-                IWhere queryAllOrders = QueryBuilder
+                IWhere query = QueryBuilder
                     .Select(SelectResult.All())
                     .From(DataSource.Database(db))
                     .Where(Expression
                     .Property("id")
                     .EqualTo(Expression.String(id)));
-                List<Result> listResult = queryAllOrders.Execute().AllResults();
+                List<Result> listResult = query.Execute().AllResults();
                 if (listResult.Count > 0)
                 {
                     return SetPrecio(listResult[0]);
@@ -98,15 +98,15 @@ namespace Garrino.Mobile.Controllers
         /// </summary>
         public static List<Pricing> GetPrecioPorSKU(string sku)
         {
-            var tareaResult = new List<Pricing>();
+            var precios = new List<Pricing>();
             Database db = databaseManager.GetLocalDataBase();
-            IWhere queryAllOrders = QueryBuilder
+            IWhere query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db))
                 .Where(Expression
                 .Property("skuId")
                 .EqualTo(Expression.Long(long.Parse(sku))));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 foreach (var itemRes in listResult)
@@ -114,11 +114,11 @@ namespace Garrino.Mobile.Controllers
                     Pricing pricing = SetPrecio(itemRes);
                     if (pricing != null)
                     {
-                        tareaResult.Add(pricing);
+                        precios.Add(pricing);
                     }
                 }
             }
-            return tareaResult;
+            return precios;
         }
 
 

@@ -39,12 +39,12 @@ namespace Garrino.Mobile.Controllers
         public static List<ProductDynamicAttribute> GetAllLocalData()
         {
            
-            var taszk = new List<ProductDynamicAttribute>();
+            var atributos = new List<ProductDynamicAttribute>();
             Database db = databaseManager.GetLocalDataBase();
-            IFrom queryAllOrders = QueryBuilder
+            IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 foreach (var itemRes in listResult)
@@ -52,12 +52,12 @@ namespace Garrino.Mobile.Controllers
                     var pr = SetDynamicsAttributes(itemRes);
                     if (pr != null)
                     {
-                        taszk.Add(pr);
+                        atributos.Add(pr);
                     }
                 }
             }
 
-            return taszk;
+            return atributos;
         }
 
         /// <summary>
@@ -66,15 +66,15 @@ namespace Garrino.Mobile.Controllers
         /// </summary>
         public static ProductDynamicAttribute GetAtributosPorProductoId(long productoId)
         {
-            var taszk = new List<ProductDynamicAttribute>();
+            var atributos = new List<ProductDynamicAttribute>();
             Database db = databaseManager.GetLocalDataBase();
-            IWhere queryAllOrders = QueryBuilder
+            IWhere query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db))
                 .Where(Expression
                 .Property("itemId")
                 .EqualTo(Expression.Long(productoId)));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 return SetDynamicsAttributes(listResult[0]);

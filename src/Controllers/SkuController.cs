@@ -37,12 +37,12 @@ namespace Garrino.Mobile.Controllers
         public static List<Sku> GetAllLocalData()
         {
 
-            var taskResult = new List<Sku>();
+            var skus = new List<Sku>();
             Database db = databaseManager.GetLocalDataBase();
-            IFrom queryAllOrders = QueryBuilder
+            IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            List<Result> listResult = queryAllOrders.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 foreach (var itemRes in listResult)
@@ -50,11 +50,11 @@ namespace Garrino.Mobile.Controllers
                     Sku sku = SetSku(itemRes);
                     if (sku != null)
                     {
-                        taskResult.Add(sku);
+                        skus.Add(sku);
                     }
                 }
             }
-            return taskResult;
+            return skus;
         }
 
         public static Sku GetLocalDataForId(long id)
@@ -65,13 +65,13 @@ namespace Garrino.Mobile.Controllers
                 // still pays for reading every SKU.
                 List<Sku> listaSku = GetAllLocalData();
                 Database db = databaseManager.GetLocalDataBase();
-                IWhere queryAllOrders = QueryBuilder
+                IWhere query = QueryBuilder
                     .Select(SelectResult.All())
                     .From(DataSource.Database(db))
                     .Where(Expression
                     .Property("ID")
                     .EqualTo(Expression.Long(id)));
-                List<Result> listResult = queryAllOrders.Execute().AllResults();
+                List<Result> listResult = query.Execute().AllResults();
                 if (listResult.Count > 0)
                 {
                     return SetSku(listResult[0]);
