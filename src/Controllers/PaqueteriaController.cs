@@ -90,8 +90,8 @@ namespace Garrino.Mobile.Controllers
         /// </summary>
         public static void DeleteAllLocalData()
         {
-            var guias = Local.Instance.Table<PaqueteriaController>().ToList();
-            guias.ForEach(item =>
+            var paqueterias = Local.Instance.Table<PaqueteriaController>().ToList();
+            paqueterias.ForEach(item =>
             {
                 item.DeleteLocal();
             });

@@ -66,8 +66,8 @@ namespace Garrino.Mobile.Controllers
             {
                 foreach (var item in lstResult)
                 {
-                    var prod = SetParametro(item);
-                    if (prod != null) parametros.Add(prod);
+                    var parametro = SetParametro(item);
+                    if (parametro != null) parametros.Add(parametro);
                 }
             }
             return parametros;

@@ -665,10 +665,10 @@ namespace Garrino.Mobile.Controllers
 
             //final en ofertas y no en categorias
 
-            var respt4 = productosOfertaList.Except(categoriasList).ToList();
-            var productosSKU4 = GetProductosId(respt4.GetStringDivedeByPipeFromList());
+            var ofertasSinCategoria = productosOfertaList.Except(categoriasList).ToList();
+            var productosOfertasSinCategoria = GetProductosId(ofertasSinCategoria.GetStringDivedeByPipeFromList());
 
-            return respt4.GetStringDivedeByPipeFromList();
+            return ofertasSinCategoria.GetStringDivedeByPipeFromList();
         }
 
         public static List<ProductController> GetProductosConAtributos()

@@ -108,17 +108,17 @@ namespace Garrino.Mobile.Controllers
                 {
                     try
                     {
-                        var obj = JsonConvert.DeserializeObject<DatosSado>(response);
-                        if (obj != null)
+                        var datosSaldo = JsonConvert.DeserializeObject<DatosSado>(response);
+                        if (datosSaldo != null)
                         {
                             // Parsed with the invariant culture, as the server sends a dot decimal.
-                            SaldoTotal = Double.Parse(obj.TenderAccount.Balance.Amount, CultureInfo.InvariantCulture);
-                            Moneda = obj.TenderAccount.Balance.Currency;
+                            SaldoTotal = Double.Parse(datosSaldo.TenderAccount.Balance.Amount, CultureInfo.InvariantCulture);
+                            Moneda = datosSaldo.TenderAccount.Balance.Currency;
                             Double saldoAnterior = SaldoTotal;
                             // Only redemptions and recharges that are not voided are kept, newest
                             // first, so the balance can be walked backwards from the current
                             // total.
-                            obj.TenderAccount.TenderAccountActivityList.TenderAccountActivity.Where(p => (p.TransactionType == cargo || p.TransactionType == abono) && p.VoidFlag == "false").OrderByDescending(p => p.ActivityDateTime).ToList().ForEach(transaccion =>
+                            datosSaldo.TenderAccount.TenderAccountActivityList.TenderAccountActivity.Where(p => (p.TransactionType == cargo || p.TransactionType == abono) && p.VoidFlag == "false").OrderByDescending(p => p.ActivityDateTime).ToList().ForEach(transaccion =>
                             {
                                 var saldoFavor = new SaldoFavorController
                                 {
@@ -183,11 +183,11 @@ namespace Garrino.Mobile.Controllers
                 {
                     try
                     {
-                        var obj = JsonConvert.DeserializeObject<DatosSado>(response);
-                        if (obj != null)
+                        var datosSaldo = JsonConvert.DeserializeObject<DatosSado>(response);
+                        if (datosSaldo != null)
                         {
-                            SaldoTotal = Double.Parse(obj.TenderAccount.Balance.Amount, CultureInfo.InvariantCulture);
-                            Moneda = obj.TenderAccount.Balance.Currency;
+                            SaldoTotal = Double.Parse(datosSaldo.TenderAccount.Balance.Amount, CultureInfo.InvariantCulture);
+                            Moneda = datosSaldo.TenderAccount.Balance.Currency;
                         }
                     }
                     catch (Exception e)
@@ -227,11 +227,11 @@ namespace Garrino.Mobile.Controllers
                 {
                     try
                     {
-                        var obj = JsonConvert.DeserializeObject<VentasSocio>(response);
-                        if (obj != null)
+                        var ventasSocio = JsonConvert.DeserializeObject<VentasSocio>(response);
+                        if (ventasSocio != null)
                         {
                             // Kept unchanged when the body deserializes to null.
-                            TotalVentas = obj.TotalSales;
+                            TotalVentas = ventasSocio.TotalSales;
                         }
                     }
                     catch (Exception e)

@@ -141,9 +141,9 @@ namespace Garrino.Mobile.Controllers
                     Remote.ServerGateway = aot;
                 }
 
-                UserPreferencesController _user = UserPreferencesController.GetLocalData();
-                _user.PreferedServer = Remote.ServerGateway;
-                _user.SaveLocal();
+                UserPreferencesController preferencias = UserPreferencesController.GetLocalData();
+                preferencias.PreferedServer = Remote.ServerGateway;
+                preferencias.SaveLocal();
             }
         }
 
