@@ -145,15 +145,13 @@ namespace Garrino.Mobile.Controllers
             try
             {
 
-                var nivelResponse = new NivelController();
-                nivelResponse = new NivelController
+                return new NivelController
                 {
                     Maximo = 0,
                     Minimo = 0,
                     Porcentaje = (short)porcentaje,
                     Adicional = 0,
                 };
-                return nivelResponse;
             }
             catch (Exception ex)
             {
@@ -241,7 +239,7 @@ namespace Garrino.Mobile.Controllers
             if (entry != null)
             {
                 var idString = entry.GetString("id");
-                NivelController ero = new NivelController
+                return new NivelController
                 {
                     Id = string.IsNullOrEmpty(idString) || idString == "null" ? (short)0 : short.Parse(idString),
                     Minimo = entry.GetInt("min"),
@@ -249,7 +247,6 @@ namespace Garrino.Mobile.Controllers
                     Porcentaje = (short)entry.GetInt("percentage"),
                     Adicional = (short)entry.GetInt("adicional")
                 };
-                return ero;
             }
             return null;
         }

@@ -145,15 +145,13 @@ namespace Garrino.Mobile.Controllers
 
             if (dictionaryObject != null)
             {
-                var paqueteriaRastreoController = new PaqueteriaRastreoController
+                return new PaqueteriaRastreoController
                 {
                     Id = dictionaryObject.GetLong("Id"),
                     Tipo = dictionaryObject.GetString("Tipo"),
                     Enlace = dictionaryObject.GetString("Enlace"),
                     Nombre = dictionaryObject.GetString("Nombre")
                 };
-
-                return paqueteriaRastreoController;
             }
 
             return null;

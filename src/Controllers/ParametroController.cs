@@ -136,16 +136,13 @@ namespace Garrino.Mobile.Controllers
             var reader = result.GetDictionary(nombreDB);
             if (reader != null)
             {
-                Models.Parametro parametro = new Models.Parametro
+                return new Models.Parametro
                 {
                     Id = reader.GetString("Id"),
                     Valor = reader.GetString("Valor"),
                     TipoValor = reader.GetString("TipoValor"),
                     Descripcion = reader.GetString("Descripcion"),
                 };
-
-
-                return parametro;
             }
             return null;
         }

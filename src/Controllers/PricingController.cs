@@ -134,7 +134,7 @@ namespace Garrino.Mobile.Controllers
             // passes, since GetString then returns null, not "null".
             if (entry != null && entry.GetString("id") != "null")
             {
-                Pricing pr = new Pricing
+                return new Pricing
                 {
                     Id = entry.GetString("id"),
                     ComplexPrice = entry.GetDouble("complexPrice"),
@@ -148,9 +148,6 @@ namespace Garrino.Mobile.Controllers
                     PricingId = entry.GetString("pricingId"),
 
                 };
-
-
-                return pr;
             }
             return null;
         }

@@ -92,7 +92,7 @@ namespace Garrino.Mobile.Controllers
             var entry = result.GetDictionary(nombreDB);
             if (entry != null)
             {
-                Sku sku = new Sku
+                return new Sku
                 {
                     Id = entry.GetLong("ID"),
                     AuxiliaryMedia = entry.GetString("auxiliaryMedia"),
@@ -126,9 +126,6 @@ namespace Garrino.Mobile.Controllers
                     Color = entry.GetString("color"),
                     IsDiscontinued = entry.GetBoolean("isDiscontinued")
                 };
-
-
-                return sku;
             }
             return null;
         }
