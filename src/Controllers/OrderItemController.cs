@@ -13,8 +13,7 @@ namespace Garrino.Mobile.Controllers
     {
         public static List<OrderItemController> GetAllLocalDataForOrder(long orderId)
         {
-            var list = Local.Instance.Table<OrderItemController>().Where(item => item.OrderId == orderId).ToList();
-            return list;
+            return Local.Instance.Table<OrderItemController>().Where(item => item.OrderId == orderId).ToList();
         }
 
         public static OrderItemController GetLocalDataForId(long id)

@@ -43,14 +43,12 @@ namespace Garrino.Mobile.Controllers
 
         public static List<OrderProductController> GetAllLocalData()
         {
-            var list = Local.Instance.Table<OrderProductController>().ToList();
-            return list;
+            return Local.Instance.Table<OrderProductController>().ToList();
         }
 
         public static List<OrderProductController> GetAllLocalDataForOrder(long orderId)
         {
-            var list = Local.Instance.Table<OrderProductController>().Where(item => item.OrderId == orderId).ToList();
-            return list;
+            return Local.Instance.Table<OrderProductController>().Where(item => item.OrderId == orderId).ToList();
         }
 
         public static OrderProductController GetLocalDataForId(long id)

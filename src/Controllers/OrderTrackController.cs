@@ -16,8 +16,7 @@ namespace Garrino.Mobile.Controllers
         /// </summary>
         public static List<OrderTrackController> GetAllLocalDataForOrder()
         {
-            var list = Local.Instance.Table<OrderTrackController>().ToList();
-            return list;
+            return Local.Instance.Table<OrderTrackController>().ToList();
         }
 
         public static OrderTrackController GetLocalDataForId(long id)

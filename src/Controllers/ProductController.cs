@@ -476,9 +476,7 @@ namespace Garrino.Mobile.Controllers
 
                         var paralabras = busqueda.Split(" ").Select(p => p.ToLower()).Where(p => !String.IsNullOrEmpty(p)).ToList();
 
-                        var result = productosCaracteristicas.Where(p => p.Caracteristicas.Intersect(paralabras).Any()).Select(p => p.ProductoId.ToString()).ToList().GetStringDivedeByPipeFromList();
-
-                        return result;
+                        return productosCaracteristicas.Where(p => p.Caracteristicas.Intersect(paralabras).Any()).Select(p => p.ProductoId.ToString()).ToList().GetStringDivedeByPipeFromList();
                     }
                     return string.Empty;
                 }
@@ -549,8 +547,7 @@ namespace Garrino.Mobile.Controllers
             var productoIdLista = string.Empty;
             if (preferencias != null)
             {
-                var listaProductos = await ProductController.GetProductosIdAsync(preferencias.WishList);
-                return listaProductos;
+                return await ProductController.GetProductosIdAsync(preferencias.WishList);
             }
             return new List<ProductController>();
         }
@@ -858,8 +855,7 @@ namespace Garrino.Mobile.Controllers
 
             Remote.Instance.RequestString("POST", url, request, values, delegate (RequestStatusEnum requestStatus, string response, string error)
             {
-                string message = error;
-                callback?.Invoke(requestStatus, message);
+                callback?.Invoke(requestStatus, error);
             });
         }
 
@@ -1003,8 +999,7 @@ namespace Garrino.Mobile.Controllers
 
             Remote.Instance.RequestString("POST", url, request, values, delegate (RequestStatusEnum requestStatus, string response, string error)
             {
-                string message = error;
-                callback?.Invoke(requestStatus, message);
+                callback?.Invoke(requestStatus, error);
             });
         }
         #region ACTUALIZANDO LISTAS

@@ -256,8 +256,7 @@ namespace Garrino.Mobile.Controllers
 
         public static List<SaldoFavorController> GetAllLocalData()
         {
-            var list = Local.Instance.Table<SaldoFavorController>().ToList();
-            return list;
+            return Local.Instance.Table<SaldoFavorController>().ToList();
         }
 
         public static void DeleteAllLocalData()

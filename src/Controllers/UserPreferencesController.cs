@@ -71,9 +71,7 @@ namespace Garrino.Mobile.Controllers
 
             Remote.Instance.RequestString("POST", Remote.Instance.ApiUpdatedefaultStore, headerParams, bodyParams, (requestStatus, response, error) =>
             {
-                var message = error;
-
-                callback?.Invoke(requestStatus, message);
+                callback?.Invoke(requestStatus, error);
             });
         }
         public static void DeleteAllLocalData()
