@@ -53,12 +53,12 @@ namespace Garrino.Mobile.Controllers
 				var count = Local.Instance.Table<RegistryKeyController>().Count();
 				if (count < 1)
 				{
-					var tempObject = new RegistryKeyController
+					var registroDemo = new RegistryKeyController
 					{
 						AddressNickName = "Cliente de Ejemplo Demo",
 						RfcCode = "DEMO991231ZXC"
 					};
-					tempObject.SaveLocal();
+					registroDemo.SaveLocal();
 				}
 				Remote.Instance.DelayedResponse(() => callback?.Invoke(RequestStatusEnum.Success, null), 1000);
 				return;

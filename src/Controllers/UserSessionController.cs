@@ -402,7 +402,7 @@ namespace Garrino.Mobile.Controllers
             {
                 Remote.Instance.UseLocalDemo = true;
 
-                UserSessionController userx = new UserSessionController()
+                UserSessionController usuarioDemo = new UserSessionController()
                 {
                     IsLocalTester = true,
                     UserId = 1,
@@ -419,7 +419,7 @@ namespace Garrino.Mobile.Controllers
 
                 reponse = new LoginResponse()
                 {
-                    Usuario = userx,
+                    Usuario = usuarioDemo,
                     AOT = string.Empty,
                     Bearer = string.Empty,
                     Sesion = null,
