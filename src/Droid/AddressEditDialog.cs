@@ -248,7 +248,7 @@ namespace Garrino.Mobile.Droid
 
                             // The adapter is rebuilt on every successful response, even an empty
                             // one.
-                            var adapter = new ArrayAdapter<string>(Context, 2131558479, zipCodes?.ConvertAll(item => item.Colony));
+                            var adapter = new ArrayAdapter<string>(Context, Resource.Layout.dropdown_row, zipCodes?.ConvertAll(item => item.Colony));
 
                             neighborhoodAutoComplete.Adapter = adapter;
                         }

@@ -547,7 +547,7 @@ namespace Garrino.Mobile.Droid
                 searchHelperLayout.Visibility = ViewStates.Visible;
                 if (!string.IsNullOrEmpty(texto))
                 {
-                    searchEditText.SetCompoundDrawablesWithIntrinsicBounds(0, 0, 2131230924, 0);
+                    searchEditText.SetCompoundDrawablesWithIntrinsicBounds(0, 0, Resource.Drawable.ic_clear, 0);
                 }
                 else
                 {
@@ -825,15 +825,15 @@ namespace Garrino.Mobile.Droid
             {
                 switch (selectedResourceId)
                 {
-                    case 2131362228:
+                    case Resource.Id.priceHighToLowRadioButton:
                         productAdapter.List = productAdapter.List.OrderByDescending(p => p.AdjustedCurrentPrice).ThenBy(p => p.Nombre).ToList();
                         break;
 
-                    case 2131362229:
+                    case Resource.Id.priceLowToHighRadioButton:
                         productAdapter.List = productAdapter.List.OrderBy(p => p.AdjustedCurrentPrice).ThenBy(p => p.Nombre).ToList();
                         break;
 
-                    case 2131362140:
+                    case Resource.Id.mostVisitedRadioButton:
                         productAdapter.List = productAdapter.List.OrderByDescending(p => p.Visitas).ThenBy(p => p.Nombre).ToList();
                         break;
                 }
@@ -861,7 +861,7 @@ namespace Garrino.Mobile.Droid
                     userSession.SaveLocal();
                 }
             }
-            ArrayAdapter<string> branchesAdapter = new ArrayAdapter<string>(Context, 2131558479, branches.ConvertAll(item => item.Nombre));
+            ArrayAdapter<string> branchesAdapter = new ArrayAdapter<string>(Context, Resource.Layout.dropdown_row, branches.ConvertAll(item => item.Nombre));
             storeAutoComplete.Adapter = branchesAdapter;
             storeProductoAutoComplete.Adapter = branchesAdapter;
             storeAutoComplete.SetText(userSession.CurrentBranch?.Nombre, false);
@@ -1001,9 +1001,9 @@ namespace Garrino.Mobile.Droid
                 });
 
                 filterButton.Enabled = listaProductos.Count > 0;
-                filterButton.Text = GetString(2131755177, totalFilters);
+                filterButton.Text = GetString(Resource.String.filters_button, totalFilters);
                 filterButton.SetTextColor(totalFilters > 0 ? Color.LimeGreen : Context.GetColorFromAttribute(Android.Resource.Attribute.TextColorPrimary));
-                resultsTextView.Text = Resources.GetQuantityString(2131689474, filteredList.Count, filteredList.Count);
+                resultsTextView.Text = Resources.GetQuantityString(Resource.Plurals.results_count, filteredList.Count, filteredList.Count);
                 productAdapter.List = new List<ProductController>();
                 productAdapter.List.AddRange(filteredList);
                 // The product list is sorted before the adapter is attached, so OrdenarProductos
@@ -1074,20 +1074,20 @@ namespace Garrino.Mobile.Droid
 
 
             adapter = new SimpleRecyclerViewAdapter<CategoryController>(
-                2131558491,
-                2131558490
+                Resource.Layout.item_category_main,
+                Resource.Layout.item_category
             )
             {
                 GetItemViewTypeFor = (item, position) => item.CategoryId < CategoryController.GetIdMaximoCategoriasPrincipales() ? 0 : 1,
                 OnItem = (item, viewItem, position) =>
                 {
-                    ImageView itemImageView = viewItem.FindViewById<ImageView>(2131361942);
+                    ImageView itemImageView = viewItem.FindViewById<ImageView>(Resource.Id.categoryImageView);
                     if (item.CategoryId >= CategoryController.GetIdMaximoCategoriasPrincipales())
                     {
-                        TextView itemTextView = viewItem.FindViewById<TextView>(2131362438);
+                        TextView itemTextView = viewItem.FindViewById<TextView>(Resource.Id.titleTextView);
                         itemTextView.Text = item.Nombre;
                     }
-                    itemImageView.SetImageResource(2131230918);
+                    itemImageView.SetImageResource(Resource.Drawable.placeholder);
 
                     ImageService.Instance.LoadUrl(item.ImageUrl, TimeSpan.FromMinutes(30)).DownSampleInDip(180).Into(itemImageView);
 
@@ -1097,20 +1097,20 @@ namespace Garrino.Mobile.Droid
             };
 
             productAdapter = new SimpleRecyclerViewAdapter<ProductController>(
-                2131558499,
-                2131558500
+                Resource.Layout.item_product_row,
+                Resource.Layout.item_product_tile
             )
             {
                 GetItemViewTypeFor = (item, position) => gridListToggleButton.Checked ? 0 : 1,
                 OnItem = (item, viewItem, position) =>
                 {
-                    View itemPromotionSection = viewItem.FindViewById(2131362286);
-                    CheckBox itemFavoriteCheckBox = viewItem.FindViewById<CheckBox>(2131362053);
-                    ImageView itemImageView = viewItem.FindViewById<ImageView>(2131362234);
-                    TextView itemCodeTextView = viewItem.FindViewById<TextView>(2131362087);
-                    TextView itemPriceOriginalTextView = viewItem.FindViewById<TextView>(2131362194);
-                    TextView itemPriceCurrentTextView = viewItem.FindViewById<TextView>(2131362232);
-                    TextView itemTextView = viewItem.FindViewById<TextView>(2131362438);
+                    View itemPromotionSection = viewItem.FindViewById(Resource.Id.saleSectionLayout);
+                    CheckBox itemFavoriteCheckBox = viewItem.FindViewById<CheckBox>(Resource.Id.favoriteCheckBox);
+                    ImageView itemImageView = viewItem.FindViewById<ImageView>(Resource.Id.productImageView);
+                    TextView itemCodeTextView = viewItem.FindViewById<TextView>(Resource.Id.itemCodeTextView);
+                    TextView itemPriceOriginalTextView = viewItem.FindViewById<TextView>(Resource.Id.originalPriceTextView);
+                    TextView itemPriceCurrentTextView = viewItem.FindViewById<TextView>(Resource.Id.priceTextView);
+                    TextView itemTextView = viewItem.FindViewById<TextView>(Resource.Id.titleTextView);
 
                     // The handler is detached while Checked is set from data, so binding a
                     // recycled row does not trigger a wishlist add or remove.
@@ -1127,7 +1127,7 @@ namespace Garrino.Mobile.Droid
 
                     itemPromotionSection.SetGone(!item.IsOnSale);
 
-                    itemImageView.SetImageResource(2131230918);
+                    itemImageView.SetImageResource(Resource.Drawable.placeholder);
 
                     if (!string.IsNullOrEmpty(item.Thumbnail))
                     {
@@ -1140,48 +1140,48 @@ namespace Garrino.Mobile.Droid
                 },
             };
 
-            View view = inflater.Inflate(2131558484, container, false);
-            View cartButton = view.FindViewById(2131361934);
-            View notificationsButton = view.FindViewById(2131362187);
-            View reorderButton = view.FindViewById(2131362269);
-            View scrollTopButton = view.FindViewById(2131362296);
+            View view = inflater.Inflate(Resource.Layout.fragment_product_list, container, false);
+            View cartButton = view.FindViewById(Resource.Id.cartButton);
+            View notificationsButton = view.FindViewById(Resource.Id.notificationsButton);
+            View reorderButton = view.FindViewById(Resource.Id.reorderButton);
+            View scrollTopButton = view.FindViewById(Resource.Id.scrollTopButton);
 
-            backHeaderLayout = view.FindViewById(2131361892);
-            View backIconButton = view.FindViewById(2131361891);
-            catalogSearchButton = view.FindViewById<ImageButton>(2131361939);
-            productsMenuLayout = view.FindViewById(2131362239);
-            searchHelperLayout = view.FindViewById(2131362300);
-            seeAllButton = view.FindViewById(2131362315);
-            sectionLayout = view.FindViewById(2131362312);
-            titleImageView = view.FindViewById(2131362437);
+            backHeaderLayout = view.FindViewById(Resource.Id.backHeaderLayout);
+            View backIconButton = view.FindViewById(Resource.Id.backIconButton);
+            catalogSearchButton = view.FindViewById<ImageButton>(Resource.Id.catalogSearchButton);
+            productsMenuLayout = view.FindViewById(Resource.Id.productsMenuLayout);
+            searchHelperLayout = view.FindViewById(Resource.Id.searchHelperLayout);
+            seeAllButton = view.FindViewById(Resource.Id.seeAllButton);
+            sectionLayout = view.FindViewById(Resource.Id.sectionLayout);
+            titleImageView = view.FindViewById(Resource.Id.titleImageView);
 
-            storeAutoComplete = view.FindViewById<AutoCompleteTextView>(2131362387);
-            storeProductoAutoComplete = view.FindViewById<AutoCompleteTextView>(2131362391);
-            filterButton = view.FindViewById<Button>(2131362059);
-            pricesCheckBox = view.FindViewById<CheckBox>(2131362233);
-            searchEditText = view.FindViewById<EditText>(2131362299);
-            gridListToggleButton = view.FindViewById<ToggleButton>(2131362075);
-            recyclerView = view.FindViewById<RecyclerView>(2131362259);
-            productoRecyclerView = view.FindViewById<RecyclerView>(2131362236);
-            swipeProductoRefreshLayout = view.FindViewById<SwipeRefreshLayout>(2131362399);
-            swipeCategoriaRefreshLayout = view.FindViewById<SwipeRefreshLayout>(2131362398);
-            cartTextView = view.FindViewById<TextView>(2131361935);
-            resultsTextView = view.FindViewById<TextView>(2131362273);
-            sectionTextView = view.FindViewById<TextView>(2131362314);
-            sectionProductoTextView = view.FindViewById<TextView>(2131362313);
-            separadorBuscarView = view.FindViewById<View>(2131362325);
-            searchHelperTextView = view.FindViewById<TextView>(2131362301);
-            progressBarLinearLayout = view.FindViewById<LinearLayout>(2131362245);
-            notificacionBadgeTextView = view.FindViewById<TextView>(2131362180);
-            categoriaCoordinatorLayout = view.FindViewById<CoordinatorLayout>(2131361941);
-            productoCoordinatorLayout = view.FindViewById<CoordinatorLayout>(2131362235);
-            buscarImageView = view.FindViewById<ImageView>(2131361913);
-            cancelarBusquedaImageView = view.FindViewById<ImageView>(2131361919);
-            sincronizandoLayout = view.FindViewById<LinearLayout>(2131362352);
-            cargandoSincronizadorLayout = view.FindViewById<LinearLayout>(2131361931);
-            sinConexionSincronizadorLayout = view.FindViewById<LinearLayout>(2131362347);
-            sinConexionSincronizadorTextView = view.FindViewById<TextView>(2131362348);
-            cargandoSincronizadorTextView = view.FindViewById<TextView>(2131361932);
+            storeAutoComplete = view.FindViewById<AutoCompleteTextView>(Resource.Id.storeAutoComplete);
+            storeProductoAutoComplete = view.FindViewById<AutoCompleteTextView>(Resource.Id.storeProductoAutoComplete);
+            filterButton = view.FindViewById<Button>(Resource.Id.filterButton);
+            pricesCheckBox = view.FindViewById<CheckBox>(Resource.Id.pricesCheckBox);
+            searchEditText = view.FindViewById<EditText>(Resource.Id.searchEditText);
+            gridListToggleButton = view.FindViewById<ToggleButton>(Resource.Id.gridListToggleButton);
+            recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+            productoRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.productoRecyclerView);
+            swipeProductoRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeProductoRefreshLayout);
+            swipeCategoriaRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeCategoriaRefreshLayout);
+            cartTextView = view.FindViewById<TextView>(Resource.Id.cartTextView);
+            resultsTextView = view.FindViewById<TextView>(Resource.Id.resultsTextView);
+            sectionTextView = view.FindViewById<TextView>(Resource.Id.sectionTextView);
+            sectionProductoTextView = view.FindViewById<TextView>(Resource.Id.sectionProductoTextView);
+            separadorBuscarView = view.FindViewById<View>(Resource.Id.separadorBuscarView);
+            searchHelperTextView = view.FindViewById<TextView>(Resource.Id.searchHelperTextView);
+            progressBarLinearLayout = view.FindViewById<LinearLayout>(Resource.Id.progressBarLinearLayout);
+            notificacionBadgeTextView = view.FindViewById<TextView>(Resource.Id.notificationBadgeTextView);
+            categoriaCoordinatorLayout = view.FindViewById<CoordinatorLayout>(Resource.Id.categoriaCoordinatorLayout);
+            productoCoordinatorLayout = view.FindViewById<CoordinatorLayout>(Resource.Id.productoCoordinatorLayout);
+            buscarImageView = view.FindViewById<ImageView>(Resource.Id.buscarImageView);
+            cancelarBusquedaImageView = view.FindViewById<ImageView>(Resource.Id.cancelarBusquedaImageView);
+            sincronizandoLayout = view.FindViewById<LinearLayout>(Resource.Id.sincronizandoLayout);
+            cargandoSincronizadorLayout = view.FindViewById<LinearLayout>(Resource.Id.cargandoSincronizadorLayout);
+            sinConexionSincronizadorLayout = view.FindViewById<LinearLayout>(Resource.Id.sinConexionSincronizadorLayout);
+            sinConexionSincronizadorTextView = view.FindViewById<TextView>(Resource.Id.sinConexionSincronizadorTextView);
+            cargandoSincronizadorTextView = view.FindViewById<TextView>(Resource.Id.cargandoSincronizadorTextView);
 
             progressBarLinearLayout.Visibility = ViewStates.Gone;
 
@@ -1206,8 +1206,8 @@ namespace Garrino.Mobile.Droid
             storeAutoComplete.InputType = Android.Text.InputTypes.Null;
             storeProductoAutoComplete.InputType = Android.Text.InputTypes.Null;
 
-            string cadena1 = Resources.GetString(2131755318);
-            string cadena2 = Resources.GetString(2131755319);
+            string cadena1 = Resources.GetString(Resource.String.sync_offline);
+            string cadena2 = Resources.GetString(Resource.String.sync_retry);
             string cadena = cadena1 + cadena2;
             var spanString = new Android.Text.SpannableString(cadena);
 
@@ -1218,7 +1218,7 @@ namespace Garrino.Mobile.Droid
             spanString.SetSpan(new RelativeSizeSpan(1.1f), cadena1.Length, cadena.Length, 0);
             spanString.SetSpan(new UnderlineSpan(), cadena1.Length, cadena.Length, 0);
 
-            var back_ground_color = new Android.Graphics.Color(ContextCompat.GetColor(Context, 2131099726));
+            var back_ground_color = new Android.Graphics.Color(ContextCompat.GetColor(Context, Resource.Color.retry_text));
             spanString.SetSpan(new Android.Text.Style.ForegroundColorSpan(back_ground_color), cadena1.Length, cadena.Length, 0);
 
             sinConexionSincronizadorTextView.SetText(spanString, Android.Widget.TextView.BufferType.Normal);
@@ -1338,7 +1338,7 @@ namespace Garrino.Mobile.Droid
             sinConexionSincronizadorLayout.SetGone(!(Sincronizador.EstatusSync == EstatusSincronizadorEnum.Desconexion));
             if (Context != null)
             {
-                cargandoSincronizadorTextView.Text = GetString(2131755317, Sincronizador.GetPorcentajeProductoSync());
+                cargandoSincronizadorTextView.Text = GetString(Resource.String.sync_progress, Sincronizador.GetPorcentajeProductoSync());
             }
         }
     }
