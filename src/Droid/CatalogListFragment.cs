@@ -165,7 +165,7 @@ namespace Garrino.Mobile.Droid
             });
             // Funcionality id 2 is logged when the notifications screen is opened; the result only
             // goes to the console.
-            RegisterFuncionality(2);
+            RegisterFuncionality((int)TipoFuncionalidadEnum.NotificationHistory);
             OpenNotifications();
         }
         private void RegisterFuncionality(int funcionalityId)

@@ -111,7 +111,7 @@ namespace Garrino.Mobile.Droid {
 
 			// Records use of feature 2 on the server; the result is only logged and does not block
 			// opening notifications.
-			RegisterFuncionality(2);
+			RegisterFuncionality((int)TipoFuncionalidadEnum.NotificationHistory);
 			OpenNotifications();
 		}
 

@@ -315,7 +315,7 @@ namespace Garrino.Mobile.Droid
 
             AppAnalytics.Instance.LogEvent("button_pressed", eventData);
 
-            RegisterFuncionality(2);
+            RegisterFuncionality((int)TipoFuncionalidadEnum.NotificationHistory);
             OpenNotifications();
         }
         private void RegisterFuncionality(int funcionalityId)

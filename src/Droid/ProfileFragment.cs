@@ -351,7 +351,7 @@ namespace Garrino.Mobile.Droid
             AppAnalytics.Instance.LogEvent("button_pressed", new Dictionary<object, object> {
                     { "sender", "NotificationsButton" }
                 });
-            RegisterFuncionality(2);
+            RegisterFuncionality((int)TipoFuncionalidadEnum.NotificationHistory);
             OpenNotifications();
         }
 
