@@ -98,7 +98,7 @@ namespace Garrino.Mobile.Droid
             cityEditText.TextChanged += ErrorCleanCityEditText_TextChanged;
             neighborhoodAutoComplete.TextChanged += ErrorCleanColonyEditText_TextChanged;
             addressEditText.TextChanged += ErrorCleanAdressEditText_TextChanged;
-            buildingNumberEditText.TextChanged += ErrorCleanDoorNumberEditText_TextChanged;
+            buildingNumberEditText.TextChanged += ErrorCleanBuildingNumberEditText_TextChanged;
 
             // Runs the postal code lookup for a prefilled code. codigoPostalAnterior is still null
             // here, so any stored code counts as changed.
@@ -162,7 +162,7 @@ namespace Garrino.Mobile.Droid
             addressEditText.GetAncester<TextInputLayout>().Error = null;
         }
 
-        void ErrorCleanDoorNumberEditText_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
+        void ErrorCleanBuildingNumberEditText_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
         {
             buildingNumberEditText.GetAncester<TextInputLayout>().Error = null;
         }

@@ -140,7 +140,7 @@ namespace Garrino.Mobile.Droid
             cityEditText.TextChanged += ErrorCleanCityEditText_TextChanged;
             neighborhoodAutoComplete.TextChanged += ErrorCleanColonyEditText_TextChanged;
             addressEditText.TextChanged += ErrorCleanAdressEditText_TextChanged;
-            buildingNumberEditText.TextChanged += ErrorCleanDoorNumberEditText_TextChanged;
+            buildingNumberEditText.TextChanged += ErrorCleanBuildingNumberEditText_TextChanged;
 
             // Runs after the fields are filled. codigoPostalAnterior starts as null, so a stored
             // five-character postal code is looked up right away. A stored colony found in the
@@ -210,9 +210,8 @@ namespace Garrino.Mobile.Droid
             addressEditText.GetAncester<TextInputLayout>().Error = null;
         }
 
-        private void ErrorCleanDoorNumberEditText_TextChanged(object sender, TextChangedEventArgs e)
+        private void ErrorCleanBuildingNumberEditText_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Despite its name, this handler clears the error on the building number field.
             buildingNumberEditText.GetAncester<TextInputLayout>().Error = null;
         }
         private void ZipCodeEditText_FocusChange(object sender, View.FocusChangeEventArgs e)
