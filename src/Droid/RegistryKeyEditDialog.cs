@@ -370,69 +370,69 @@ namespace Garrino.Mobile.Droid
 
         private bool ValidarRFC()
         {
-            // Despite its name, true means every check passed. All checks run without returning
-            // early, so every invalid field shows its error at once.
-            var error = true;
+            // True means every check passed. All checks run without returning early, so every
+            // invalid field shows its error at once.
+            var valid = true;
 
             if (string.IsNullOrEmpty(registeredNameEditText.Text))
             {
                 registeredNameEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
 
             if (!registryKeyEditText.Text.IsValidaRFC())
             {
                 registryKeyEditText.GetAncester<TextInputLayout>().Error = "Escribe un RFC válido.";
-                error = false;
+                valid = false;
             }
 
             if (string.IsNullOrEmpty(phoneEditText.Text))
             {
                 phoneEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
 
             if (string.IsNullOrEmpty(zipCodeEditText.Text))
             {
                 zipCodeEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
 
             if (string.IsNullOrEmpty(countryEditText.Text))
             {
                 countryEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
             if (string.IsNullOrEmpty(stateEditText.Text))
             {
                 stateEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
             if (string.IsNullOrEmpty(cityEditText.Text))
             {
                 cityEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
             if (string.IsNullOrEmpty(neighborhoodAutoComplete.Text))
             {
                 neighborhoodAutoComplete.GetAncester<TextInputLayout>().Error = "Debes seleccionar una colonia.";
-                error = false;
+                valid = false;
             }
             if (string.IsNullOrEmpty(addressEditText.Text))
             {
                 addressEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
 
             // The door number is not checked and may be empty.
             if (string.IsNullOrEmpty(buildingNumberEditText.Text))
             {
                 buildingNumberEditText.GetAncester<TextInputLayout>().Error = "Este campo no debe estar vacío.";
-                error = false;
+                valid = false;
             }
 
 
-            return error;
+            return valid;
         }
     }
 }
