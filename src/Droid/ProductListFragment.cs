@@ -604,8 +604,8 @@ namespace Garrino.Mobile.Droid
                         // Category ids beginning with "99" stand for a "see all" entry of the
                         // parent category. Dropping the "99" prefix gives the parent id, so 99123
                         // yields 123 and 999123 yields 9123.
-                        long param = long.Parse(category.Id.ToString().Substring(2));
-                        productsCategoryId = CategoryController.GetTodosProductosPorCategoria(param);
+                        long parentCategoryId = long.Parse(category.Id.ToString().Substring(2));
+                        productsCategoryId = CategoryController.GetTodosProductosPorCategoria(parentCategoryId);
                     }
                 }
                 else if (string.IsNullOrEmpty(category.CategoriasCadena))
@@ -940,13 +940,13 @@ namespace Garrino.Mobile.Droid
                 }
                 else
                 {
-                    List<string> aux = new List<string>();
+                    List<string> categoryNames = new List<string>();
                     foreach (long id in currentCategoryIds)
                     {
-                        aux.Add(CategoryController.GetCatergoriaPorId(id)?.Nombre);
+                        categoryNames.Add(CategoryController.GetCatergoriaPorId(id)?.Nombre);
                     }
 
-                    sectionProductoTextView.Text = string.Join(" › ", aux);
+                    sectionProductoTextView.Text = string.Join(" › ", categoryNames);
                     sectionProductoTextView.Ellipsize = TextUtils.TruncateAt.Start;
                     // A trailing "99" id marks a "see all" view. It is passed to the product query
                     // so it loads all products under that category.
@@ -1027,14 +1027,14 @@ namespace Garrino.Mobile.Droid
 
                     sectionLayout.SetGone(false);
                     titleImageView.SetGone(true);
-                    List<string> aux = new List<string>();
+                    List<string> categoryNames = new List<string>();
 
                     foreach (long id in currentCategoryIds)
                     {
-                        aux.Add(CategoryController.GetCatergoriaPorId(id)?.Nombre);
+                        categoryNames.Add(CategoryController.GetCatergoriaPorId(id)?.Nombre);
                     }
 
-                    sectionTextView.Text = string.Join(" › ", aux);
+                    sectionTextView.Text = string.Join(" › ", categoryNames);
 
                     // Subcategories are looked up by the CategoriasCadena of the deepest category
                     // on the stack.
@@ -1206,20 +1206,20 @@ namespace Garrino.Mobile.Droid
             storeAutoComplete.InputType = Android.Text.InputTypes.Null;
             storeProductoAutoComplete.InputType = Android.Text.InputTypes.Null;
 
-            string cadena1 = Resources.GetString(Resource.String.sync_offline);
-            string cadena2 = Resources.GetString(Resource.String.sync_retry);
-            string cadena = cadena1 + cadena2;
-            var spanString = new Android.Text.SpannableString(cadena);
+            string offlineText = Resources.GetString(Resource.String.sync_offline);
+            string retryText = Resources.GetString(Resource.String.sync_retry);
+            string noticeText = offlineText + retryText;
+            var spanString = new Android.Text.SpannableString(noticeText);
 
 
-            // The spans cover only the second resource string, from cadena1.Length to the end.
+            // The spans cover only the second resource string, from offlineText.Length to the end.
             // That tail is the tappable part of the offline notice.
-            spanString.SetSpan(new StyleSpan(Android.Graphics.TypefaceStyle.Bold), cadena1.Length, cadena.Length, 0);
-            spanString.SetSpan(new RelativeSizeSpan(1.1f), cadena1.Length, cadena.Length, 0);
-            spanString.SetSpan(new UnderlineSpan(), cadena1.Length, cadena.Length, 0);
+            spanString.SetSpan(new StyleSpan(Android.Graphics.TypefaceStyle.Bold), offlineText.Length, noticeText.Length, 0);
+            spanString.SetSpan(new RelativeSizeSpan(1.1f), offlineText.Length, noticeText.Length, 0);
+            spanString.SetSpan(new UnderlineSpan(), offlineText.Length, noticeText.Length, 0);
 
-            var back_ground_color = new Android.Graphics.Color(ContextCompat.GetColor(Context, Resource.Color.retry_text));
-            spanString.SetSpan(new Android.Text.Style.ForegroundColorSpan(back_ground_color), cadena1.Length, cadena.Length, 0);
+            var retryTextColor = new Android.Graphics.Color(ContextCompat.GetColor(Context, Resource.Color.retry_text));
+            spanString.SetSpan(new Android.Text.Style.ForegroundColorSpan(retryTextColor), offlineText.Length, noticeText.Length, 0);
 
             sinConexionSincronizadorTextView.SetText(spanString, Android.Widget.TextView.BufferType.Normal);
 
@@ -1250,7 +1250,7 @@ namespace Garrino.Mobile.Droid
                 SetNotificacionesBadge();
             };
 
-            ProductDetailsActivity.CambioFavorito += cambioFavorito = (sender, end) =>
+            ProductDetailsActivity.CambioFavorito += cambioFavorito = (sender, e) =>
             {
                 // Syncs favourite changes made on the detail screen into the loaded list. This
                 // only happens while products are shown.
