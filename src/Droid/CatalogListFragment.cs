@@ -319,9 +319,9 @@ namespace Garrino.Mobile.Droid
             };
             View view = inflater.Inflate(Resource.Layout.fragment_catalog, container, false);
 
-            View cartButton = (View)view.FindViewById(Resource.Id.btnCartFloating);
-            View notificationsButton = (View)view.FindViewById(Resource.Id.btnNotifications);
-            View scrollTopButton = (View)view.FindViewById(Resource.Id.btnGoTop);
+            View cartButton = view.FindViewById(Resource.Id.btnCartFloating);
+            View notificationsButton = view.FindViewById(Resource.Id.btnNotifications);
+            View scrollTopButton = view.FindViewById(Resource.Id.btnGoTop);
             recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recycler);
             swipeRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeRefreshLayout);
             cartTextView = view.FindViewById<TextView>(Resource.Id.tilBadge);

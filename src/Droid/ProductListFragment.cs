@@ -1256,7 +1256,7 @@ namespace Garrino.Mobile.Droid
                 // only happens while products are shown.
                 if (ShowProducts)
                 {
-                    var datos = (ProductoFavorito)sender as ProductoFavorito;
+                    var datos = (ProductoFavorito)sender;
                     var productoFavorito = listaProductos.Where(p => p.Id == datos.Id).FirstOrDefault();
                     if (productoFavorito != null)
                     {
