@@ -223,8 +223,7 @@ namespace Garrino.Mobile.Droid
             {
 
                 var uri = Android.Net.Uri.Parse(path);
-                Android.Net.Uri urirequest = Android.Net.Uri.Parse(path);
-                DownloadManager.Request request = new DownloadManager.Request(urirequest);
+                DownloadManager.Request request = new DownloadManager.Request(Android.Net.Uri.Parse(path));
                 // The download only runs on Wi-Fi and not while roaming, so on mobile data it
                 // stays queued in DownloadManager.
                 request.SetAllowedNetworkTypes(DownloadNetwork.Wifi);
