@@ -110,14 +110,12 @@ namespace Garrino.Mobile.Droid
         {
             try
             {
-                string ryc = string.Empty;
-                byte[] rycBytes = new byte[utf8String.Length];
+                byte[] bytes = new byte[utf8String.Length];
                 for (int i = 0; i < utf8String.Length; i++)
                 {
-                    rycBytes[i] = (byte)utf8String[i];
+                    bytes[i] = (byte)utf8String[i];
                 }
-                ryc = System.Text.Encoding.UTF8.GetString(rycBytes, 0, rycBytes.Length);
-                return ryc;
+                return System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             }
             catch (Exception)
             {
