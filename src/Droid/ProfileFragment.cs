@@ -796,9 +796,9 @@ namespace Garrino.Mobile.Droid
         {
             // The file is decoded first only to confirm it is a readable image. Unsupported files
             // get the "FotoNoPermitida" warning and the path is not saved.
-            var b = Android.Graphics.BitmapFactory.DecodeFile(path);
+            var bitmap = Android.Graphics.BitmapFactory.DecodeFile(path);
 
-            if (b != null)
+            if (bitmap != null)
             {
                 // Downsampled to a width of 120 px, because the view only shows a thumbnail.
                 ImageService.Instance.LoadFile(path).DownSample(width: 120).Error(System.Console.WriteLine).Into(profileImageView);
@@ -854,8 +854,8 @@ namespace Garrino.Mobile.Droid
 
             // Built from the same branches field that DefaultStoreAutoComplete_ItemClick and
             // CambiarTiendaPerfil index into.
-            ArrayAdapter<string> adapter2 = new ArrayAdapter<string>(this.Context, Resource.Layout.simple_dropdown_item_1line, branches.ConvertAll((item) => { return item.Nombre; }));
-            defaultStoreAutoComplete.Adapter = adapter2;
+            ArrayAdapter<string> branchesAdapter = new ArrayAdapter<string>(this.Context, Resource.Layout.simple_dropdown_item_1line, branches.ConvertAll((item) => { return item.Nombre; }));
+            defaultStoreAutoComplete.Adapter = branchesAdapter;
             defaultStoreAutoComplete.SetText(userSession?.DefaultBranch?.Nombre, false);
         }
 
