@@ -165,7 +165,7 @@ namespace Garrino.Mobile.Droid
             });
             // Funcionality id 2 is logged when the notifications screen is opened; the result only
             // goes to the console.
-            RegisterFuncionality(2);
+            RegisterFuncionality((int)TipoFuncionalidadEnum.NotificationHistory);
             OpenNotifications();
         }
         private void RegisterFuncionality(int funcionalityId)
@@ -223,8 +223,7 @@ namespace Garrino.Mobile.Droid
             {
 
                 var uri = Android.Net.Uri.Parse(path);
-                Android.Net.Uri urirequest = Android.Net.Uri.Parse(path);
-                DownloadManager.Request request = new DownloadManager.Request(urirequest);
+                DownloadManager.Request request = new DownloadManager.Request(Android.Net.Uri.Parse(path));
                 // The download only runs on Wi-Fi and not while roaming, so on mobile data it
                 // stays queued in DownloadManager.
                 request.SetAllowedNetworkTypes(DownloadNetwork.Wifi);
@@ -319,9 +318,9 @@ namespace Garrino.Mobile.Droid
             };
             View view = inflater.Inflate(Resource.Layout.fragment_catalog, container, false);
 
-            View cartButton = (View)view.FindViewById(Resource.Id.btnCartFloating);
-            View notificationsButton = (View)view.FindViewById(Resource.Id.btnNotifications);
-            View scrollTopButton = (View)view.FindViewById(Resource.Id.btnGoTop);
+            View cartButton = view.FindViewById(Resource.Id.btnCartFloating);
+            View notificationsButton = view.FindViewById(Resource.Id.btnNotifications);
+            View scrollTopButton = view.FindViewById(Resource.Id.btnGoTop);
             recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recycler);
             swipeRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeRefreshLayout);
             cartTextView = view.FindViewById<TextView>(Resource.Id.tilBadge);
