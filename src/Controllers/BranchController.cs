@@ -62,7 +62,7 @@ namespace Garrino.Mobile.Controllers
             IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            var results = ((IQuery)query).Execute().AllResults();
+            var results = query.Execute().AllResults();
             // Builds a JSON array by concatenation. The comma after the last element is trimmed,
             // for example "[{...},{...}]".
             String jsonCatalogo = "[";
@@ -117,7 +117,7 @@ namespace Garrino.Mobile.Controllers
             IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            var results = ((IQuery)query).Execute().AllResults();
+            var results = query.Execute().AllResults();
             return results.Count > 0;
         }
 
@@ -137,7 +137,7 @@ namespace Garrino.Mobile.Controllers
             IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
-            var results = ((IQuery)query)?.Execute().AllResults();
+            var results = query?.Execute().AllResults();
 
             if (results?.Count > 0)
             {
@@ -166,7 +166,7 @@ namespace Garrino.Mobile.Controllers
                     .Select(SelectResult.All())
                     .From(DataSource.Database(db))
                     .Where(Expression.Property("locationId").EqualTo(Expression.Long(id)));
-                var results = ((IQuery)query).Execute().AllResults();
+                var results = query.Execute().AllResults();
                 if (results.Count > 0)
                 {
                     return SetBranch(results[0]);
@@ -191,7 +191,7 @@ namespace Garrino.Mobile.Controllers
                     .Select(SelectResult.All())
                     .From(DataSource.Database(db))
                     .Where(Expression.Property("name").EqualTo(Expression.String(nombre)));
-                var results = ((IQuery)query).Execute().AllResults();
+                var results = query.Execute().AllResults();
                 if (results.Count > 0)
                 {
                     return SetBranch(results[0]);
