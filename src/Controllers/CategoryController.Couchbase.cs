@@ -10,7 +10,6 @@ using Garrino.Mobile.CouchBase;
 using Garrino.Mobile.Data;
 using Garrino.Mobile.Models;
 using Newtonsoft.Json;
-using IResult = Couchbase.Lite.Query.Result;
 
 namespace Garrino.Mobile.Controllers
 {
@@ -499,7 +498,7 @@ namespace Garrino.Mobile.Controllers
 		/// Maps the full document into a Merchier. A missing date gives DateTime.MinValue; an
 		/// unparseable one throws.
 		/// </summary>
-		private static Merchier SetMerchier(IResult result)
+		private static Merchier SetMerchier(Result result)
 		{
 			var dictionary = result.GetDictionary(nombreDB);
 			if (dictionary != null)
