@@ -22,8 +22,7 @@ namespace Garrino.Mobile.Controllers
 		/// </summary>
 		private const int MinimaCategoriaId = 100;
 		/// <summary>
-		/// This upper bound is also returned by GetIdMaximoCategoriasPrincipales and reused as the
-		/// demo response delay in GetRemoteDataForUser. Changing it affects all three places.
+		/// This upper bound is also returned by GetIdMaximoCategoriasPrincipales.
 		/// </summary>
 		private const int MaximaCategoriaId = 1000;
 

@@ -1395,8 +1395,7 @@ namespace Garrino.Mobile.Controllers
                 // Saving each root cascades down the tree through SaveLocal, which stamps parent
                 // ids on the way.
                 labels.ForEach(item => item.SaveLocal());
-                // MaximaCategoriaId is reused here as the delay passed to DelayedResponse.
-                Remote.Instance.DelayedResponse(() => callback?.Invoke(RequestStatusEnum.Success, null), MaximaCategoriaId);
+                Remote.Instance.DelayedResponse(() => callback?.Invoke(RequestStatusEnum.Success, null), 1000);
                 return;
             }
             else
