@@ -112,32 +112,32 @@ namespace Garrino.Mobile.Controllers
             if (Remote.Instance.UseLocalDemo)
             {
                 // Base address for every demo image.
-                var commonWealth = "https://demo-media.example/catalog/demo";
+                var imagenUrl = "https://demo-media.example/catalog/demo";
                 // Demo tree with five roots (1000–5000). Each root holds subcategories numbered
                 // root+100·k, and each subcategory holds leaves numbered subcategory+n that carry
                 // the products. None of these ids fall in [100, 1000), so GetCategoriasPrincipales
                 // does not pick up any of them.
-                var labels = new List<CategoryController>
+                var categorias = new List<CategoryController>
                 {
                     new CategoryController
                     {
                         Id = 1000,
                         Nombre = "Dama",
-                        ImageUrl = commonWealth + "/APP_DAMA.png",
+                        ImageUrl = imagenUrl + "/APP_DAMA.png",
                         Categorias = new List<CategoryController>
                         {
                             new CategoryController
                             {
                                 Id = 1100,
                                 Nombre = "Zapatilla",
-                                ImageUrl = commonWealth + "/158642-1-medium.jpg",
+                                ImageUrl = imagenUrl + "/158642-1-medium.jpg",
                                 Categorias = new List<CategoryController>
                                 {
                                      new CategoryController
                                      {
                                          Id = 1101,
                                          Nombre = "Cerrada",
-                                         ImageUrl = commonWealth + "/158642-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/158642-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -170,11 +170,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Las alpargatas son el zapato más inmortal del verano. Son un calzado tan clásico como actual, no resultan pretenciosas, son tremendamente elegantes en su simplicidad. La marca Uh Lulu by Eh te ofrece este diseño con plataforma elaborado en gamuza sintética con detalles de corte láser. Átalas a tus tobillos con ayuda de su hebilla. Esta versión color ocre podrás lucirla con una blusa de manga corta celeste y unos jeans de corte pitillo azules para un almuerzo en domingo con amigos.",
                                                 Imagenes = new string[]
                                                  {
-                                                     commonWealth + "/158642-1-medium.jpg",
-                                                     commonWealth + "/158642-2-medium.jpg",
-                                                     commonWealth + "/158642-3-medium.jpg",
-                                                     commonWealth + "/158642-4-medium.jpg",
-                                                     commonWealth + "/158642-5-medium.jpg"
+                                                     imagenUrl + "/158642-1-medium.jpg",
+                                                     imagenUrl + "/158642-2-medium.jpg",
+                                                     imagenUrl + "/158642-3-medium.jpg",
+                                                     imagenUrl + "/158642-4-medium.jpg",
+                                                     imagenUrl + "/158642-5-medium.jpg"
                                                  },
                                                  Marca = "UH LULU by EH!",
                                                  Nombre = "PHU LULU BY EH 14003 DURZ OCRE 22/26",
@@ -208,11 +208,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Un solo par de zapatos nunca será suficiente. La marca Ursula Ferrer trae para ti esta propuesta 2 Pack. Su diseño clásico y formal los hace el duo perfecto para que puedan acompañarte a la oficina. Disponible en dos colores muy combinables: nude y negro.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/158653-1-medium.jpg",
-                                                     commonWealth + "/158653-2-medium.jpg",
-                                                     commonWealth + "/158653-3-medium.jpg",
-                                                     commonWealth + "/158653-4-medium.jpg",
-                                                     commonWealth + "/158653-5-medium.jpg"
+                                                     imagenUrl + "/158653-1-medium.jpg",
+                                                     imagenUrl + "/158653-2-medium.jpg",
+                                                     imagenUrl + "/158653-3-medium.jpg",
+                                                     imagenUrl + "/158653-4-medium.jpg",
+                                                     imagenUrl + "/158653-5-medium.jpg"
                                                  },
                                                  Marca = "URSULA FERRER",
                                                  Nombre = "URSULA FERR 75220 SINT CAB NGO/MAQ 23/26",
@@ -246,11 +246,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Dale a tus pasos un toque trendy con este 2 pack de zapatos estilo slingback con tacón bajo de la marca La Gioconda. Si buscas un modelo casual y a la moda, estas zapatillas cerradas son perfectas para ti. Las encontrarás en color negro y ocre.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/159142-1-medium.jpg",
-                                                     commonWealth + "/159142-2-medium.jpg",
-                                                     commonWealth + "/159142-3-medium.jpg",
-                                                     commonWealth + "/159142-4-medium.jpg",
-                                                     commonWealth + "/159142-5-medium.jpg"
+                                                     imagenUrl + "/159142-1-medium.jpg",
+                                                     imagenUrl + "/159142-2-medium.jpg",
+                                                     imagenUrl + "/159142-3-medium.jpg",
+                                                     imagenUrl + "/159142-4-medium.jpg",
+                                                     imagenUrl + "/159142-5-medium.jpg"
                                                  },
                                                  Marca = "LA GIOCONDA",
                                                  Nombre = "LA GIOCONDA 8703 DURZ NEGRO/OCRE 23/26",
@@ -263,7 +263,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 1102,
                                          Nombre = "Abierta",
-                                         ImageUrl = commonWealth + "/158688-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/158688-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -295,11 +295,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Déjate sorprender por este par de zapatos abiertos de media plataforma marca Uh Lulu by Eh. Su tacón ancho y su detalle de hebilla en el empeine darán el toque trendy que has estado buscando. Encuéntralos en un alegre y veraniego color blanco. ¡Los amarás!",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/158688-1-medium.jpg",
-                                                     commonWealth + "/158688-2-medium.jpg",
-                                                     commonWealth + "/158688-3-medium.jpg",
-                                                     commonWealth + "/158688-4-medium.jpg",
-                                                     commonWealth + "/158688-5-medium.jpg"
+                                                     imagenUrl + "/158688-1-medium.jpg",
+                                                     imagenUrl + "/158688-2-medium.jpg",
+                                                     imagenUrl + "/158688-3-medium.jpg",
+                                                     imagenUrl + "/158688-4-medium.jpg",
+                                                     imagenUrl + "/158688-5-medium.jpg"
                                                  },
                                                  Marca = "UH LULU by EH!",
                                                  Nombre = "UH LULU BY EH P2305 TOLTECA BLANCO 22/27",
@@ -333,11 +333,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Los tacones de moda mas chic de esta temporada Miracol los tiene para ti. Disponible en un primaveral color blanco para que puedas combinarlo con todo. Su tacón de aguja darán elegancia y porte a cada uno de tus pasos. Vanguardista y a la moda con Miracol by Mama Lola.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/158750-1-medium.jpg",
-                                                     commonWealth + "/158750-2-medium.jpg",
-                                                     commonWealth + "/158750-3-medium.jpg",
-                                                     commonWealth + "/158750-4-medium.jpg",
-                                                     commonWealth + "/158750-5-medium.jpg"
+                                                     imagenUrl + "/158750-1-medium.jpg",
+                                                     imagenUrl + "/158750-2-medium.jpg",
+                                                     imagenUrl + "/158750-3-medium.jpg",
+                                                     imagenUrl + "/158750-4-medium.jpg",
+                                                     imagenUrl + "/158750-5-medium.jpg"
                                                  },
                                                  Marca = "MIRACOL by MAMA LOLA",
                                                  Nombre = "MIRACOL BY MAMA LOLA 1522 OPER BCO 22/27",
@@ -371,11 +371,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Cualquier vestido es buena excusa para usar los zapatos Miracol by Mama Lola para dama. Confeccionados en material sintético, el diseño es fresco y ligero, el cierre es con cinta para un ajuste adecuado, y el tacón mide 8 cm de altura. Combina estos zapatos con un vestido en la siguiente fiesta, o con un pantalón de vestir en un día de oficina. Elige tu talla y pide tus nuevos zapatos Miracol by Mama Lola en color rojo.",
                                                  Imagenes = new []
                                                  {
-                                                     commonWealth + "/160751-1-medium.jpg",
-                                                     commonWealth + "/160751-2-medium.jpg",
-                                                     commonWealth + "/160751-3-medium.jpg",
-                                                     commonWealth + "/160751-4-medium.jpg",
-                                                     commonWealth + "/160751-5-medium.jpg"
+                                                     imagenUrl + "/160751-1-medium.jpg",
+                                                     imagenUrl + "/160751-2-medium.jpg",
+                                                     imagenUrl + "/160751-3-medium.jpg",
+                                                     imagenUrl + "/160751-4-medium.jpg",
+                                                     imagenUrl + "/160751-5-medium.jpg"
                                                  },
                                                  Marca = "MIRACOL by MAMA LOLA",
                                                  Nombre = "MIRACOL by M 160 CREMONA ROJO 22/27",
@@ -390,14 +390,14 @@ namespace Garrino.Mobile.Controllers
                             {
                                 Id = 1200,
                                 Nombre = "Sandalia",
-                                ImageUrl = commonWealth + "/158595-1-medium.jpg",
+                                ImageUrl = imagenUrl + "/158595-1-medium.jpg",
                                 Categorias = new List<CategoryController>
                                 {
                                      new CategoryController
                                      {
                                          Id = 1201,
                                          Nombre = "Piso",
-                                         ImageUrl = commonWealth + "/158595-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/158595-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                             new ProductController
@@ -418,11 +418,11 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Amamos el verano y con ello las sandalias. Moo Moo presenta este diseño de alpargatas. Elaboradas con textura de gamuza sintética en color negro. Su plataforma dará altura y estilismo a tus pasos. El toque chic lo darán sus agujetas que deberás amarrar a tus piernas.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/158595-1-medium.jpg",
-                                                    commonWealth + "/158595-2-medium.jpg",
-                                                    commonWealth + "/158595-3-medium.jpg",
-                                                    commonWealth + "/158595-4-medium.jpg",
-                                                    commonWealth + "/158595-5-medium.jpg",
+                                                    imagenUrl + "/158595-1-medium.jpg",
+                                                    imagenUrl + "/158595-2-medium.jpg",
+                                                    imagenUrl + "/158595-3-medium.jpg",
+                                                    imagenUrl + "/158595-4-medium.jpg",
+                                                    imagenUrl + "/158595-5-medium.jpg",
                                                 },
                                                 Marca = "MOO MOO",
                                                 Nombre = "MOO MOO 5003 SINT CARNAZA NEGRO 23/26",
@@ -435,7 +435,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 1202,
                                          Nombre = "Plataforma",
-                                         ImageUrl = commonWealth + "/158521-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/158521-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -456,11 +456,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Si eres fashionista por naturaleza, tenemos los zapatos ideales para ti. Hot te ofrece este diseño de sandalias que son ¡toda una tendencia! Te van a encantar porque comprenden perfectamente el street style. Llego la hora de caminar a todos lados, Hot en cada paso.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/158521-1-medium.jpg",
-                                                     commonWealth + "/158521-2-medium.jpg",
-                                                     commonWealth + "/158521-3-medium.jpg",
-                                                     commonWealth + "/158521-4-medium.jpg",
-                                                     commonWealth + "/158521-5-medium.jpg",
+                                                     imagenUrl + "/158521-1-medium.jpg",
+                                                     imagenUrl + "/158521-2-medium.jpg",
+                                                     imagenUrl + "/158521-3-medium.jpg",
+                                                     imagenUrl + "/158521-4-medium.jpg",
+                                                     imagenUrl + "/158521-5-medium.jpg",
                                                   },
                                                  Marca = "HOT",
                                                  Nombre = "HOT 76352 SINT CARNAZA TAUPE 22/27",
@@ -473,7 +473,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 1203,
                                          Nombre = "Playera",
-                                         ImageUrl = commonWealth + "/159359-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/159359-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -493,11 +493,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Sandalias muy de tendencia, súper cómodas y muy diferentes las encontrarás en la marca Vosse. Este estilo de tiras con hebilla y aplicación de cristal en color oro rosado serán el must have este verano. Se ven bien con todo, desde unos mom jeans y una camiseta básica, con vestiditos o shorts, con faldas de todos los largos y hasta con tu bikini solo.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/159359-1-medium.jpg",
-                                                     commonWealth + "/159359-2-medium.jpg",
-                                                     commonWealth + "/159359-3-medium.jpg",
-                                                     commonWealth + "/159359-4-medium.jpg",
-                                                     commonWealth + "/159359-5-medium.jpg",
+                                                     imagenUrl + "/159359-1-medium.jpg",
+                                                     imagenUrl + "/159359-2-medium.jpg",
+                                                     imagenUrl + "/159359-3-medium.jpg",
+                                                     imagenUrl + "/159359-4-medium.jpg",
+                                                     imagenUrl + "/159359-5-medium.jpg",
                                                   },
                                                  Marca = "VOSSE",
                                                  Nombre = "VOSSE PT405 POLIESTER ORO ROSADO 23/27",
@@ -510,7 +510,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 1204,
                                          Nombre = "Confort piso",
-                                         ImageUrl = commonWealth + "/156413-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/156413-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -530,11 +530,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Sandalias marca Vosse con ajuste de velcro y plantilla ultra acojinada. Perfectas para días de playa o casuales, este modeloviene en material sintético color negro, con una ligera plataforma blanca para darte más altura sin perder comodidad y movimiento.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/156413-1-medium.jpg",
-                                                     commonWealth + "/156413-2-medium.jpg",
-                                                     commonWealth + "/156413-3-medium.jpg",
-                                                     commonWealth + "/156413-4-medium.jpg",
-                                                     commonWealth + "/156413-5-medium.jpg"
+                                                     imagenUrl + "/156413-1-medium.jpg",
+                                                     imagenUrl + "/156413-2-medium.jpg",
+                                                     imagenUrl + "/156413-3-medium.jpg",
+                                                     imagenUrl + "/156413-4-medium.jpg",
+                                                     imagenUrl + "/156413-5-medium.jpg"
                                                  },
                                                  Marca = "VOSSE",
                                                  Nombre = "VOSSE 82120 SINTETICO NEGRO 23/27",
@@ -547,7 +547,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 1205,
                                          Nombre = "Confort alto",
-                                         ImageUrl = commonWealth + "/159344-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/159344-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -567,11 +567,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Sandalias marca Vosse con ajuste de velcro y plantilla ultra acojinada. Perfectas para lucirlas tanto en la playa como en la ciudad. Modelo elaborado en material sintético color negro. Cuenta con una ligera plataforma que dará más altura a tu figura sin perder comodidad. ¡Adquiérelas ya!",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/159344-1-medium.jpg",
-                                                     commonWealth + "/159344-2-medium.jpg",
-                                                     commonWealth + "/159344-3-medium.jpg",
-                                                     commonWealth + "/159344-4-medium.jpg",
-                                                     commonWealth + "/159344-5-medium.jpg"
+                                                     imagenUrl + "/159344-1-medium.jpg",
+                                                     imagenUrl + "/159344-2-medium.jpg",
+                                                     imagenUrl + "/159344-3-medium.jpg",
+                                                     imagenUrl + "/159344-4-medium.jpg",
+                                                     imagenUrl + "/159344-5-medium.jpg"
                                                  },
                                                  Marca = "VOSSE",
                                                  Nombre = "VOSSE 82120 SINTETICO NEGRO 23/27",
@@ -586,14 +586,14 @@ namespace Garrino.Mobile.Controllers
                             {
                                 Id = 1300,
                                 Nombre = "Escolar",
-                                ImageUrl = commonWealth + "/151276-1-medium.jpg",
+                                ImageUrl = imagenUrl + "/151276-1-medium.jpg",
                                 Categorias = new List<CategoryController>
                                 {
                                      new CategoryController
                                      {
                                          Id = 1301,
                                          Nombre = "Escolar",
-                                         ImageUrl = commonWealth + "/151276-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/151276-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                               new ProductController
@@ -614,11 +614,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Los días de escuela se van a convertir en sus favoritos. Con los zapatos escolares Flexi disfrutarás al máximo la hora del recreo. Su corte de piel en color negro los hace lucir increíbles mientras que el forro de piel y la plantilla acolchada le dan la comodidad que necesita para que cada paso sea suave. Luce hermosa y saca buenas calificaciones con los zapatos escolares de la marca Flexi.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/151276-1-medium.jpg",
-                                                     commonWealth + "/151276-2-medium.jpg",
-                                                     commonWealth + "/151276-3-medium.jpg",
-                                                     commonWealth + "/151276-4-medium.jpg",
-                                                     commonWealth + "/151276-5-medium.jpg"
+                                                     imagenUrl + "/151276-1-medium.jpg",
+                                                     imagenUrl + "/151276-2-medium.jpg",
+                                                     imagenUrl + "/151276-3-medium.jpg",
+                                                     imagenUrl + "/151276-4-medium.jpg",
+                                                     imagenUrl + "/151276-5-medium.jpg"
                                                  },
                                                  Marca = "FLEXI",
                                                  Nombre = "FLEXI 35802 FLOR ENTERA NEGRO 22/27",
@@ -643,11 +643,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Estos zapatos escolares de Flexi tienen un estilo clásico y femenino, además, su diseño en corte de piel natural, da como resultado un zapato duradero y de gran calidad. Consíguelos en tu talla para que los luzcas con tu uniforme en este regreso a clases.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/156180-1-medium.jpg",
-                                                     commonWealth + "/156180-2-medium.jpg",
-                                                     commonWealth + "/156180-3-medium.jpg",
-                                                     commonWealth + "/156180-4-medium.jpg",
-                                                     commonWealth + "/156180-5-medium.jpg"
+                                                     imagenUrl + "/156180-1-medium.jpg",
+                                                     imagenUrl + "/156180-2-medium.jpg",
+                                                     imagenUrl + "/156180-3-medium.jpg",
+                                                     imagenUrl + "/156180-4-medium.jpg",
+                                                     imagenUrl + "/156180-5-medium.jpg"
                                                  },
                                                  Marca = "FLEXI",
                                                  Nombre = "FLEXI 35307 FLOR ENTERA NEGRO 22/27",
@@ -672,11 +672,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Ligeros, cómodos y suaves, así son los zapatos de la marca Rocas hechos con material sintético color negro que la llevaran a la escuela haciéndola lucir muy linda. El corte bajo le da comodidad para que pueda ir de un salón a otro con mucha energía, la cinta del empeine le agrega un ajuste suave para que el zapato no resbale mientras se divierte a la hora del recreo, la cuña interna le da estabilidad a sus pasos ¿Lista para combinar su uniforme con las ganas de aprender?",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/160339-1-medium.jpg",
-                                                     commonWealth + "/160339-2-medium.jpg",
-                                                     commonWealth + "/160339-3-medium.jpg",
-                                                     commonWealth + "/160339-4-medium.jpg",
-                                                     commonWealth + "/160339-5-medium.jpg"
+                                                     imagenUrl + "/160339-1-medium.jpg",
+                                                     imagenUrl + "/160339-2-medium.jpg",
+                                                     imagenUrl + "/160339-3-medium.jpg",
+                                                     imagenUrl + "/160339-4-medium.jpg",
+                                                     imagenUrl + "/160339-5-medium.jpg"
                                                  },
                                                  Marca = "ROCAS",
                                                  Nombre = "ROCAS 3096 SINT CABRA NEGRO 22/26",
@@ -693,21 +693,21 @@ namespace Garrino.Mobile.Controllers
                     {
                         Id = 2000,
                         Nombre = "Caballero",
-                        ImageUrl = commonWealth + "/APP_CABALLERO.png",
+                        ImageUrl = imagenUrl + "/APP_CABALLERO.png",
                         Categorias = new List<CategoryController>
                         {
                             new CategoryController
                             {
                                 Id = 2100,
                                 Nombre = "Urbano",
-                                ImageUrl = commonWealth + "/156464-1-medium.jpg",
+                                ImageUrl = imagenUrl + "/156464-1-medium.jpg",
                                 Categorias = new List<CategoryController>
                                 {
                                       new CategoryController
                                      {
                                          Id = 2101,
                                          Nombre = "Casual",
-                                         ImageUrl = commonWealth + "/156464-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/156464-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -726,11 +726,11 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Este zapato de la marca Polo Hpc está disponible en material color negro con detalle en blanco/rojo, pero también en color blanco con detalle marino/rojo ¡Elige tu favorito!",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/156464-1-medium.jpg",
-                                                    commonWealth + "/156464-2-medium.jpg",
-                                                    commonWealth + "/156464-3-medium.jpg",
-                                                    commonWealth + "/156464-4-medium.jpg",
-                                                    commonWealth + "/156464-5-medium.jpg"
+                                                    imagenUrl + "/156464-1-medium.jpg",
+                                                    imagenUrl + "/156464-2-medium.jpg",
+                                                    imagenUrl + "/156464-3-medium.jpg",
+                                                    imagenUrl + "/156464-4-medium.jpg",
+                                                    imagenUrl + "/156464-5-medium.jpg"
                                                 },
                                                 Marca = "POLO HPC",
                                                 Nombre = "POLOHPC 390 SINT NEGRO/BLANCO/ROJO 25/29",
@@ -754,11 +754,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Con un aire veraniego se renuevan estas increíbles alpargatas para caballero de la marca Royal Men. Fusión de comodidad y estilo clásico es lo que encontrarás en estas zapatillas imprescindibles del verano. Da click y llévate a casa esta edición 2 pack.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/158848-1-medium.jpg",
-                                                    commonWealth + "/158848-2-medium.jpg",
-                                                    commonWealth + "/158848-3-medium.jpg",
-                                                    commonWealth + "/158848-4-medium.jpg",
-                                                    commonWealth + "/158848-5-medium.jpg"
+                                                    imagenUrl + "/158848-1-medium.jpg",
+                                                    imagenUrl + "/158848-2-medium.jpg",
+                                                    imagenUrl + "/158848-3-medium.jpg",
+                                                    imagenUrl + "/158848-4-medium.jpg",
+                                                    imagenUrl + "/158848-5-medium.jpg"
                                                 },
                                                  Marca = "ROYAL MEN",
                                                  Nombre = "ROYAL MEN CC10 LONA NGO/AZUL/BEIGE 26/29",
@@ -782,11 +782,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Un día de paseo por la ciudad amerita un calzado cómodo. Lleva contigo los tenis Mr. Shu y experimenta caminatas largas y ligeras. Su confección en malla textil te brinda comodidad y transpirabilidad, mientras que el cierre con resorte te permite un ajuste cómodo y personalizado. Disfruta de este modelo en color azul marino y combínalo con tus outfits favoritos. Ordena ahora tu par y luce los tenis Mr. Shu para caballero.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/160629-1-medium.jpg",
-                                                    commonWealth + "/160629-2-medium.jpg",
-                                                    commonWealth + "/160629-3-medium.jpg",
-                                                    commonWealth + "/160629-4-medium.jpg",
-                                                    commonWealth + "/160629-5-medium.jpg"
+                                                    imagenUrl + "/160629-1-medium.jpg",
+                                                    imagenUrl + "/160629-2-medium.jpg",
+                                                    imagenUrl + "/160629-3-medium.jpg",
+                                                    imagenUrl + "/160629-4-medium.jpg",
+                                                    imagenUrl + "/160629-5-medium.jpg"
                                                 },
                                                  Marca = "MR SHU",
                                                  Nombre = "MR SHU 208 CRONOS MARINO 26/29",
@@ -799,7 +799,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 2102,
                                          Nombre = "Piloto",
-                                         ImageUrl = commonWealth + "/158794-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/158794-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -821,11 +821,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "La mejor manera de complementar tu look es con calzado Marcopolo. Su diseño color rojo con detalles en color blanco, los hacen ideales para combinar con tu estilo moderno y juvenil. Su corte sintético, te ofrece comodidad y durabilidad, por lo que podrás llevarlos con confianza a cualquier lugar.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/158794-1-medium.jpg",
-                                                     commonWealth + "/158794-2-medium.jpg",
-                                                     commonWealth + "/158794-3-medium.jpg",
-                                                     commonWealth + "/158794-4-medium.jpg",
-                                                     commonWealth + "/158794-5-medium.jpg"
+                                                     imagenUrl + "/158794-1-medium.jpg",
+                                                     imagenUrl + "/158794-2-medium.jpg",
+                                                     imagenUrl + "/158794-3-medium.jpg",
+                                                     imagenUrl + "/158794-4-medium.jpg",
+                                                     imagenUrl + "/158794-5-medium.jpg"
                                                  },
                                                  Marca = "MARCOPOLO",
                                                  Nombre = "MARCOPOLO 6020 COBI LISO NGO/ROJO 26/29",
@@ -851,11 +851,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "La mejor manera de complementar tu look es con calzado Marcopolo. Su diseño color rojo con detalles en color blanco, los hacen ideales para combinar con tu estilo moderno y juvenil. Su corte sintético, te ofrece comodidad y durabilidad, por lo que podrás llevarlos con confianza a cualquier lugar.",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/158796-1-medium.jpg",
-                                                     commonWealth + "/158796-2-medium.jpg",
-                                                     commonWealth + "/158796-3-medium.jpg",
-                                                     commonWealth + "/158796-4-medium.jpg",
-                                                     commonWealth + "/158796-5-medium.jpg"
+                                                     imagenUrl + "/158796-1-medium.jpg",
+                                                     imagenUrl + "/158796-2-medium.jpg",
+                                                     imagenUrl + "/158796-3-medium.jpg",
+                                                     imagenUrl + "/158796-4-medium.jpg",
+                                                     imagenUrl + "/158796-5-medium.jpg"
                                                  },
                                                  Marca = "MARCOPOLO",
                                                  Nombre = "MARCOPOLO 6020 COBI LISO ROJO 26/29",
@@ -872,21 +872,21 @@ namespace Garrino.Mobile.Controllers
                     {
                         Id = 3000,
                         Nombre = "Niña",
-                        ImageUrl = commonWealth + "/APP_NINA.png",
+                        ImageUrl = imagenUrl + "/APP_NINA.png",
                         Categorias = new List<CategoryController>
                         {
                             new CategoryController
                             {
                                 Id = 3100,
                                 Nombre = "Deportivo",
-                                ImageUrl = commonWealth + "/157255-1-medium.jpg",
+                                ImageUrl = imagenUrl + "/157255-1-medium.jpg",
                                 Categorias = new List<CategoryController>
                                 {
                                       new CategoryController
                                      {
                                          Id = 3101,
                                          Nombre = "Deportivo",
-                                         ImageUrl = commonWealth + "/157255-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/157255-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -905,11 +905,11 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Para un look diferente y divertido, este zapato deportivo en color blanco con adornos en amarillo y fiusha de la marca Marcopolo es ideal para tu pequeña; lucirá muy moderna y dinámica.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/157255-1-medium.jpg",
-                                                    commonWealth + "/157255-2-medium.jpg",
-                                                    commonWealth + "/157255-3-medium.jpg",
-                                                    commonWealth + "/157255-4-medium.jpg",
-                                                    commonWealth + "/157255-5-medium.jpg"
+                                                    imagenUrl + "/157255-1-medium.jpg",
+                                                    imagenUrl + "/157255-2-medium.jpg",
+                                                    imagenUrl + "/157255-3-medium.jpg",
+                                                    imagenUrl + "/157255-4-medium.jpg",
+                                                    imagenUrl + "/157255-5-medium.jpg"
                                                 },
                                                 Marca = "MARCOPOLO",
                                                 Nombre = "MARCOPOLO 3892 MALLA C BCO/AM/FI 18/21.5",
@@ -933,11 +933,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "El número dos se convertirá en tu favorito gracias a este 2 pack de tenis deportivos para niña de la marca Sport Corvet. Jugar o ejercitarse será mucho más divertido gracias al estilo de estos zapatos. Los colores disponibles en este combo son: negro y gris claro, totalmente combinables con mucha de la ropa de su armario.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/158780-1-medium.jpg",
-                                                    commonWealth + "/158780-2-medium.jpg",
-                                                    commonWealth + "/158780-3-medium.jpg",
-                                                    commonWealth + "/158780-4-medium.jpg",
-                                                    commonWealth + "/158780-5-medium.jpg"
+                                                    imagenUrl + "/158780-1-medium.jpg",
+                                                    imagenUrl + "/158780-2-medium.jpg",
+                                                    imagenUrl + "/158780-3-medium.jpg",
+                                                    imagenUrl + "/158780-4-medium.jpg",
+                                                    imagenUrl + "/158780-5-medium.jpg"
                                                 },
                                                  Marca = "SPORT CORVET",
                                                  Nombre = "SPORT CORVET 5031 NET/ECO NGO/GRIS 15/17",
@@ -961,11 +961,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Deportivo PINKER PARA Niña ESTILO: 1051 COLOR: PINK CORRIDA: 15/17.5 M",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/160982-1-medium.jpg",
-                                                    commonWealth + "/160982-2-medium.jpg",
-                                                    commonWealth + "/160982-3-medium.jpg",
-                                                    commonWealth + "/160982-4-medium.jpg",
-                                                    commonWealth + "/160982-5-medium.jpg"
+                                                    imagenUrl + "/160982-1-medium.jpg",
+                                                    imagenUrl + "/160982-2-medium.jpg",
+                                                    imagenUrl + "/160982-3-medium.jpg",
+                                                    imagenUrl + "/160982-4-medium.jpg",
+                                                    imagenUrl + "/160982-5-medium.jpg"
                                                 },
                                                  Marca = "PINKER",
                                                  Nombre = "PINKER 1051 PIQUE PINK 15/17.5",
@@ -978,7 +978,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 3102,
                                          Nombre = "Escolar",
-                                         ImageUrl = commonWealth + "/142835-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/142835-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -998,11 +998,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Lo que tu hija necesita para moverse libre y con seguridad en este regreso a clases son estos tenis deportivos en color blanco con detalles en rosa de la marca Pirma. Cuentan con suela antiderrapante y puntera protectora para que puedan realizar cómodamente cada una de sus actividades. Regresa a la escuela con mucho estilo y con Pirma",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/142835-1-medium.jpg",
-                                                     commonWealth + "/142835-2-medium.jpg",
-                                                     commonWealth + "/142835-3-medium.jpg",
-                                                     commonWealth + "/142835-4-medium.jpg",
-                                                     commonWealth + "/142835-5-medium.jpg"
+                                                     imagenUrl + "/142835-1-medium.jpg",
+                                                     imagenUrl + "/142835-2-medium.jpg",
+                                                     imagenUrl + "/142835-3-medium.jpg",
+                                                     imagenUrl + "/142835-4-medium.jpg",
+                                                     imagenUrl + "/142835-5-medium.jpg"
                                                  },
                                                  Marca = "PIRMA",
                                                  Nombre = "PIRMA 804 SINTETICO BLANCO/ROSA 18/21.5",
@@ -1026,11 +1026,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Lo que tu hija necesita para moverse libre y con seguridad en este regreso a clases son estos tenis deportivos en color blanco con detalles en rosa de la marca Pirma. Cuentan con suela antiderrapante y puntera protectora para que puedan realizar cómodamente cada una de sus actividades. Regresa a la escuela con mucho estilo y con Pirma",
                                                 Imagenes = new []
                                                  {
-                                                     commonWealth + "/161210-1-medium.jpg",
-                                                     commonWealth + "/161210-2-medium.jpg",
-                                                     commonWealth + "/161210-3-medium.jpg",
-                                                     commonWealth + "/161210-4-medium.jpg",
-                                                     commonWealth + "/161210-5-medium.jpg"
+                                                     imagenUrl + "/161210-1-medium.jpg",
+                                                     imagenUrl + "/161210-2-medium.jpg",
+                                                     imagenUrl + "/161210-3-medium.jpg",
+                                                     imagenUrl + "/161210-4-medium.jpg",
+                                                     imagenUrl + "/161210-5-medium.jpg"
                                                  },
                                                  Marca = "CLEO",
                                                  Nombre = "CLEO 102 SINT D43 BLANCO 18/21.5",
@@ -1047,21 +1047,21 @@ namespace Garrino.Mobile.Controllers
                     {
                         Id = 4000,
                         Nombre = "Niño",
-                        ImageUrl = commonWealth + "/APP_NINO.png",
+                        ImageUrl = imagenUrl + "/APP_NINO.png",
                         Categorias = new List<CategoryController>
                         {
                              new CategoryController
                              {
                                  Id = 4100,
                                  Nombre = "Casual",
-                                 ImageUrl = commonWealth + "/147201-1-medium.jpg",
+                                 ImageUrl = imagenUrl + "/147201-1-medium.jpg",
                                  Categorias = new List<CategoryController>
                                  {
                                      new CategoryController
                                      {
                                          Id = 4101,
                                          Nombre = "Hiking",
-                                         ImageUrl = commonWealth + "/147201-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/147201-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -1081,11 +1081,11 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "B Zaaz tiene este increíble botín color oro en piel natural para niño. Es el modelo perfecto para que los pequeños vivan sus grandes aventuras, salten y corran de manera cómoda y sin limitaciones.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/147201-1-medium.jpg",
-                                                    commonWealth + "/147201-2-medium.jpg",
-                                                    commonWealth + "/147201-3-medium.jpg",
-                                                    commonWealth + "/147201-4-medium.jpg",
-                                                    commonWealth + "/147201-5-medium.jpg"
+                                                    imagenUrl + "/147201-1-medium.jpg",
+                                                    imagenUrl + "/147201-2-medium.jpg",
+                                                    imagenUrl + "/147201-3-medium.jpg",
+                                                    imagenUrl + "/147201-4-medium.jpg",
+                                                    imagenUrl + "/147201-5-medium.jpg"
                                                 },
                                                 Marca = "B ZAAZ",
                                                 Nombre = "BZAAZ 75 NOBUCK ORO 22/25",
@@ -1108,11 +1108,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Con estas botitas industriales tipo casual-hiking, tu niño lucirá moderno, audaz y cool. Son de la marca Yuyin y vienen en piel natural color tabaco.",
                                                  Imagenes = new []
                                                 {
-                                                    commonWealth + "/156656-1-medium.jpg",
-                                                    commonWealth + "/156656-2-medium.jpg",
-                                                    commonWealth + "/156656-3-medium.jpg",
-                                                    commonWealth + "/156656-4-medium.jpg",
-                                                    commonWealth + "/156656-5-medium.jpg"
+                                                    imagenUrl + "/156656-1-medium.jpg",
+                                                    imagenUrl + "/156656-2-medium.jpg",
+                                                    imagenUrl + "/156656-3-medium.jpg",
+                                                    imagenUrl + "/156656-4-medium.jpg",
+                                                    imagenUrl + "/156656-5-medium.jpg"
                                                 },
                                                  Marca = "YUYIN",
                                                  Nombre = "YUYIN 29481 NOBUCK TABACO 12/14.5",
@@ -1137,10 +1137,10 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Los días de paseo y contacto con la naturaleza son sus favoritos porque siempre le dejan aventuras que puede contarle a sus amigos en la escuela, con las botas de Melfi las va a disfrutar mucho más ya que su corte alto le dará pasos estables sobre cualquier terreno. La parte superior está hecha con material sintético que protege sus pies de las inclemencias del tiempo sin que pierda el estilo, las agujetas le permiten personalizar el ajuste para que de pasos cómodos en todo momento.",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/160741-1-medium.jpg",
-                                                    commonWealth + "/160741-2-medium.jpg",
-                                                    commonWealth + "/160741-3-medium.jpg",
-                                                    commonWealth + "/160741-4-medium.jpg",
+                                                    imagenUrl + "/160741-1-medium.jpg",
+                                                    imagenUrl + "/160741-2-medium.jpg",
+                                                    imagenUrl + "/160741-3-medium.jpg",
+                                                    imagenUrl + "/160741-4-medium.jpg",
                                                 },
                                                 Marca = "MELFI",
                                                 Nombre = "MELFI 751 SINT FRESNO NEGRO 15/17.5",
@@ -1153,7 +1153,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 4102,
                                          Nombre = "Guante",
-                                         ImageUrl = commonWealth + "/154656-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/154656-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -1173,11 +1173,11 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Tirreli Kids tiene para tu hijo estos zapatitos en corte Napa que se le verán divinos. Vienen en un elegante color Tan con detalles en azul.",
                                                  Imagenes = new []
                                                 {
-                                                    commonWealth + "/154656-1-medium.jpg",
-                                                    commonWealth + "/154656-2-medium.jpg",
-                                                    commonWealth + "/154656-3-medium.jpg",
-                                                    commonWealth + "/154656-4-medium.jpg",
-                                                    commonWealth + "/154656-5-medium.jpg"
+                                                    imagenUrl + "/154656-1-medium.jpg",
+                                                    imagenUrl + "/154656-2-medium.jpg",
+                                                    imagenUrl + "/154656-3-medium.jpg",
+                                                    imagenUrl + "/154656-4-medium.jpg",
+                                                    imagenUrl + "/154656-5-medium.jpg"
                                                 },
                                                  Marca = "TIRRELI KIDS",
                                                  Nombre = "TIRRELI KIDS 538 NAPA TAN/AZUL 12/14",
@@ -1200,11 +1200,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Mocasines de la marca Custom Style. Perfectos para combinar con su ropa más casual. Diseñados en gamuza sintética color rojo. No te arrepentirás de tener en el armario de tus hijos estos mocasines, resultan tremendamente versátiles y los usarán una y otra vez.",
                                                  Imagenes = new []
                                                 {
-                                                    commonWealth + "/158808-1-medium.jpg",
-                                                    commonWealth + "/158808-2-medium.jpg",
-                                                    commonWealth + "/158808-3-medium.jpg",
-                                                    commonWealth + "/158808-4-medium.jpg",
-                                                    commonWealth + "/158808-5-medium.jpg"
+                                                    imagenUrl + "/158808-1-medium.jpg",
+                                                    imagenUrl + "/158808-2-medium.jpg",
+                                                    imagenUrl + "/158808-3-medium.jpg",
+                                                    imagenUrl + "/158808-4-medium.jpg",
+                                                    imagenUrl + "/158808-5-medium.jpg"
                                                 },
                                                  Marca = "CUSTOM STYLE",
                                                  Nombre = "CUSTOM STYLE 3028 SIN GAMUZ ROJO 15/17.5",
@@ -1228,11 +1228,11 @@ namespace Garrino.Mobile.Controllers
                                                  Descripcion = "Con camisa y pantalón de vestir, este mocasín sintético de Custom Style le da un estilo increíble al outfit de tu príncipe gracias a la combinación de sus colores marino y topo. Las costuras en contraste de color le dan la oportunidad de combinarlas con sus accesorios para realzar los detalles y lucir aún mejor, la suela de goma le da la seguridad que necesita para caminar sobre superficies lisas, con estos mocasines sintéticos su estilo comienza a definirse demostrando que la actitud también se viste.",
                                                  Imagenes = new []
                                                 {
-                                                    commonWealth + "/161254-1-medium.jpg",
-                                                    commonWealth + "/161254-2-medium.jpg",
-                                                    commonWealth + "/161254-3-medium.jpg",
-                                                    commonWealth + "/161254-4-medium.jpg",
-                                                    commonWealth + "/161254-5-medium.jpg"
+                                                    imagenUrl + "/161254-1-medium.jpg",
+                                                    imagenUrl + "/161254-2-medium.jpg",
+                                                    imagenUrl + "/161254-3-medium.jpg",
+                                                    imagenUrl + "/161254-4-medium.jpg",
+                                                    imagenUrl + "/161254-5-medium.jpg"
                                                 },
                                                  Marca = "CUSTOM STYLE",
                                                  Nombre = "CUSTOM STYLE 3035 DUST MNO/TOPO 18/21.5",
@@ -1249,21 +1249,21 @@ namespace Garrino.Mobile.Controllers
                     {
                         Id = 5000,
                         Nombre = "Accesorios",
-                        ImageUrl = commonWealth + "/APP_ACCESORIOS.png",
+                        ImageUrl = imagenUrl + "/APP_ACCESORIOS.png",
                         Categorias = new List<CategoryController>
                         {
                             new CategoryController
                              {
                                  Id = 5100,
                                  Nombre = "Calcetas",
-                                 ImageUrl = commonWealth + "/114378-1-medium.jpg",
+                                 ImageUrl = imagenUrl + "/114378-1-medium.jpg",
                                  Categorias = new List<CategoryController>
                                  {
                                      new CategoryController
                                      {
                                          Id = 5101,
                                          Nombre = "Calceta",
-                                         ImageUrl = commonWealth + "/114378-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/114378-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -1281,7 +1281,7 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Si lo que quieres son unas calcetas cómodas, este modelo de la marca Atléticos de encantará. Son color blanco con gris y vienen en unitalla (26cm- 28cm).",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/114378-1-medium.jpg",
+                                                    imagenUrl + "/114378-1-medium.jpg",
                                                 },
                                                 Marca = "ATLETICOS",
                                                 Nombre = "ATLETI 02143 CALCETA ALGODON 26/28 TRIPA",
@@ -1303,7 +1303,7 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Calceta marca Atléticos en material textil color blanco con detalles en gris. Son unitalla (20cm- 22 cm).",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/114380-1-medium.jpg",
+                                                    imagenUrl + "/114380-1-medium.jpg",
                                                 },
                                                 Marca = "ATLETICOS",
                                                 Nombre = "ATLETI 02143 CALCETA ALGODON 26/28 TRIPA",
@@ -1316,7 +1316,7 @@ namespace Garrino.Mobile.Controllers
                                      {
                                          Id = 5102,
                                          Nombre = "Tines",
-                                         ImageUrl = commonWealth + "/114377-1-medium.jpg",
+                                         ImageUrl = imagenUrl + "/114377-1-medium.jpg",
                                          Productos = new List<ProductController>
                                          {
                                              new ProductController
@@ -1334,7 +1334,7 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Si buscas unos calcetines cómodos y frescos, éstos de la marca Atléticos son justo lo que necesitas. Son unitalla (13cm- 17 cm)",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/114377-1-medium.jpg",
+                                                    imagenUrl + "/114377-1-medium.jpg",
                                                 },
                                                 Marca = "ATLETICOS",
                                                 Nombre = "ATLETI 01474 CALCETA ALGODON 13/17 TRIPA",
@@ -1356,7 +1356,7 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Estos calcetines de la marca Atléticos vienen en textil color negro y gris. Los puedes encontrar en unitalla (19cm- 22cm).",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/117185-1-medium.jpg",
+                                                    imagenUrl + "/117185-1-medium.jpg",
                                                 },
                                                 Marca = "ATLETICOS",
                                                 Nombre = "ATLETI 02682 CALCETA ALGODON 19/22 BIPAR",
@@ -1377,7 +1377,7 @@ namespace Garrino.Mobile.Controllers
                                                 Descripcion = "Estos calcetines de la marca Atléticos vienen en textil color negro y gris. Los puedes encontrar en unitalla (19cm- 22cm).",
                                                 Imagenes = new []
                                                 {
-                                                    commonWealth + "/117186-1-medium.jpg",
+                                                    imagenUrl + "/117186-1-medium.jpg",
                                                 },
                                                 Marca = "ATLETICOS",
                                                 Nombre = "ATLETI 07054 CALCETA ALGODON 26/28 BIPAR",
@@ -1394,7 +1394,7 @@ namespace Garrino.Mobile.Controllers
                 var favoritos = ProductController.GetAllLocalDataInWishlist();
                 // Saving each root cascades down the tree through SaveLocal, which stamps parent
                 // ids on the way.
-                labels.ForEach(item => item.SaveLocal());
+                categorias.ForEach(item => item.SaveLocal());
                 Remote.Instance.DelayedResponse(() => callback?.Invoke(RequestStatusEnum.Success, null), 1000);
                 return;
             }
