@@ -194,12 +194,12 @@ namespace Garrino.Mobile.Controllers
 				{
 					merchiersProductos.Add(cat);
 					var ids = Extensions.DivideByPipeList(cat.ProductosCadena);
-					ids.ForEach(ids =>
+					ids.ForEach(id =>
 					{
 						// Leading zeros are stripped before parsing, so "000163203" becomes
 						// 163203. A segment made entirely of zeros becomes an empty string, and
 						// long.Parse throws on it.
-						productosId.Add(long.Parse(ids.TrimStart('0')));
+						productosId.Add(long.Parse(id.TrimStart('0')));
 					});
 				}
 			});
@@ -426,10 +426,10 @@ namespace Garrino.Mobile.Controllers
 		/// <summary>
 		/// Recursive walk down the category tree. A category that has children contributes only its
 		/// descendants' products and never its own ProductosCadena. Segments are joined with " | ".
-		/// canedena rises by one at each level and does not limit the depth, so a cycle in the
+		/// nivel rises by one at each level and does not limit the depth, so a cycle in the
 		/// category links never ends.
 		/// </summary>
-		private static string GetProductosIdPorCategoria(string categoriasCadena, int canedena)
+		private static string GetProductosIdPorCategoria(string categoriasCadena, int nivel)
 		{
 			var categorias = GetCategoriaPorCategoria(categoriasCadena);
 			string productosId = string.Empty;
@@ -440,7 +440,7 @@ namespace Garrino.Mobile.Controllers
 				{
 					if (!string.IsNullOrEmpty(categoria.CategoriasCadena))
 					{
-						productosId += string.IsNullOrEmpty(productosId) ? GetProductosIdPorCategoria(categoria.CategoriasCadena, canedena + 1) : " | " + GetProductosIdPorCategoria(categoria.CategoriasCadena, canedena + 1);
+						productosId += string.IsNullOrEmpty(productosId) ? GetProductosIdPorCategoria(categoria.CategoriasCadena, nivel + 1) : " | " + GetProductosIdPorCategoria(categoria.CategoriasCadena, nivel + 1);
 					}
 					else
 					{
