@@ -58,17 +58,17 @@ namespace Garrino.Mobile.Controllers
             else
             {
                 // Create a new document (i.e. a record) 
-                MutableDocument documentCategoria = new MutableDocument();
+                MutableDocument documentBucket = new MutableDocument();
                 // Store the document’s properties
-                documentCategoria.SetInt("BucketId", bucketId);
-                documentCategoria.SetInt("Version",0);
+                documentBucket.SetInt("BucketId", bucketId);
+                documentBucket.SetInt("Version",0);
 
 
                 _Bucket.BucketId = bucketId;
                 _Bucket.Version = 0;
 
                 // Save the document to the database
-                collection.Save(documentCategoria);
+                collection.Save(documentBucket);
 
 
             }
@@ -110,12 +110,12 @@ namespace Garrino.Mobile.Controllers
 
             }
             // Create a new document (i.e. a record) 
-            MutableDocument documentCategoria = new MutableDocument();
+            MutableDocument documentBucket = new MutableDocument();
             // Store the document’s properties
-            documentCategoria.SetInt("BucketId", bucket.BucketId);
-            documentCategoria.SetInt("Version", bucket.Version);
+            documentBucket.SetInt("BucketId", bucket.BucketId);
+            documentBucket.SetInt("Version", bucket.Version);
             // Save the document to the database
-            collection.Save(documentCategoria);
+            collection.Save(documentBucket);
         }
         /// <summary>
         /// Creates and stores a Version 0 row on first access; any exception gives null.

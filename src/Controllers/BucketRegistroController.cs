@@ -52,10 +52,10 @@ namespace Garrino.Mobile.Controllers
                 {
                     foreach (var data in result)
                     {
-                        var _Bucket = SetBucketRegistro(data);
-                        if (_Bucket != null)
+                        var registro = SetBucketRegistro(data);
+                        if (registro != null)
                         {
-                            _ListaBucket.Add(_Bucket);
+                            _ListaBucket.Add(registro);
                         }
                     }
                 }
@@ -115,15 +115,15 @@ namespace Garrino.Mobile.Controllers
                 }
 
                 // Create a new document (i.e. a record) 
-                MutableDocument documentCategoria = new MutableDocument();
+                MutableDocument documentRegistro = new MutableDocument();
                 // Store the document’s properties
-                documentCategoria.SetInt("BucketId", bucket.BucketId);
-                documentCategoria.SetString("RegistroId", bucket.RegistroId);
+                documentRegistro.SetInt("BucketId", bucket.BucketId);
+                documentRegistro.SetString("RegistroId", bucket.RegistroId);
 
 
 
                 // Save the document to the database
-                collection.Save(documentCategoria);
+                collection.Save(documentRegistro);
             }
             catch (Exception ex)
             {
