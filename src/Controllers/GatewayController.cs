@@ -26,14 +26,14 @@ namespace Garrino.Mobile.Controllers
                 {
                     try
                     {
-                        Models.Gateway cb = JsonConvert.DeserializeObject<Models.Gateway>(response);
+                        Models.Gateway credenciales = JsonConvert.DeserializeObject<Models.Gateway>(response);
 
                         // Must run before replication starts, as InicializarCatalogo reads User
                         // when it starts.
-                        CouchBase.DatabaseManager.User = cb.Usuario;
-                        CouchBase.DatabaseManager.Codigo = cb.Clave;
+                        CouchBase.DatabaseManager.User = credenciales.Usuario;
+                        CouchBase.DatabaseManager.Codigo = credenciales.Clave;
                         // Only the user name is logged; the key is not.
-                        Console.Write("[cbli usuario cb:]" + cb.Usuario);
+                        Console.Write("[cbli usuario cb:]" + credenciales.Usuario);
 
                     }
                     catch (Exception e)
