@@ -702,9 +702,9 @@ namespace Garrino.Mobile.Controllers
                     {
                         if (requestStatus == RequestStatusEnum.Success)
                         {
-                            var str = JsonConvert.DeserializeObject<CommunityStore>(response);
-                            if (str != null)
-                                communityStore = str;
+                            var store = JsonConvert.DeserializeObject<CommunityStore>(response);
+                            if (store != null)
+                                communityStore = store;
                         }
 
                     }
@@ -748,10 +748,10 @@ namespace Garrino.Mobile.Controllers
                     {
                         if (requestStatus == RequestStatusEnum.Success)
                         {
-                            var r = JsonConvert.DeserializeObject<CuponesRespuesta>(response);
-                            if (r != null && r.CouponCodes != null)
+                            var respuesta = JsonConvert.DeserializeObject<CuponesRespuesta>(response);
+                            if (respuesta != null && respuesta.CouponCodes != null)
                             {
-                                r.CouponCodes.ForEach(cupon =>
+                                respuesta.CouponCodes.ForEach(cupon =>
                                 {
                                     Cupones.Add(cupon);
                                 });
