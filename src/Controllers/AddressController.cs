@@ -68,9 +68,7 @@ namespace Garrino.Mobile.Controllers
 
         public static List<AddressController> GetAllLocalData()
         {
-            var addreses = Local.Instance.Table<AddressController>().ToList();
-
-            return addreses;
+            return Local.Instance.Table<AddressController>().ToList();
         }
 
         /// <summary>

@@ -927,8 +927,7 @@ namespace Garrino.Mobile.Controllers
 
             if (!string.IsNullOrEmpty(parametro))
             {
-                var skus = JsonConvert.DeserializeObject<List<ProductoPrimeraCompra>>(parametro);
-                return skus;
+                return JsonConvert.DeserializeObject<List<ProductoPrimeraCompra>>(parametro);
             }
 
             return new List<ProductoPrimeraCompra>();
@@ -1093,9 +1092,7 @@ namespace Garrino.Mobile.Controllers
 
             Remote.Instance.RequestString("POST", Remote.Instance.ApiAddOrden, headers, parameters, (requestStatus, response, error) =>
             {
-                string message = error;
-
-                callback?.Invoke(requestStatus, message);
+                callback?.Invoke(requestStatus, error);
             });
         }
 		

@@ -387,8 +387,7 @@ namespace Garrino.Mobile.Controllers
 		{
 			var categoria = GetCategiriaPorId(categoriaId);
 
-			var productosIds = string.IsNullOrEmpty(categoria.CategoriasCadena) ? categoria.ProductosCadena : GetProductosIdPorCategoria(categoria.CategoriasCadena, 1);
-			return productosIds;
+			return string.IsNullOrEmpty(categoria.CategoriasCadena) ? categoria.ProductosCadena : GetProductosIdPorCategoria(categoria.CategoriasCadena, 1);
 		}
 
 		public static int GetIdMaximoCategoriasPrincipales()

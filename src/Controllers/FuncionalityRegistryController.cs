@@ -14,9 +14,7 @@ namespace Garrino.Mobile.Controllers
             Remote.Instance.BasicRequest("GET", url,
                 (RequestStatusEnum requestStatus, string response, string error) =>
                 {
-                    string errorMessage = error;
-
-                    callback?.Invoke(requestStatus, errorMessage); // External Callback
+                    callback?.Invoke(requestStatus, error); // External Callback
                 });
         }
     }
