@@ -10,7 +10,6 @@ using Garrino.Mobile.CouchBase;
 using Garrino.Mobile.Data;
 using Garrino.Mobile.Models;
 using Newtonsoft.Json;
-using IResult = Couchbase.Lite.Query.Result;
 
 namespace Garrino.Mobile.Controllers
 {
@@ -23,8 +22,7 @@ namespace Garrino.Mobile.Controllers
 		/// </summary>
 		private const int MinimaCategoriaId = 100;
 		/// <summary>
-		/// This upper bound is also returned by GetIdMaximoCategoriasPrincipales and reused as the
-		/// demo response delay in GetRemoteDataForUser. Changing it affects all three places.
+		/// This upper bound is also returned by GetIdMaximoCategoriasPrincipales.
 		/// </summary>
 		private const int MaximaCategoriaId = 1000;
 
@@ -196,12 +194,12 @@ namespace Garrino.Mobile.Controllers
 				{
 					merchiersProductos.Add(cat);
 					var ids = Extensions.DivideByPipeList(cat.ProductosCadena);
-					ids.ForEach(ids =>
+					ids.ForEach(id =>
 					{
 						// Leading zeros are stripped before parsing, so "000163203" becomes
 						// 163203. A segment made entirely of zeros becomes an empty string, and
 						// long.Parse throws on it.
-						productosId.Add(long.Parse(ids.TrimStart('0')));
+						productosId.Add(long.Parse(id.TrimStart('0')));
 					});
 				}
 			});
@@ -389,8 +387,7 @@ namespace Garrino.Mobile.Controllers
 		{
 			var categoria = GetCategiriaPorId(categoriaId);
 
-			var productosIds = string.IsNullOrEmpty(categoria.CategoriasCadena) ? categoria.ProductosCadena : GetProductosIdPorCategoria(categoria.CategoriasCadena, 1);
-			return productosIds;
+			return string.IsNullOrEmpty(categoria.CategoriasCadena) ? categoria.ProductosCadena : GetProductosIdPorCategoria(categoria.CategoriasCadena, 1);
 		}
 
 		public static int GetIdMaximoCategoriasPrincipales()
@@ -428,10 +425,10 @@ namespace Garrino.Mobile.Controllers
 		/// <summary>
 		/// Recursive walk down the category tree. A category that has children contributes only its
 		/// descendants' products and never its own ProductosCadena. Segments are joined with " | ".
-		/// canedena rises by one at each level and does not limit the depth, so a cycle in the
+		/// nivel rises by one at each level and does not limit the depth, so a cycle in the
 		/// category links never ends.
 		/// </summary>
-		private static string GetProductosIdPorCategoria(string categoriasCadena, int canedena)
+		private static string GetProductosIdPorCategoria(string categoriasCadena, int nivel)
 		{
 			var categorias = GetCategoriaPorCategoria(categoriasCadena);
 			string productosId = string.Empty;
@@ -442,7 +439,7 @@ namespace Garrino.Mobile.Controllers
 				{
 					if (!string.IsNullOrEmpty(categoria.CategoriasCadena))
 					{
-						productosId += string.IsNullOrEmpty(productosId) ? GetProductosIdPorCategoria(categoria.CategoriasCadena, canedena + 1) : " | " + GetProductosIdPorCategoria(categoria.CategoriasCadena, canedena + 1);
+						productosId += string.IsNullOrEmpty(productosId) ? GetProductosIdPorCategoria(categoria.CategoriasCadena, nivel + 1) : " | " + GetProductosIdPorCategoria(categoria.CategoriasCadena, nivel + 1);
 					}
 					else
 					{
@@ -499,7 +496,7 @@ namespace Garrino.Mobile.Controllers
 		/// Maps the full document into a Merchier. A missing date gives DateTime.MinValue; an
 		/// unparseable one throws.
 		/// </summary>
-		private static Merchier SetMerchier(IResult result)
+		private static Merchier SetMerchier(Result result)
 		{
 			var dictionary = result.GetDictionary(nombreDB);
 			if (dictionary != null)
