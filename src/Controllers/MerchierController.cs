@@ -42,12 +42,12 @@ namespace Garrino.Mobile.Controllers
         {
             var merchiers = new List<Merchier>();
             Database db = await databaseManager.GetDataBase();
-            IFrom queryAllMerchiers = QueryBuilder
+            IFrom query = QueryBuilder
                 .Select(SelectResult.All())
                 .From(DataSource.Database(db));
             // All documents are read; one that fails to map throws and aborts the whole list
             // rather than being skipped.
-            List<Result> listResult = queryAllMerchiers.Execute().AllResults();
+            List<Result> listResult = query.Execute().AllResults();
             if (listResult.Count > 0)
             {
                 foreach (var itemRes in listResult)
