@@ -12,9 +12,9 @@ namespace Garrino.Mobile.Controllers
     public class OrderTrackController : Models.OrderTrack
     {
         /// <summary>
-        /// Despite the name, takes no order id and returns every tracking row in the table.
+        /// Returns every tracking row in the table.
         /// </summary>
-        public static List<OrderTrackController> GetAllLocalDataForOrder()
+        public static List<OrderTrackController> GetAllLocalData()
         {
             return Local.Instance.Table<OrderTrackController>().ToList();
         }

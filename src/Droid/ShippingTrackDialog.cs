@@ -17,7 +17,7 @@ namespace Garrino.Mobile.Droid
         public ShippingTrackDialog(Context context, Action dismissCallback = null) : base(context)
         {
             var order = OrderController.OrdenDetalle;
-            var eventos = OrderTrackController.GetAllLocalDataForOrder().OrderByDescending(e => e.Fecha).ToList();
+            var eventos = OrderTrackController.GetAllLocalData().OrderByDescending(e => e.Fecha).ToList();
             View view = LayoutInflater.From(context).Inflate(Resource.Layout.dialog_shipping_track, null);
             view.FindViewById<TextView>(Resource.Id.trackGuideTextView).Text = order?.ShippingCompany + " " + order?.ShippingCode;
             view.FindViewById(Resource.Id.trackEmptyTextView).SetGone(eventos.Count > 0);
